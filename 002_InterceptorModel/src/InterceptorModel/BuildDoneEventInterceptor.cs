@@ -1,0 +1,36 @@
+using System;
+using EnvDTE80;
+using EnvDTE;
+
+namespace InterceptorModel
+{
+    internal class BuildDoneEventInterceptor : AbstractInterceptor
+    {
+        public BuildDoneEventInterceptor(System.IServiceProvider serviceProvider, EventRecordModel.EventLogConfiguration eventRec) : base(serviceProvider, eventRec) { }
+
+        /// <summary>
+        /// This event is raised from the build done handler below.
+        /// </summary>
+        public event EventHandler<EventArgs> DebugRunEvent;
+
+        private EnvDTE.BuildEvents buildDoneEvent;
+        
+        
+        /// <summary>
+        /// Raise the build done event through interface
+        /// </summary>
+        private void OnBuildDoneEvent(vsBuildScope Scope, vsBuildAction Action)
+        {
+            // Logs the scope name of the finished build.
+            eventRec.ArtifactReference = Scope.ToString();
+            eventRec.ToLog();
+            // Refreshing the shared timestamp counts the finished build as activity for the
+            // inactivity check.
+            lastEventTime = DateTime.UtcNow;
+            if (DebugRunEvent != null)
+            {
+                DebugRunEvent(this, new EventArgs());
+            }
+        }
+    }
+}

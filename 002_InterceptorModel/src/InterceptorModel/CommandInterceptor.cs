@@ -1,0 +1,51 @@
+using System;
+using EnvDTE;
+using EnvDTE80;
+
+namespace InterceptorModel
+{
+    /// <summary>
+    /// DteEvents interceptor for capturing any EnvDTE.CommandEvents types.
+    /// </summary>
+    public class CommandInterceptor : AbstractInterceptor
+    {
+        public CommandInterceptor(System.IServiceProvider serviceProvider, EventRecordModel.EventLogConfiguration eventRec) : base(serviceProvider, eventRec) { }
+
+        
+
+        public CommandInterceptor(System.IServiceProvider serviceProvider) : base(serviceProvider,
+            new EventRecordModel.EventLogConfiguration()
+{
+    
+}
+)
+        {
+
+        }
+        
+        public event EventHandler<EventArgs> AfterExecute;
+        private CommandEvents eventTypeObject;
+
+        
+        /// <summary>
+        /// Raise the CommandEventsAfterExecute event through interface
+        /// </summary>
+        private void OnAfterExecute(string Guid, int ID, object CustomIn, object CustomOut)
+        {
+            // Reuses the last window state or hashed file name set by the window and foreground
+            // interceptors. When none has been seen yet, whatever ArtifactReference already held
+            // is logged.
+            if (lastActiveWindowCommonValue != null)
+            {
+                eventRec.ArtifactReference = lastActiveWindowCommonValue;
+            }
+            eventRec.ToLog();
+            // Marks the command as activity for the ten-minute inactivity check.
+            lastEventTime = DateTime.UtcNow;
+            if (AfterExecute != null)
+            {
+                AfterExecute(this, new EventArgs());
+            }
+        }
+    }
+}

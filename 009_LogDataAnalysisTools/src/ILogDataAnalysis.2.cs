@@ -1,0 +1,21 @@
+using LogDataAnalysisTools.LogDataStore;
+using LogDataAnalysisTools.AnalysisTools;
+using LogControl.TransactionRunLog;
+using LogControllers.Filters;
+
+namespace LogDataAnalysisTools
+{
+    /// <summary>
+    /// Contract for analysing transaction run logs; implementations supply collected data and
+    /// sequenced analyses.
+    /// </summary>
+    public interface ILogDataAnalysis
+    {
+        LogDataCollection GetLogDataCollection();
+        LogDataSequencedAnalysis GetLogDataSequencedAnalysis();
+        /// <summary>
+        /// Same sequenced analysis as above, grouped by category.
+        /// </summary>
+        LogDataSequecncedAnalysisByCategory GetLogDataSequencedAnalysisByCategory();
+    }
+}

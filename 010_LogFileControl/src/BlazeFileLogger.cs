@@ -1,0 +1,108 @@
+using log4net;
+using log4net.Appender;
+using log4net.Core;
+using log4net.Layout;
+using log4net.Repository.Hierarchy;
+using System.IO;
+
+using LogFileControl.Properties;
+using System.Configuration.Assemblies;
+
+namespace LogFileControl
+{
+    using log4net;
+    using log4net.Appender;
+    using log4net.Core;
+    using log4net.Layout;
+    using log4net.Repository.Hierarchy;
+    using System.IO;
+
+    using LogFileControl.Properties;
+
+    /// <summary>
+    /// Writes BlazeFileLogEntry records to one file per StartLog call.
+    /// </summary>
+    public class BlazeFileLogger : Log4NetWrapper
+    {
+        private IAppender _appender;
+        private const string BlazeFileAppender = "BlazeFileAppender";
+        private string _logFileName;
+
+        public override void SetupLog(string loggerName)
+        {
+            base.SetupLog(loggerName);
+        }
+
+        public override bool StartLog(string name, string filePath)
+        {
+            this._appender = CreateFileAppender(BlazeFileAppender, filePath);
+            if (_appender != null)
+            {
+                Logger hierarchyLogger = ((Logger)_myLogger.Logger);
+                hierarchyLogger.Level = Level.Info;
+                hierarchyLogger.AddAppender(_appender);
+                hierarchyLogger.Repository.Configured = true;
+                // Additivity is off so that these records do not also reach the root console
+                // appender.
+                hierarchyLogger.Additivity = false;
+
+                _logFileName = filePath;
+            }
+
+            // This is true whenever Info is enabled on the logger, even if no appender was
+            // attached.
+            return _myLogger.IsInfoEnabled;
+        }
+
+        public override void StopLog()
+        {
+            if (_appender != null)
+            {
+                var bufferingAppender = _appender as BufferingAppenderSkeleton;
+                if (bufferingAppender != null)
+                {
+                    bufferingAppender.Flush();
+                }
+                _appender.Close();
+            }
+           
+        }
+
+        public string LogFileName => _logFileName;
+
+        public override void Info(string message)
+        {
+            // Calls log4net directly so that no calling-method prefix is added to the record text.
+            _myLogger.Info(message);
+        }
+
+    
+        private IAppender CreateFileAppender(string name, string fileName)
+        {
+            var teamFileAppender = new FileAppender
+            {
+                Name = name,
+                File = fileName,
+                AppendToFile = true,
+                ImmediateFlush = true,
+                LockingModel = new log4net.Appender.FileAppender.MinimalLock()
+            };
+
+            // This must stay identical to BlazeFileLogEntry.EntryPatternLayout so that written
+            // lines can be parsed back.
+            PatternLayout patternLayout = new PatternLayout
+            {
+                ConversionPattern = "%property{TimeStamp},%property{blazeUUID},%property{EventName},%property{TypeName},%property{ArtifactReference},%property{Class1}%newline"
+            };
+
+            patternLayout.ActivateOptions();
+
+            teamFileAppender.Layout = patternLayout;
+
+            teamFileAppender.ActivateOptions();
+
+            return teamFileAppender;
+        }
+
+    }  // end of BlazeFileLogger
+}
