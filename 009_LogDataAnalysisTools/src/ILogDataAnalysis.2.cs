@@ -1,7 +1,5 @@
 using LogDataAnalysisTools.LogDataStore;
 using LogDataAnalysisTools.AnalysisTools;
-using LogControl.TransactionRunLog;
-using LogControllers.Filters;
 
 namespace LogDataAnalysisTools
 {
