@@ -140,7 +140,8 @@ namespace Blaze.State
         private bool storeGUID(string userkeyfile) {
             if( _uguid != null ) {
                 try {
-                    // WriteAllText replaces the whole file.
+                    // WriteAllText replaces the whole file; the folder is made on first run.
+                    Directory.CreateDirectory(Path.GetDirectoryName(userkeyfile));
                     System.IO.File.WriteAllText(userkeyfile, _uguid);
                     return true;
                 }

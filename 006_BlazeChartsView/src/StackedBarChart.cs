@@ -211,11 +211,11 @@ namespace Blaze.Charts.View
                         {
                             // Sequences must be regenerated in LDC before re-aggregating, or the
                             // category data would still reflect the previous grouping.
-                            LDC.GenerateSequencesInLogDataCollection(LogDataCollection.sequenceType.sequenced, this.SequenceDelimiterEvent, 1000);
+                            LDC.GenerateSequencesInLogDataCollection(LogDataCollection.sequenceType.EventName, this.SequenceDelimiterEvent, 1000);
                         }
                         else
                         {
-                            LDC.GenerateSequencesInLogDataCollection(LogDataCollection.sequenceType.timed, null, 1000);
+                            LDC.GenerateSequencesInLogDataCollection(LogDataCollection.sequenceType.Day, null, 1000);
                         }
                         this.SessionsByCategoryData = lsd.GenreateSessionByCategoryData(this.LDC, maxSequences, categoryLevel);
                     }

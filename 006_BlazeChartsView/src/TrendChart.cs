@@ -194,7 +194,7 @@ namespace Blaze.Charts.View
                     break;
                 case 2:
                     NumHistorialSessions = TimelineForTrackBar.GetValue(trackBar1.Value);
-                    LDC.GenerateSequencesInLogDataCollection(LogDataAnalysisTools.LogDataStore.LogDataCollection.sequenceType.Combined, XAxisParam.GetAltValue(XscaleCombo.SelectedIndex), 1000); // 1000 = size of the sequences
+                    LDC.GenerateSequencesInLogDataCollection(LogDataAnalysisTools.LogDataStore.LogDataCollection.sequenceType.EventName, XAxisParam.GetAltValue(XscaleCombo.SelectedIndex), 1000); // 1000 = size of the sequences
                     break;
                 case 0:
                     break;

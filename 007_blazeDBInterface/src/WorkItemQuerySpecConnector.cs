@@ -163,7 +163,8 @@ namespace blazeDBInterface
                         Id = record.Id,
                         TeamProjectName = projectName,
                         WiqlSpecification = record.WiqlSpecification,
-                        WorkItemType = record.WorkItemType
+                        WorkItemType = record.WorkItemType,
+                        EventName = record.EventName
                     });
         }
 

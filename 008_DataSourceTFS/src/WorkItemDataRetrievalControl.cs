@@ -114,6 +114,21 @@ namespace DataSourceTFS
         }
 
         /// <summary>
+        /// Follows the solutions the IDE opens, takes the project of one already open, and starts
+        /// the log. Returns the log file path, or null while the solution has no TFS project.
+        /// </summary>
+        public string StartDataCollection(ref DTE2 applicationObject)
+        {
+            if (applicationObject != null && _solutionEvents == null)
+            {
+                _solutionEvents = applicationObject.Events.SolutionEvents;
+                _solutionEvents.Opened += SetTFSProjectforOpenSolution;
+            }
+            SetTFSProjectforOpenSolution();
+            return StartLogging(_tfsProjectName, _logDirectoryPath);
+        }
+
+        /// <summary>
         /// Creates logger and start it with header lines
         /// </summary>
         /// <param name="tfsProjectName"></param>

@@ -690,13 +690,13 @@ namespace LogDataAnalysisTools
                 if (LDC != null && CategoriesWithClassifications != null)
                 {
                     //Get hashtable of counts of all events by sequence encountered
-                    int AggregateSequenceStart = (LDC.SessionSequenceCount > maxSequences) ? (LDC.SessionSequenceCount - 1 - maxSequences) : 0;
+                    int AggregateSequenceStart = (LDC.SessionSequenceCount >= maxSequences) ? (LDC.SessionSequenceCount - maxSequences) : -1;
                     int categoryCount = CategoriesWithClassifications.Count();
                     Dictionary<int, LogDataSequencedAnalysis.LogDataSequencedRecord> totalEventsHash = this.GetHashBySequenceNum(this.GetAllSequencedEvents(AggregateSequenceStart, LDC));
                     foreach (String catName in CategoriesWithClassifications)
                     {
                         Dictionary<int, LogDataSequencedAnalysis.LogDataSequencedRecord> CurrentCategoryHash = this.GetHashBySequenceNum(this.GetSequencesWithCategory(catName, AggregateSequenceStart, LDC));
-                        for (int x = AggregateSequenceStart; x < LDC.SessionSequenceCount; x++)
+                        for (int x = AggregateSequenceStart; x <= LDC.SessionSequenceCount; x++)
                         {
                             try
                             {

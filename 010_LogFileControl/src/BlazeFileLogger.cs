@@ -40,6 +40,9 @@ namespace LogFileControl
             {
                 Logger hierarchyLogger = ((Logger)_myLogger.Logger);
                 hierarchyLogger.Level = Level.Info;
+                // A logger writes to one file: the appender of an earlier start over the same
+                // log4net logger is closed and replaced, so no line is written twice.
+                hierarchyLogger.RemoveAllAppenders();
                 hierarchyLogger.AddAppender(_appender);
                 hierarchyLogger.Repository.Configured = true;
                 // Additivity is off so that these records do not also reach the root console

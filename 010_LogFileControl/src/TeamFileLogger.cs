@@ -57,6 +57,9 @@ namespace LogFileControl
                 // The level is set to Info so that the check at the end returns true once an
                 // appender is attached.
                 hierarchyLogger.Level = Level.Info;
+                // A logger writes to one file: the appender of an earlier start over the same
+                // log4net logger is closed and replaced, so no line is written twice.
+                hierarchyLogger.RemoveAllAppenders();
                 hierarchyLogger.AddAppender(appender);
                 hierarchyLogger.Repository.Configured = true;
                 // Turning additivity off keeps these records out of the console output set up by

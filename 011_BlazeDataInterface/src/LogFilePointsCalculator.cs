@@ -66,7 +66,7 @@ namespace BlazeDataInterface
             // get ALL of the log data into one log store.
             LogDataCollection logDataCollection = new LogDataAnalysis().GetLogDataCollection();
 
-            int numberOfLines = logDataCollection.InitializeFromFile(filePath);
+            logDataCollection.InitializeFromFile(filePath);
 
             if (eventClassificationInitialized && logDataCollection.LogDataAsList != null)
             {

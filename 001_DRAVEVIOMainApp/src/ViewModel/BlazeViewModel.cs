@@ -15,7 +15,6 @@ using Blaze.State;
 using EnvDTE80;
 using LogFileControl;
 using Microsoft.VisualStudio.Shell;
-using DataSourceControl;
 using System.Windows.Input;
 using DRAVEVIO.Commons.Mvvm.Commands;
 using System.Windows.Threading;
@@ -520,8 +519,8 @@ namespace DRAVEVIO.MainApp.ViewModel
                     // then points are updated for the data sources, so each step sees the previous
                     // step's results.
                     logPointsViewObj.UpdatePointsAndAggregateLogs(BlazeFileLoggerFactory.blazeLogFileName, _clvm.contestListData, _userIdentity, _DBConnectionStr);
-                    DataSourceControl.DataSourceControl.UploadLogsForDataSources(_DBConnectionStr);
-                    DataSourceControl.DataSourceControl.UpdatePointsForDataSources(_DBConnectionStr, _clvm.contestListData);
+                    DataSourceControl.UploadLogsForDataSources(_DBConnectionStr);
+                    DataSourceControl.UpdatePointsForDataSources(_DBConnectionStr, _clvm.contestListData);
                 },
                 TaskCreationOptions.LongRunning
             ).ContinueWith(

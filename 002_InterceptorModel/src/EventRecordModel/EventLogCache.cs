@@ -129,13 +129,12 @@ namespace EventRecordModel
     }
 
     /// <summary>
-    /// Seconds is only the seconds component (0 to 59) of the difference, not the total. A gap of
-    /// exactly 60 seconds gives 0 and counts as inside the window, and a negative gap is never
-    /// outside it.
+    /// Compares the whole seconds of the gap, so a gap of 60 seconds is outside the window, and a
+    /// negative gap is never outside it.
     /// </summary>
     private bool EventTimeIsOutsideCacheWindow(DateTime current, DateTime prior)
     {
-      return ((current - prior).Seconds > RepeatBufferSeconds);
+      return (Math.Floor((current - prior).TotalSeconds) > RepeatBufferSeconds);
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PointsInterface;
 using LogFileControl;
 
 namespace EventRecordModel
@@ -15,12 +14,11 @@ namespace EventRecordModel
     /// <returns></returns>
     public static string CreateNewLogFile(bool mustTriggerFileCreatedEvent)
     {
-      // Flushing after StopLog means the held events are written while the old logger is stopped,
-      // so where they end up depends on the logger.
+      // The held events are flushed before StopLog, so they are written to the old log.
       if (FileLog != null)
       {
-        FileLog.StopLog();
         LogCache.FlushCache();
+        FileLog.StopLog();
       }
 
       string retFileCreatedName = null;

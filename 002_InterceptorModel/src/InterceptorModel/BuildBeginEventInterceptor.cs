@@ -12,6 +12,25 @@ namespace InterceptorModel
 
         private EnvDTE.BuildEvents buildBeginEvent;
 
+        public override void RegisterEvent()
+        {
+            if (!this.isDisposed && dteobj != null)
+            {
+                buildBeginEvent = dteobj.Events.BuildEvents;
+                buildBeginEvent.OnBuildBegin += OnBuildBeginEvent;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (buildBeginEvent != null)
+            {
+                buildBeginEvent.OnBuildBegin -= OnBuildBeginEvent;
+                buildBeginEvent = null;
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Raise the BuildBeginEvent event through interface
         /// </summary>

@@ -14,6 +14,25 @@ namespace InterceptorModel
         public event EventHandler<EventArgs> DebugRunEvent;
 
         private EnvDTE.BuildEvents buildDoneEvent;
+
+        public override void RegisterEvent()
+        {
+            if (!this.isDisposed && dteobj != null)
+            {
+                buildDoneEvent = dteobj.Events.BuildEvents;
+                buildDoneEvent.OnBuildDone += OnBuildDoneEvent;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (buildDoneEvent != null)
+            {
+                buildDoneEvent.OnBuildDone -= OnBuildDoneEvent;
+                buildDoneEvent = null;
+            }
+            base.Dispose(disposing);
+        }
         
         
         /// <summary>

@@ -26,6 +26,28 @@ namespace InterceptorModel
         public event EventHandler<EventArgs> AfterExecute;
         private CommandEvents eventTypeObject;
 
+        /// <summary>
+        /// Hooks the AfterExecute event of this entry's command, by its Guid and ID.
+        /// </summary>
+        public override void RegisterEvent()
+        {
+            if (!this.isDisposed && dteobj != null)
+            {
+                eventTypeObject = dteobj.Events.get_CommandEvents(eventRec.Guid, eventRec.EventID);
+                eventTypeObject.AfterExecute += OnAfterExecute;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (eventTypeObject != null)
+            {
+                eventTypeObject.AfterExecute -= OnAfterExecute;
+                eventTypeObject = null;
+            }
+            base.Dispose(disposing);
+        }
+
         
         /// <summary>
         /// Raise the CommandEventsAfterExecute event through interface

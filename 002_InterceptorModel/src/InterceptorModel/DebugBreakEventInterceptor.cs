@@ -12,6 +12,25 @@ namespace InterceptorModel
 
         private EnvDTE.DebuggerEvents debugBreakEvent;
 
+        public override void RegisterEvent()
+        {
+            if (!this.isDisposed && dteobj != null)
+            {
+                debugBreakEvent = dteobj.Events.DebuggerEvents;
+                debugBreakEvent.OnEnterBreakMode += OnDebugBreakEvent;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (debugBreakEvent != null)
+            {
+                debugBreakEvent.OnEnterBreakMode -= OnDebugBreakEvent;
+                debugBreakEvent = null;
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Raise the DebugBreakEvent event through interface
         /// </summary>

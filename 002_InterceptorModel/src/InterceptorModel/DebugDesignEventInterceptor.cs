@@ -11,6 +11,25 @@ namespace InterceptorModel
         public event EventHandler<EventArgs> DebugDesignEvent;
 
         private EnvDTE.DebuggerEvents debugDesignModeEvent;
+
+        public override void RegisterEvent()
+        {
+            if (!this.isDisposed && dteobj != null)
+            {
+                debugDesignModeEvent = dteobj.Events.DebuggerEvents;
+                debugDesignModeEvent.OnEnterDesignMode += OnDebugDesignEvent;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (debugDesignModeEvent != null)
+            {
+                debugDesignModeEvent.OnEnterDesignMode -= OnDebugDesignEvent;
+                debugDesignModeEvent = null;
+            }
+            base.Dispose(disposing);
+        }
         
         /// <summary>
         /// Raise the DebugDesignEvent event through interface

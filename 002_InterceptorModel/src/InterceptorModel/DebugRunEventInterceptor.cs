@@ -11,6 +11,25 @@ namespace InterceptorModel
         public event EventHandler<EventArgs> DebugRunEvent;
 
         private EnvDTE.DebuggerEvents debugRunEvent;
+
+        public override void RegisterEvent()
+        {
+            if (!this.isDisposed && dteobj != null)
+            {
+                debugRunEvent = dteobj.Events.DebuggerEvents;
+                debugRunEvent.OnEnterRunMode += OnDebugRunEvent;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (debugRunEvent != null)
+            {
+                debugRunEvent.OnEnterRunMode -= OnDebugRunEvent;
+                debugRunEvent = null;
+            }
+            base.Dispose(disposing);
+        }
         
         /// <summary>
         /// Raise the DebugRunEvent event through interface

@@ -22,8 +22,8 @@ namespace InterceptorModel
         #region member methods
         #region DataCollector members
         /// <summary>
-        /// Keeps the framework's events, sink and logger for the collector's lifetime. Only the
-        /// test case start handler is subscribed here.
+        /// Keeps the framework's events, sink and logger for the collector's lifetime, and joins the
+        /// test case and session handlers to their events.
         /// </summary>
         public override void Initialize(XmlElement configurationElement, DataCollectionEvents events, DataCollectionSink sink, DataCollectionLogger logger, DataCollectionEnvironmentContext environmentContext)
         {
@@ -32,6 +32,10 @@ namespace InterceptorModel
             this.dataSink = sink;
             this.configurationSettings = configurationElement;
             dataEvents.TestCaseStart += new EventHandler<Microsoft.VisualStudio.TestTools.Execution.TestCaseStartEventArgs>(OnTestCaseStart);
+            dataEvents.TestCaseEnd += new EventHandler<TestCaseEndEventArgs>(OnTestCaseEnd);
+            dataEvents.TestCaseFailed += new EventHandler<TestCaseFailedEventArgs>(OnTestCaseFailed);
+            dataEvents.SessionStart += new EventHandler<SessionStartEventArgs>(OnSessionStart);
+            dataEvents.SessionEnd += new EventHandler<SessionEndEventArgs>(OnSessionEnd);
         }
         private void OnTestCaseFailed(object sender, TestCaseFailedEventArgs e)
         {

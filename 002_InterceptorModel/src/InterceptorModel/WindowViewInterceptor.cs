@@ -44,6 +44,38 @@ namespace InterceptorModel
         SolutionEvents _solutionEvents;
 
         /// <summary>
+        /// Hooks window activation and closing, which attach and remove the text view listener,
+        /// and the opening of a solution.
+        /// </summary>
+        public override void RegisterEvent()
+        {
+            if (!this.isDisposed && dteobj != null && ConnectionPt != null)
+            {
+                captureWindowEvents = dteobj.Events.get_WindowEvents(null);
+                captureWindowEvents.WindowActivated += textViewOnWindowActivated;
+                captureWindowEvents.WindowClosing += textViewOnWindowClosing;
+                _solutionEvents = dteobj.Events.SolutionEvents;
+                _solutionEvents.Opened += SolutionHasBeenOpened;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (captureWindowEvents != null)
+            {
+                captureWindowEvents.WindowActivated -= textViewOnWindowActivated;
+                captureWindowEvents.WindowClosing -= textViewOnWindowClosing;
+                captureWindowEvents = null;
+            }
+            if (_solutionEvents != null)
+            {
+                _solutionEvents.Opened -= SolutionHasBeenOpened;
+                _solutionEvents = null;
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// Called once a solution has been opened. Treats the active window as activated so its text view is intercepted.
         /// </summary>
         private void SolutionHasBeenOpened()

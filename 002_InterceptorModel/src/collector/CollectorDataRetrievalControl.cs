@@ -73,6 +73,12 @@ namespace collector
         /// <param name="dteobj"></param>
         public string StartDataCollection(ref EnvDTE80.DTE2 dteobj)
         {
+            // A recorder that runs or is starting is kept; a second one would log every event
+            // twice.
+            if (DataCollectionIsActive || InitializeInProgress)
+            {
+                return _logFilePath;
+            }
             // A new recorder replaces the previous one on every call, even when the start
             // conditions below fail.
             Recorder = new EventRecordModel.RecordingControl(dteobj);
@@ -82,6 +88,7 @@ namespace collector
             {
                 // Notify everyone that the run is starting, do this on the thread.
                 // Send an informational message that the session has started.
+                InitializeInProgress = true;
                 Task.Factory.StartNew<bool>(() =>
                 {
                     // Setup runs on a thread-pool thread, so this returns the log path at once.
@@ -91,6 +98,7 @@ namespace collector
                 })
                          .ContinueWith(t =>
                          {
+                             InitializeInProgress = false;
                              // Recording resumes only when setup returned true.
                              if (t.Result.Equals(true))
                              {
