@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using collector;
+using EnvDTE;
+using EventRecordModel;
+using LogFileControl;
+using Xunit;
+
+namespace Blaze.Tests
+{
+    /// <summary>
+    /// The recorder as DataSourceControl starts it, on the Visual Studio stand-in.
+    /// </summary>
+    public sealed class RecordingFixture : IDisposable
+    {
+        public RecordingFixture()
+        {
+            Host = new VisualStudio.StandIn.Host();
+            Collector = new CollectorDataRetrievalControl();
+            Collector.SetupDataCollection(TestFolders.NewFolder());
+            EnvDTE80.DTE2 dte = Host;
+            Collector.StartDataCollection(ref dte);
+            for (int i = 0; i < 100 && !Collector.DataCollectionIsActive; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Host.LoadDataCollectors(typeof(CollectorDataRetrievalControl).Assembly);
+        }
+
+        public VisualStudio.StandIn.Host Host { get; private set; }
+
+        public CollectorDataRetrievalControl Collector { get; private set; }
+
+        /// <summary>
+        /// Starts a new session log, which writes the events still held to the current one, and
+        /// returns the current one's entries.
+        /// </summary>
+        public List<BlazeFileLogEntry> RotateAndRead()
+        {
+            string current = BlazeFileLoggerFactory.blazeLogFileName;
+            Thread.Sleep(1100);
+            Session.CreateNewLogFile(false);
+            return File.ReadAllLines(current).Select(line => new BlazeFileLogEntry(line.TrimStart('\uFEFF'))).ToList();
+        }
+
+        public void Dispose()
+        {
+            Collector.StopDataCollection();
+        }
+    }
+
+    [CollectionDefinition("Session")]
+    public class SessionCollection : ICollectionFixture<RecordingFixture>
+    {
+    }
+
+    [Collection("Session")]
+    public class RecordingTests
+    {
+        private readonly RecordingFixture recording;
+
+        public RecordingTests(RecordingFixture recording)
+        {
+            this.recording = recording;
+        }
+
+        [Fact]
+        public void CommandsBuildsAndDebuggerModesAreLogged()
+        {
+            recording.Host.AddCommand("Edit.Paste", "{5EFC7975-14BC-11CF-9B2B-00AA00573819}", 26);
+            recording.Host.ExecuteCommand("Edit.Paste");
+            recording.Host.RaiseBuild(vsBuildScope.vsBuildScopeSolution, vsBuildAction.vsBuildActionBuild);
+            recording.Host.EnterRunMode(dbgEventReason.dbgEventReasonGo);
+            recording.Host.EnterBreakMode(dbgEventReason.dbgEventReasonBreakpoint);
+            recording.Host.EnterDesignMode(dbgEventReason.dbgEventReasonStopDebugging);
+
+            var log = recording.RotateAndRead();
+
+            Assert.Contains(log, e => e.EventName == "Edit.Paste" && e.TypeName == "Immediate" && e.Class1 == "Edit");
+            Assert.Contains(log, e => e.EventName == "Build.BuildBegin" && e.ArtifactReference == "vsBuildScopeSolution");
+            Assert.Contains(log, e => e.EventName == "Build.BuildDone" && e.TypeName == "BuildDone");
+            Assert.Contains(log, e => e.EventName == "Debug.Debug Run Mode" && e.ArtifactReference == "dbgEventReasonGo");
+            Assert.Contains(log, e => e.EventName == "Debug.Debug Break Mode" && e.ArtifactReference == "dbgEventReasonBreakpoint");
+            Assert.Contains(log, e => e.EventName == "Debug.Debug Design Mode" && e.ArtifactReference == "dbgEventReasonStopDebugging");
+        }
+
+        [Fact]
+        public void WindowsDocumentsCaretJumpsAndScrollingAreLogged()
+        {
+            string document = Path.Combine(TestFolders.NewFolder(), "Program.cs");
+            recording.Host.ActivateToolWindow("Solution Explorer");
+            recording.Host.ActivateDocument(document);
+            recording.Host.MoveCaret(document, 40, 10);
+            recording.Host.MoveCaret(document, 41, 40);
+            recording.Host.Scroll(document, 120, 40, 1000);
+
+            var log = recording.RotateAndRead();
+
+            Assert.Contains(log, e => e.EventName == "View.Solution Explorer" && e.ArtifactReference == "Solution Explorer");
+            // Document windows log the SHA-1 of the caption, not the file name.
+            var file = log.Single(e => e.EventName == "View.File");
+            Assert.Equal(40, file.ArtifactReference.Length);
+            Assert.DoesNotContain(log, e => e.ArtifactReference != null && e.ArtifactReference.Contains("Program.cs"));
+            // A jump of one line is not logged.
+            Assert.Equal(file.ArtifactReference + "/40", log.Single(e => e.EventName == "View.OnChangeCaretLine").ArtifactReference);
+            Assert.Equal(file.ArtifactReference + "/120:40", log.Single(e => e.EventName == "View.OnChangeScrollInfo").ArtifactReference);
+        }
+
+        [Fact]
+        public void TestRunsAreLogged()
+        {
+            recording.Host.RunTests(new[] { new KeyValuePair<string, bool>("PassingTest", true) });
+            var passed = recording.RotateAndRead();
+            recording.Host.RunTests(new[] { new KeyValuePair<string, bool>("FailingTest", false) });
+            var failed = recording.RotateAndRead();
+
+            Assert.Contains(passed, e => e.EventName == "Test.Session.Start");
+            Assert.Contains(passed, e => e.EventName == "Test.TestCase.End" && e.ArtifactReference == "PassingTest");
+            Assert.DoesNotContain(passed, e => e.EventName == "Test.TestCase.Failed");
+            Assert.Contains(failed, e => e.EventName == "Test.TestCase.Failed" && e.ArtifactReference == "FailingTest");
+            Assert.Contains(failed, e => e.EventName == "Test.Session.End");
+        }
+
+        [Fact]
+        public void StopAndStartFromTheMenuLogSessionEndAndOneStart()
+        {
+            recording.Collector.StopDataCollection();
+            EnvDTE80.DTE2 dte = recording.Host;
+            recording.Collector.StartDataCollection(ref dte);
+            recording.Collector.StartDataCollection(ref dte);
+            for (int i = 0; i < 100 && !recording.Collector.DataCollectionIsActive; i++)
+            {
+                Thread.Sleep(100);
+            }
+            recording.Host.RaiseBuild(vsBuildScope.vsBuildScopeProject, vsBuildAction.vsBuildActionClean);
+
+            var log = recording.RotateAndRead();
+
+            Assert.Contains(log, e => e.EventName == "Blaze.Session.End");
+            Assert.Contains(log, e => e.EventName == "Blaze.Session.Start" && e.ArtifactReference.StartsWith("Visual Studio"));
+            // A second start while recording does not hook every event twice.
+            Assert.Single(log, e => e.EventName == "Build.BuildBegin" && e.ArtifactReference == "vsBuildScopeProject");
+        }
+
+        [Fact]
+        public void EveryTwoHundredEventsStartANewLogWithoutLosingAny()
+        {
+            Session.CreateNewLogFile(false);
+            string first = BlazeFileLoggerFactory.blazeLogFileName;
+            int created = 0;
+            EventHandler onCreated = (s, e) => created++;
+            Session.SessionLogFileCreatedEvent += onCreated;
+            try
+            {
+                Thread.Sleep(1100);
+                for (int i = 1; i <= 200; i++)
+                {
+                    new EventLogConfiguration { Name = "Rotation." + i, TypeName = "Immediate", Class1 = "Test" }.ToLog();
+                }
+            }
+            finally
+            {
+                Session.SessionLogFileCreatedEvent -= onCreated;
+            }
+
+            Assert.Equal(1, created);
+            Assert.NotEqual(first, BlazeFileLoggerFactory.blazeLogFileName);
+            var names = File.ReadAllLines(first).Select(line => new BlazeFileLogEntry(line.TrimStart('\uFEFF')).EventName).ToList();
+            Assert.Equal(Enumerable.Range(1, 200).Select(i => "Rotation." + i), names.Where(n => n.StartsWith("Rotation.")));
+        }
+
+        [Fact]
+        public void RepeatsWithinASecondMergeAndLaterRepeatsAreKept()
+        {
+            var cache = new EventLogCache();
+            var start = new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Utc);
+            foreach (double seconds in new[] { 0, 0.4, 60.4, 120.9 })
+            {
+                cache.LoadEvent(new EventLogConfiguration { Name = "Edit.Undo", TypeName = "Immediate", EventDate = start.AddSeconds(seconds) });
+            }
+            cache.FlushCache();
+
+            var undo = recording.RotateAndRead().Where(e => e.EventName == "Edit.Undo").Select(e => e.EventDate.ToUniversalTime()).ToList();
+            // The first two are one burst: only its latest is written.
+            Assert.Equal(new[] { start, start.AddMinutes(1), start.AddMinutes(2) }, undo);
+        }
+    }
+}
