@@ -31,28 +31,15 @@ namespace Blaze.Tests
             "2026-12-14 09:06:00Z,Edit.GoToDefinition,src/C.cs/3", "2026-12-14 09:07:00Z,View.File,src/A.cs/33",
         };
 
-        // EventName, level 1 category, level 2 category, points
-        private static readonly string[] Classifications =
-        {
-            "Build.BuildBegin,Build,Build,2", "Build.BuildDone,Build,Build,1", "Debug.Start,Debug,Debug,1",
-            "Edit.Paste,Edit,Edit,1", "Edit.Delete,Edit,Edit,1", "Edit.GoToDefinition,Navigation.Structured,Navigation,3",
-            "View.CodeNavigationWindow,Navigation.Structured,Navigation,3", "Edit.Find,Navigation.Unstructured,Navigation,1",
-        };
-
         private static readonly string LogPath = WriteLog();
 
         /// <summary>
         /// Writes the session log, and the classification cache the connector reads when no
-        /// database answers (Configuration/blazeClassificationInfo.xml beside blazeDBInterface).
+        /// database answers.
         /// </summary>
         private static string WriteLog()
         {
-            string config = Path.Combine(Path.GetDirectoryName(new Uri(typeof(EventClassificationTableConnector).Assembly.CodeBase).LocalPath), "Configuration");
-            Directory.CreateDirectory(config);
-            var rows = Classifications.Select(c => c.Split(',')).SelectMany(c => new[] { 1, 2 }.Select(level =>
-                new EventClassification { EventName = c[0], Classification = c[level], ClassificationLevel = level, Points = int.Parse(c[3]) }.ToXElement()));
-            new System.Xml.Linq.XElement("EventClassification", rows).Save(Path.Combine(config, "blazeClassificationInfo.xml"));
-
+            TestData.WriteClassificationCache();
             string path = Path.Combine(TestFolders.NewFolder(), "session.log");
             File.WriteAllLines(path, Events.Select(e => e.Split(',')).Select(e =>
                 string.Join(",", e[0], User, e[1], "Immediate", e[2], e[1].Split('.')[0])));
@@ -112,7 +99,7 @@ namespace Blaze.Tests
         public void PointsPerSessionSumTheClassifiedPoints()
         {
             var points = new LogDataAnalysis().GetLogDataSequencedAnalysis().CalcPointsPerSession(Load(1));
-            Assert.Equal(new[] { 6.0, 8.0, 10.0 }, points.Select(r => r.sequenceValue));
+            Assert.Equal(new[] { 7.0, 8.0, 11.0 }, points.Select(r => r.sequenceValue));
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using collector;
 using EnvDTE;
 using EventRecordModel;
 using LogFileControl;
@@ -11,58 +10,12 @@ using Xunit;
 
 namespace Blaze.Tests
 {
-    /// <summary>
-    /// The recorder as DataSourceControl starts it, on the Visual Studio stand-in.
-    /// </summary>
-    public sealed class RecordingFixture : IDisposable
-    {
-        public RecordingFixture()
-        {
-            Host = new VisualStudio.StandIn.Host();
-            Collector = new CollectorDataRetrievalControl();
-            Collector.SetupDataCollection(TestFolders.NewFolder());
-            EnvDTE80.DTE2 dte = Host;
-            Collector.StartDataCollection(ref dte);
-            for (int i = 0; i < 100 && !Collector.DataCollectionIsActive; i++)
-            {
-                Thread.Sleep(100);
-            }
-            Host.LoadDataCollectors(typeof(CollectorDataRetrievalControl).Assembly);
-        }
-
-        public VisualStudio.StandIn.Host Host { get; private set; }
-
-        public CollectorDataRetrievalControl Collector { get; private set; }
-
-        /// <summary>
-        /// Starts a new session log, which writes the events still held to the current one, and
-        /// returns the current one's entries.
-        /// </summary>
-        public List<BlazeFileLogEntry> RotateAndRead()
-        {
-            string current = BlazeFileLoggerFactory.blazeLogFileName;
-            Thread.Sleep(1100);
-            Session.CreateNewLogFile(false);
-            return File.ReadAllLines(current).Select(line => new BlazeFileLogEntry(line.TrimStart('\uFEFF'))).ToList();
-        }
-
-        public void Dispose()
-        {
-            Collector.StopDataCollection();
-        }
-    }
-
-    [CollectionDefinition("Session")]
-    public class SessionCollection : ICollectionFixture<RecordingFixture>
-    {
-    }
-
-    [Collection("Session")]
+    [Collection("Host")]
     public class RecordingTests
     {
-        private readonly RecordingFixture recording;
+        private readonly HostFixture recording;
 
-        public RecordingTests(RecordingFixture recording)
+        public RecordingTests(HostFixture recording)
         {
             this.recording = recording;
         }
@@ -125,16 +78,16 @@ namespace Blaze.Tests
         }
 
         [Fact]
-        public void StopAndStartFromTheMenuLogSessionEndAndOneStart()
+        public void StopAndStartFromTheMenuSwapTheCommandsAndLogSessionEndAndOneStart()
         {
-            recording.Collector.StopDataCollection();
-            EnvDTE80.DTE2 dte = recording.Host;
-            recording.Collector.StartDataCollection(ref dte);
-            recording.Collector.StartDataCollection(ref dte);
-            for (int i = 0; i < 100 && !recording.Collector.DataCollectionIsActive; i++)
-            {
-                Thread.Sleep(100);
-            }
+            var package = new Guid("c3334371-fc73-4a29-95c7-1df3a6f9f1a3");
+            Assert.True(recording.Host.InvokeMenuCommand(package, 0x102));
+            Assert.False(recording.Host.FindMenuCommand(package, 0x102).Visible);
+            Assert.True(recording.Host.InvokeMenuCommand(package, 0x100));
+            Assert.True(recording.Host.InvokeMenuCommand(package, 0x100));
+            Assert.True(recording.Host.FindMenuCommand(package, 0x102).Visible);
+            Assert.False(recording.Host.FindMenuCommand(package, 0x100).Visible);
+            HostFixture.WaitFor(() => recording.Collector.DataCollectionIsActive);
             recording.Host.RaiseBuild(vsBuildScope.vsBuildScopeProject, vsBuildAction.vsBuildActionClean);
 
             var log = recording.RotateAndRead();

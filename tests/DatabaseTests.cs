@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using blazeDBInterface;
+using LogFileControl;
+using Xunit;
+
+namespace Blaze.Tests
+{
+    /// <summary>
+    /// The database jobs, through 007's own classes, against the SQL Server stand-in.
+    /// </summary>
+    public class DatabaseTests : IClassFixture<SqlServerFixture>
+    {
+        private static readonly ContestList Current = new ContestList { Id = 1, Contest = "Current", LevelNumber = 1 };
+        private readonly SqlServerFixture server;
+
+        public DatabaseTests(SqlServerFixture server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void IdentityIsFoundOrCreatedForTheUuidAndKeepsItsNewNickname()
+        {
+            string uuid = Guid.NewGuid().ToString();
+            var first = new UserIdentityViewModel(uuid, server.ConnectionString);
+            UserIdentity created = first.DoQueryToSetEstablishedUserIdentity(uuid);
+            Assert.True(created.Id > TeamViewModel.OrphanOwnerId, server.Output);
+            Assert.Equal("unknown", created.nickname);
+
+            first.UpdateUserIdentity(new UserIdentity { Id = created.Id, uuid = uuid, nickname = "Ada" });
+
+            var second = new UserIdentityViewModel(uuid, server.ConnectionString);
+            UserIdentity found = second.DoQueryToSetEstablishedUserIdentity(uuid);
+            Assert.Equal(created.Id, found.Id);
+            Assert.Equal("Ada", found.nickname);
+            Assert.Equal("Ada", server.Scalar("SELECT nickname FROM dbo.UserIdentity WHERE uuid = @p0", uuid));
+        }
+
+        [Fact]
+        public void ContestsAreLoadedFromTheDatabaseAndCachedInTheConfigurationFolder()
+        {
+            string fileName = "ContestList-" + Guid.NewGuid().ToString("N") + ".xml";
+            string cache = Path.Combine(Path.GetDirectoryName(typeof(ContestListViewModel).Assembly.Location), "Configuration", fileName);
+            var contests = new ContestListViewModel();
+            try
+            {
+                Assert.True(contests.Initialize(server.ConnectionString, fileName), server.Output);
+
+                Assert.Equal(new[] { "Current", "Pilot 2025" }, contests.contestListData.Select(c => c.Contest));
+                ContestList current = contests.GetCurrentContest();
+                Assert.Equal(1, current.Id);
+                Assert.Equal(new DateTime(2026, 1, 1), current.BeginDate);
+                Assert.Equal(new DateTime(2031, 1, 1), current.EndDate);
+                var cached = new ContestListViewModel();
+                Assert.True(cached.Initialize("the cache is fresh, so this is not used", fileName));
+                Assert.Equal(new[] { 1, 2 }, cached.contestListData.Select(c => c.Id));
+            }
+            finally
+            {
+                File.Delete(cache);
+            }
+        }
+
+        [Fact]
+        public void TeamsAreCreatedRenamedJoinedLeftAbandonedAndAdopted()
+        {
+            int owner = NewUser("owner");
+            int member = NewUser("member");
+            var teams = new TeamViewModel(server.ConnectionString);
+            string name = "Team " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            int id = teams.CreateTeam(name, owner);
+            Assert.True(id > 0, server.Output);
+            Assert.Equal(id, teams.CreateTeam(name, member));
+            Assert.False(teams.RenameTeam(name, member, name + " B"));
+            Assert.True(teams.RenameTeam(name, owner, name + " A"));
+            name += " A";
+
+            Assert.True(teams.JoinTeam(name, member));
+            Assert.True(teams.JoinTeam(name, member));
+            Assert.Equal(new[] { member }, teams.GetTeamMembers(name));
+            TeamMembership asMember = teams.GetTeamsWithMembershipForUser(member).Single(t => t.TeamName == name);
+            Assert.True(asMember.IsMember);
+            Assert.False(asMember.IsOwner);
+            TeamMembership asOwner = teams.GetTeamsWithMembershipForUser(owner).Single(t => t.TeamName == name);
+            Assert.False(asOwner.IsMember);
+            Assert.True(asOwner.IsOwner);
+            Assert.True(teams.LeaveTeam(name, member));
+            Assert.False(teams.LeaveTeam(name, member));
+            Assert.Empty(teams.GetTeamMembers(name));
+
+            Assert.False(teams.AbandonTeam(name, member));
+            Assert.True(teams.AbandonTeam(name, owner));
+            Assert.Equal(TeamViewModel.OrphanOwnerId, server.Scalar("SELECT OwnerID FROM dbo.Team WHERE Id = @p0", id));
+            Assert.Contains(name, teams.GetOrphanTeamNames());
+            Assert.True(teams.AdoptTeam(name, member));
+            Assert.False(teams.AdoptTeam(name, owner));
+            Assert.DoesNotContain(name, teams.GetOrphanTeamNames());
+            Assert.Equal(member, server.Scalar("SELECT OwnerID FROM dbo.Team WHERE Id = @p0", id));
+        }
+
+        [Fact]
+        public void LeaderboardsListPointsHighestFirstWithoutZeroes()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            int ada = NewUser("Ada " + tag);
+            int bob = NewUser("Bob " + tag);
+            int cy = NewUser("Cy " + tag);
+            int dee = NewUser("Dee " + tag);
+            var points = new UserPointsForContestViewModel(server.ConnectionString);
+            points.PushUserPointsForContest(ada, 1, 100, DateTime.UtcNow);
+            points.PushUserPointsForContest(bob, 1, 40, DateTime.UtcNow);
+            points.PushUserPointsForContest(cy, 1, 0, DateTime.UtcNow);
+            points.PushUserPointsForContest(dee, 1, 70, DateTime.UtcNow);
+            var teams = new TeamViewModel(server.ConnectionString);
+            string red = "Red " + tag, blue = "Blue " + tag, idle = "Idle " + tag;
+            int redId = teams.CreateTeam(red, ada);
+            int blueId = teams.CreateTeam(blue, dee);
+            int idleId = teams.CreateTeam(idle, cy);
+            teams.JoinTeam(red, ada);
+            teams.JoinTeam(red, bob);
+            teams.JoinTeam(red, cy);
+            teams.JoinTeam(blue, dee);
+            teams.JoinTeam(idle, cy);
+            var log = new List<Tuple<int, string, int>>
+            {
+                Tuple.Create(ada, "Build.BuildSolution", 4), Tuple.Create(ada, "Edit.Paste", 1),
+                Tuple.Create(bob, "Edit.Paste", 2), Tuple.Create(bob, "Debug.Start", 1),
+                Tuple.Create(cy, "View.SolutionExplorer", 5), Tuple.Create(dee, "View.SolutionExplorer", 9)
+            };
+            foreach (Tuple<int, string, int> entry in log)
+            {
+                for (int i = 0; i < entry.Item3; i++)
+                {
+                    server.Rows("INSERT INTO dbo.[Log] (EventDate, EventName, TypeName, ArtifactReference, UIID) VALUES (@p0, @p1, 'Immediate', 'MySolution.sln', @p2)",
+                        new DateTime(2026, 6, 1), entry.Item2, entry.Item1);
+                }
+            }
+            server.Rows("INSERT INTO dbo.[Log] (EventDate, EventName, TypeName, ArtifactReference, UIID) VALUES (@p0, 'Debug.Start', 'Immediate', '', @p1)",
+                new DateTime(2025, 6, 1), ada);
+            var teamPoints = new TeamPointsForContestViewModel(server.ConnectionString);
+            teamPoints.PushTeamPointsForContest(redId, 1, 30, DateTime.UtcNow);
+            teamPoints.PushTeamPointsForContest(blueId, 1, 50, DateTime.UtcNow);
+            teamPoints.PushTeamPointsForContest(idleId, 1, 0, DateTime.UtcNow);
+            var query = new LeaderboardViewsQuery(server.ConnectionString);
+
+            Assert.Equal(new[] { "Ada " + tag + ":100", "Bob " + tag + ":40" }, Board(query.LeaderboardForTeamAndContestQuery(red, Current), null));
+            Assert.Equal(new[] { "Red " + tag + ":140", "Blue " + tag + ":70" }, Board(query.LeaderboardForTeamsQuery(Current), tag));
+            Assert.Equal(new[] { "Build.BuildSolution:4", "Edit.Paste:3", "Debug.Start:1" }, Board(query.TopCommandsForLeadersQuery(red, Current), null));
+            Assert.Equal(new[] { "Blue " + tag + ":50", "Red " + tag + ":30" }, Board(query.LeaderboardForJenkinsQuery(Current), tag));
+            Assert.Equal(new[] { "Ada " + tag + ":100", "Dee " + tag + ":70", "Bob " + tag + ":40" }, Board(query.LeaderboardForContestQuery(Current), tag));
+            Assert.Contains("Ada " + tag + ":100", query.DoQuery("[dbo].[CurrentLeaderboardView]").Select(r => r.nickname + ":" + r.Points));
+        }
+
+        [Fact]
+        public void PointsArePushedPulledAndRecoveredAndTeamPointsPushed()
+        {
+            int user = NewUser("Points");
+            var points = new UserPointsForContestViewModel(server.ConnectionString);
+            Assert.Equal(0, points.DoQueryRecoverHistoricalPointsForContest(user, 1));
+            Assert.Equal(0, points.DoQueryUserPointsForContestProc(user, 1));
+
+            Assert.Equal(25, points.PushUserPointsForContest(user, 1, 25, new DateTime(2026, 12, 13, 10, 0, 0)));
+            Assert.Equal(30, points.PushUserPointsForContest(user, 1, 30, new DateTime(2026, 12, 13, 11, 0, 0)));
+            Assert.Equal(7, points.PushUserPointsForContest(user, 2, 7, null));
+
+            List<UserPointsForContest> pulled = points.PullPointsForAllContests(user).OrderBy(p => p.ContestID).ToList();
+            Assert.Equal(new[] { "1:30", "2:7" }, pulled.Select(p => p.ContestID + ":" + p.Points));
+            Assert.Equal(new DateTime(2026, 12, 13, 11, 0, 0), pulled[0].LastUpdatedDate);
+            Assert.Equal(new DateTime(1753, 1, 1), pulled[1].LastUpdatedDate);
+            Assert.Equal(30, points.DoQueryRecoverHistoricalPointsForContest(user, 1));
+            Assert.Equal(7, points.DoQueryUserPointsForContestProc(user, 2));
+            Assert.Equal(1, server.Scalar("SELECT COUNT(*) FROM dbo.UserPointsForContest WHERE UIID = @p0 AND ContestID = 1", user));
+
+            int team = new TeamViewModel(server.ConnectionString).CreateTeam("Points " + Guid.NewGuid().ToString("N").Substring(0, 8), user);
+            var teamPoints = new TeamPointsForContestViewModel(server.ConnectionString);
+            Assert.Equal(12, teamPoints.PushTeamPointsForContest(team, 1, 12, DateTime.UtcNow));
+            Assert.Equal(15, teamPoints.PushTeamPointsForContest(team, 1, 15, DateTime.UtcNow));
+            Assert.Equal(15, teamPoints.PullPointsForAllContests(team).Single().Points);
+            Assert.Equal(15, server.Scalar("SELECT Points FROM dbo.TeamPointsForContest WHERE TeamId = @p0", team));
+        }
+
+        [Fact]
+        public void SessionLogIsUploadedIntoTheLogTableAndFoldedIntoTheAggregateFile()
+        {
+            string dir = TestFolders.NewFolder();
+            string uuid = Guid.NewGuid().ToString();
+            string logFile = Path.Combine(dir, "session-blazetemp-1.log");
+            string[] lines =
+            {
+                "2026-12-13 10:00:00Z," + uuid + ",Blaze.Session.Start,Session,MySolution.sln,Session",
+                "2026-12-13 10:01:00Z," + uuid + ",Build.BuildSolution,Immediate,MySolution.sln,Build",
+                "2026-12-13 10:02:00Z," + uuid + ",Edit.Paste,Text,Program.cs,Edit"
+            };
+            File.WriteAllLines(logFile, lines);
+            LogUploadControl.SetConnectionString(server.ConnectionString);
+            string logDirectory = BlazeFileLoggerFactory.LogDirectoryPath;
+            BlazeFileLoggerFactory.LogDirectoryPath = dir;
+            List<string> uploaded;
+            try
+            {
+                uploaded = LogUploadControl.AggregateLogs(Path.Combine(dir, "current-blazetemp-2.log"));
+            }
+            finally
+            {
+                BlazeFileLoggerFactory.LogDirectoryPath = logDirectory;
+            }
+
+            Assert.Equal(new[] { logFile }, uploaded);
+            Assert.Equal(lines, File.ReadAllLines(Path.Combine(dir, "aggregatedata_16.csv")));
+            object uiid = server.Scalar("SELECT Id FROM dbo.UserIdentity WHERE uuid = @p0", uuid);
+            List<object[]> rows = server.Rows("SELECT EventDate, EventName, TypeName, ArtifactReference FROM dbo.[Log] WHERE UIID = @p0 ORDER BY Id", uiid);
+            Assert.Equal(lines.Select(l => string.Join(",", DateTime.Parse(l.Split(',')[0]), l.Split(',')[2], l.Split(',')[3], l.Split(',')[4])),
+                rows.Select(r => string.Join(",", r)));
+            Assert.Equal(new[] { "Session:1", "Build:5", "Edit:1" },
+                server.Rows("SELECT Classification, Points FROM dbo.EventClassifiedViewL1 WHERE UIID = @p0 ORDER BY Id", uiid).Select(r => r[0] + ":" + r[1]));
+        }
+
+        [Fact]
+        public void WithoutTheDatabaseTheCodeKeepsItsFallbacks()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string unreachable = "Data Source=127.0.0.1," + port + ";Initial Catalog=blazeDB;User ID=blaze;Password=blaze;Connect Timeout=5";
+            string uuid = Guid.NewGuid().ToString();
+
+            UserIdentity identity = new UserIdentityViewModel(uuid, unreachable).DoQueryToSetEstablishedUserIdentity(uuid);
+
+            Assert.Equal(UserIdentityViewModel.DefaultId, identity.Id);
+            Assert.Equal(uuid, identity.uuid);
+            Assert.Null(new LeaderboardViewsQuery(unreachable).LeaderboardForTeamsQuery(Current));
+            Assert.Equal(-1, new UserPointsForContestViewModel(unreachable).PushUserPointsForContest(1, 1, 5, null));
+            Assert.Equal(-1, new TeamViewModel(unreachable).CreateTeam("Offline", 1));
+        }
+
+        /// <summary>
+        /// A new identity with the given nickname, made the way the program makes one.
+        /// </summary>
+        private int NewUser(string nickname)
+        {
+            string uuid = Guid.NewGuid().ToString();
+            var model = new UserIdentityViewModel(uuid, server.ConnectionString);
+            int id = model.DoQueryToSetEstablishedUserIdentity(uuid).Id;
+            model.UpdateUserIdentity(new UserIdentity { Id = id, uuid = uuid, nickname = nickname });
+            return id;
+        }
+
+        /// <summary>
+        /// The rows as "nickname:points", checked to be positive and highest first; tag keeps only
+        /// the rows whose nickname contains it.
+        /// </summary>
+        private List<string> Board(List<LeaderboardQueryResult> rows, string tag)
+        {
+            Assert.True(rows != null, server.Output);
+            Assert.All(rows, r => Assert.True(r.Points > 0));
+            Assert.Equal(rows.Select(r => r.Points).OrderByDescending(p => p), rows.Select(r => r.Points));
+            return rows.Where(r => tag == null || r.nickname.Contains(tag)).Select(r => r.nickname + ":" + r.Points).ToList();
+        }
+    }
+}
