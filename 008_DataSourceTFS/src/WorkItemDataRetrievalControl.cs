@@ -197,6 +197,9 @@ namespace DataSourceTFS
                             // Converted to UTC before comparing, because the floor read back from
                             // the log is also kept in UTC.
                             DateTime changeDate = workItem.ChangedDate.ToUniversalTime();
+                            // The log keeps whole seconds, so the compare drops the sub-second
+                            // ticks too; otherwise the last logged item is logged again.
+                            changeDate = changeDate.AddTicks(-(changeDate.Ticks % TimeSpan.TicksPerSecond));
                             // Strictly later only: an item whose change time equals the floor was
                             // already logged by an earlier run.
                             if (logStartDateTime.CompareTo(changeDate) < 0)

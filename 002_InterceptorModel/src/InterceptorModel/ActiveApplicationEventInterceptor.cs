@@ -48,6 +48,9 @@ namespace InterceptorModel
                 }
                 if (eventTypeObject != null)
                     eventTypeObject.Elapsed += new System.Timers.ElapsedEventHandler(timer1_Tick);
+                // Starting to record counts as activity, so the first tick does not report a user
+                // who was never idle as inactive.
+                lastEventTime = DateTime.UtcNow;
                 eventTypeObject.Start();
             }
         }
