@@ -5,23 +5,10 @@ using System;
 namespace Microsoft.TeamFoundation
 {
     /// <summary>
-    /// Base of the errors a Team Foundation Server or its client reports.
-    /// </summary>
-    [Serializable]
-    public class TeamFoundationServerException : ApplicationException
-    {
-        public TeamFoundationServerException(string message)
-            : base(message)
-        {
-        }
-    }
-
-    /// <summary>
     /// Thrown when the server or collection cannot be reached: here, a collection URI the data file
     /// does not list.
     /// </summary>
-    [Serializable]
-    public class TeamFoundationServiceUnavailableException : TeamFoundationServerException
+    public class TeamFoundationServiceUnavailableException : Exception
     {
         public TeamFoundationServiceUnavailableException(string message)
             : base(message)
@@ -35,8 +22,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     /// <summary>
     /// Thrown for a WIQL query that cannot be parsed, or that names an unknown field or parameter.
     /// </summary>
-    [Serializable]
-    public class ValidationException : TeamFoundationServerException
+    public class ValidationException : Exception
     {
         public ValidationException(string message)
             : base(message)

@@ -15,11 +15,11 @@
 //     </collection>
 //   </tfs>
 // <workspace> elements are the client's local workspace cache: a local folder mapped to a collection
-// and team project. <collection> elements are the server: a collection URI that is not listed is
-// unreachable. Each work item attribute is a field: a name with a dot is a reference name as is;
-// any other name x is System.X (project and type are short for System.TeamProject and
-// System.WorkItemType). id is required. Fields whose name ends in "Date" are dates (without a zone
-// they are UTC); System.Id and System.Rev are numbers; the rest are text.
+// and team project (name is optional and only for the reader). <collection> elements are the server:
+// a collection URI that is not listed is unreachable. Each work item attribute is a field: a name
+// with a dot is a reference name as is; any other name x is System.X (project and type are short for
+// System.TeamProject and System.WorkItemType). id is required. Fields whose name ends in "Date" are
+// dates (without a zone they are UTC); System.Id and System.Rev are numbers; the rest are text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,8 +33,6 @@ namespace Microsoft.TeamFoundation
     /// </summary>
     internal static class TfsDataFile
     {
-        internal const string PathVariable = "BLAZE_TFS_DATA";
-
         /// <summary>
         /// The data file's path: BLAZE_TFS_DATA, else Blaze/TfsStandIn.xml under ApplicationData.
         /// </summary>
@@ -42,7 +40,7 @@ namespace Microsoft.TeamFoundation
         {
             get
             {
-                var path = Environment.GetEnvironmentVariable(PathVariable);
+                var path = Environment.GetEnvironmentVariable("BLAZE_TFS_DATA");
                 if (string.IsNullOrEmpty(path))
                 {
                     path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Blaze", "TfsStandIn.xml");
@@ -57,16 +55,7 @@ namespace Microsoft.TeamFoundation
         internal static XElement Load()
         {
             var path = FilePath;
-            if (!File.Exists(path))
-            {
-                return new XElement("tfs");
-            }
-            var root = XDocument.Load(path).Root;
-            if (root == null || root.Name.LocalName != "tfs")
-            {
-                throw new InvalidDataException(path + ": the root element must be <tfs>.");
-            }
-            return root;
+            return File.Exists(path) ? XDocument.Load(path).Root : new XElement("tfs");
         }
 
         /// <summary>
@@ -109,27 +98,24 @@ namespace Microsoft.TeamFoundation
         }
 
         /// <summary>
-        /// The reference name for a field named in the data file or in WIQL: names with a dot are
-        /// kept, friendly names become System.Name without spaces ("Work Item Type" is
-        /// System.WorkItemType); project and type are short for TeamProject and WorkItemType.
+        /// The reference name for a work item attribute: names with a dot are kept, project and type
+        /// are System.TeamProject and System.WorkItemType, any other name x is System.x.
         /// </summary>
-        internal static string FieldReference(string name)
+        private static string FieldReference(string name)
         {
-            name = name.Trim();
             if (name.Contains("."))
             {
                 return name;
             }
-            var compact = name.Replace(" ", string.Empty);
-            if (string.Equals(compact, "project", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(name, "project", StringComparison.OrdinalIgnoreCase))
             {
-                compact = "TeamProject";
+                return "System.TeamProject";
             }
-            else if (string.Equals(compact, "type", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(name, "type", StringComparison.OrdinalIgnoreCase))
             {
-                compact = "WorkItemType";
+                return "System.WorkItemType";
             }
-            return "System." + compact;
+            return "System." + name;
         }
 
         /// <summary>
@@ -148,10 +134,10 @@ namespace Microsoft.TeamFoundation
         /// <summary>
         /// Whether two collection URIs name the same collection (case and a final slash ignored).
         /// </summary>
-        internal static bool SameUri(string text, Uri uri)
+        private static bool SameUri(string text, Uri uri)
         {
             Uri other;
-            return uri != null && Uri.TryCreate(text, UriKind.Absolute, out other)
+            return Uri.TryCreate(text, UriKind.Absolute, out other)
                 && string.Equals(other.AbsoluteUri.TrimEnd('/'), uri.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
         }
 

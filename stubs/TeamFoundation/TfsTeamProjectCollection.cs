@@ -1,35 +1,22 @@
 // Stands in for Microsoft.TeamFoundation.Client of the TFS client libraries and for the server it
 // connects to, which no registry serves and which cannot run here. See TfsDataFile.cs.
 using System;
-using System.Net;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
 namespace Microsoft.TeamFoundation.Client
 {
     /// <summary>
-    /// Supplies credentials when the current ones fail to authenticate with the server.
+    /// Supplies credentials to a connection; the data file needs none, so nothing asks for them.
     /// </summary>
     public interface ICredentialsProvider
     {
-        ICredentials GetCredentials(Uri uri, ICredentials failedCredentials);
-
-        void NotifyCredentialsAuthenticated(Uri uri);
     }
 
     /// <summary>
-    /// Would prompt the user for credentials; the data file needs none, so it hands back the
-    /// process's default credentials without a prompt.
+    /// Would prompt the user for credentials; the data file needs none.
     /// </summary>
     public class UICredentialsProvider : ICredentialsProvider
     {
-        public ICredentials GetCredentials(Uri uri, ICredentials failedCredentials)
-        {
-            return CredentialCache.DefaultCredentials;
-        }
-
-        public void NotifyCredentialsAuthenticated(Uri uri)
-        {
-        }
     }
 
     /// <summary>
@@ -37,21 +24,12 @@ namespace Microsoft.TeamFoundation.Client
     /// </summary>
     public class TfsTeamProjectCollection
     {
-        private readonly ICredentialsProvider credentialsProvider;
+        private readonly Uri uri;
 
         public TfsTeamProjectCollection(Uri uri, ICredentialsProvider credentialsProvider)
         {
-            if (uri == null)
-            {
-                throw new ArgumentNullException("uri");
-            }
-            Uri = uri;
-            this.credentialsProvider = credentialsProvider;
+            this.uri = uri;
         }
-
-        public Uri Uri { get; private set; }
-
-        public bool HasAuthenticated { get; private set; }
 
         /// <summary>
         /// Contacts the collection: throws TeamFoundationServiceUnavailableException when the data
@@ -59,12 +37,7 @@ namespace Microsoft.TeamFoundation.Client
         /// </summary>
         public void EnsureAuthenticated()
         {
-            TfsDataFile.RequireCollection(Uri);
-            HasAuthenticated = true;
-            if (credentialsProvider != null)
-            {
-                credentialsProvider.NotifyCredentialsAuthenticated(Uri);
-            }
+            TfsDataFile.RequireCollection(uri);
         }
 
         /// <summary>
@@ -74,7 +47,7 @@ namespace Microsoft.TeamFoundation.Client
         {
             if (typeof(T) == typeof(WorkItemStore))
             {
-                return (T)(object)new WorkItemStore(this);
+                return (T)(object)new WorkItemStore(uri);
             }
             return default(T);
         }

@@ -11,16 +11,11 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
     /// </summary>
     public sealed class Workstation
     {
-        private static readonly Workstation current = new Workstation();
-
         private Workstation()
         {
         }
 
-        public static Workstation Current
-        {
-            get { return current; }
-        }
+        public static Workstation Current { get; } = new Workstation();
 
         /// <summary>
         /// The workspace whose local folder holds the path (the deepest one if several do), or null.
@@ -36,50 +31,37 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                 return null;
             }
             return new WorkspaceInfo(
-                (string)mapping.Attribute("name") ?? TfsDataFile.Required(mapping, "project"),
-                TfsDataFile.Required(mapping, "localPath"),
+                (string)mapping.Attribute("localPath"),
                 new Uri(TfsDataFile.Required(mapping, "collection")),
                 TfsDataFile.Required(mapping, "project"));
         }
     }
 
     /// <summary>
-    /// A cached workspace: its name, collection and mapped folder.
+    /// A cached workspace: its collection and mapped folder.
     /// </summary>
     public sealed class WorkspaceInfo
     {
         private readonly string localPath;
         private readonly string projectName;
 
-        internal WorkspaceInfo(string name, string localPath, Uri serverUri, string projectName)
+        internal WorkspaceInfo(string localPath, Uri serverUri, string projectName)
         {
-            Name = name;
-            ServerUri = serverUri;
             this.localPath = localPath;
+            ServerUri = serverUri;
             this.projectName = projectName;
         }
-
-        public string Name { get; private set; }
 
         public Uri ServerUri { get; private set; }
 
         /// <summary>
         /// The workspace on the given collection; contacting it throws
-        /// TeamFoundationServiceUnavailableException when unreachable. Null when the collection is
-        /// not the one this workspace belongs to.
+        /// TeamFoundationServiceUnavailableException when unreachable.
         /// </summary>
         public Workspace GetWorkspace(TfsTeamProjectCollection teamProjectCollection)
         {
-            if (teamProjectCollection == null)
-            {
-                throw new ArgumentNullException("teamProjectCollection");
-            }
             teamProjectCollection.EnsureAuthenticated();
-            if (!TfsDataFile.SameUri(ServerUri.AbsoluteUri, teamProjectCollection.Uri))
-            {
-                return null;
-            }
-            return new Workspace(Name, localPath, projectName);
+            return new Workspace(localPath, projectName);
         }
     }
 
@@ -91,14 +73,11 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         private readonly string localPath;
         private readonly string projectName;
 
-        internal Workspace(string name, string localPath, string projectName)
+        internal Workspace(string localPath, string projectName)
         {
-            Name = name;
             this.localPath = localPath;
             this.projectName = projectName;
         }
-
-        public string Name { get; private set; }
 
         /// <summary>
         /// The team project the local path is mapped into, or null when this workspace does not map it.
@@ -120,10 +99,5 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         }
 
         public string Name { get; private set; }
-
-        public string ServerItem
-        {
-            get { return "$/" + Name; }
-        }
     }
 }

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Microsoft.TeamFoundation.Client;
 
 namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 {
@@ -15,20 +14,16 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     /// </summary>
     public sealed class WorkItemStore
     {
-        public WorkItemStore(TfsTeamProjectCollection teamProjectCollection)
-        {
-            if (teamProjectCollection == null)
-            {
-                throw new ArgumentNullException("teamProjectCollection");
-            }
-            TeamProjectCollection = teamProjectCollection;
-        }
+        private readonly Uri collectionUri;
 
-        public TfsTeamProjectCollection TeamProjectCollection { get; private set; }
+        internal WorkItemStore(Uri collectionUri)
+        {
+            this.collectionUri = collectionUri;
+        }
 
         internal List<IDictionary<string, string>> ReadWorkItems()
         {
-            return TfsDataFile.ReadWorkItems(TeamProjectCollection.Uri);
+            return TfsDataFile.ReadWorkItems(collectionUri);
         }
     }
 
@@ -37,51 +32,35 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     /// </summary>
     public sealed class Query
     {
+        private readonly WorkItemStore store;
         private readonly WiqlQuery wiqlQuery;
 
         /// <summary>
         /// Parses the query and resolves its @parameters from the context; ValidationException when
-        /// the text is outside the served WIQL, or names an unknown field or parameter.
+        /// the text is outside the served WIQL, or names an unknown field or parameter. Dates always
+        /// compare to the tick: dayPrecision is not served.
         /// </summary>
         public Query(WorkItemStore store, string wiql, IDictionary context, bool dayPrecision)
         {
-            if (store == null)
-            {
-                throw new ArgumentNullException("store");
-            }
-            if (wiql == null)
-            {
-                throw new ArgumentNullException("wiql");
-            }
-            WorkItemStore = store;
-            QueryString = wiql;
-            DayPrecision = dayPrecision;
+            this.store = store;
             var knownFields = new HashSet<string>(WiqlQuery.SystemFields, StringComparer.OrdinalIgnoreCase);
             knownFields.UnionWith(store.ReadWorkItems().SelectMany(item => item.Keys));
-            wiqlQuery = new WiqlQuery(wiql, context, dayPrecision, knownFields);
+            wiqlQuery = new WiqlQuery(wiql, context, knownFields);
         }
 
-        public WorkItemStore WorkItemStore { get; private set; }
-
-        public string QueryString { get; private set; }
-
-        public bool DayPrecision { get; private set; }
-
         /// <summary>
-        /// Re-reads the store and returns the matching work items in the query's order (by id
-        /// when it gives none).
+        /// Re-reads the store and returns the matching work items in the data file's order.
         /// </summary>
         public WorkItemCollection RunQuery()
         {
-            var items = wiqlQuery.Run(WorkItemStore.ReadWorkItems());
-            return new WorkItemCollection(items.Select(fields => new WorkItem(fields)).ToList());
+            return new WorkItemCollection(store.ReadWorkItems().Where(wiqlQuery.Matches).Select(fields => new WorkItem(fields)).ToList());
         }
     }
 
     /// <summary>
     /// The result of a query.
     /// </summary>
-    public sealed class WorkItemCollection : IEnumerable<WorkItem>
+    public sealed class WorkItemCollection : IEnumerable
     {
         private readonly List<WorkItem> items;
 
@@ -90,24 +69,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             this.items = items;
         }
 
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public WorkItem this[int index]
-        {
-            get { return items[index]; }
-        }
-
-        public IEnumerator<WorkItem> GetEnumerator()
+        public IEnumerator GetEnumerator()
         {
             return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -135,32 +99,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             get
             {
-                var value = this["System.ChangedDate"];
-                return value == null ? DateTime.MinValue : ((DateTime)value).ToLocalTime();
-            }
-        }
-
-        public string Title
-        {
-            get { return (string)this["System.Title"]; }
-        }
-
-        public string State
-        {
-            get { return (string)this["System.State"]; }
-        }
-
-        /// <summary>
-        /// A field's value by reference or friendly name: a DateTime (UTC) for dates, a double for
-        /// numbers, else the text; null when the item does not have the field.
-        /// </summary>
-        public object this[string name]
-        {
-            get
-            {
-                var reference = TfsDataFile.FieldReference(name);
                 string raw;
-                return fields.TryGetValue(reference, out raw) && raw.Length > 0 ? WiqlQuery.ValueOf(reference, raw) : null;
+                if (!fields.TryGetValue("System.ChangedDate", out raw) || raw.Length == 0)
+                {
+                    return DateTime.MinValue;
+                }
+                return ((DateTime)WiqlQuery.ValueOf("System.ChangedDate", raw)).ToLocalTime();
             }
         }
     }
