@@ -31,9 +31,9 @@ namespace Blaze.Tests
             get { return Convert.ToInt32(host.Database.Scalar("SELECT Id FROM dbo.UserIdentity WHERE uuid = @p0", host.ViewModel.Uuid)); }
         }
 
-        private static string Line(DateTime time, string uuid, string eventName)
+        private static string Line(DateTime time, string uuid, string eventName, string artifact = "MySolution.sln")
         {
-            return time.ToString("u") + "," + uuid + "," + eventName + ",Immediate,MySolution.sln,NA";
+            return time.ToString("u") + "," + uuid + "," + eventName + ",Immediate," + artifact + ",NA";
         }
 
         [Fact]
@@ -42,13 +42,15 @@ namespace Blaze.Tests
             string uuid = host.ViewModel.Uuid;
             string finished = Path.Combine(BlazeFileLoggerFactory.LogDirectoryPath, "blazetemp 2026-12-13 09.00.00.log");
             DateTime time = DateTime.UtcNow.AddMinutes(-5);
-            File.WriteAllLines(finished, new[] { "Build.BuildSolution", "Edit.Paste", "Edit.Undo" }.Select((e, i) => Line(time.AddSeconds(i), uuid, e)));
+            string artifact = Guid.NewGuid().ToString("N");
+            File.WriteAllLines(finished, new[] { "Build.BuildSolution", "Edit.Paste", "Edit.Undo" }.Select((e, i) => Line(time.AddSeconds(i), uuid, e, artifact)));
 
             host.OnUi(() => host.ViewModel.RefreshLeaderboardsCommand.Execute(null));
 
             HostFixture.WaitFor(() => !File.Exists(finished));
-            Assert.Contains(Line(time, uuid, "Build.BuildSolution"), File.ReadAllLines(LogUploadControl.AggregateFileName));
-            Assert.Equal(1, Convert.ToInt32(host.Database.Scalar("SELECT COUNT(*) FROM dbo.[Log] WHERE UIID = @p0 AND EventName = 'Edit.Undo'", UserId)));
+            Assert.Contains(Line(time, uuid, "Build.BuildSolution", artifact), File.ReadAllLines(LogUploadControl.AggregateFileName));
+            Assert.Equal(new object[] { "Build.BuildSolution", "Edit.Paste", "Edit.Undo" },
+                host.Database.Rows("SELECT EventName FROM dbo.[Log] WHERE UIID = @p0 AND ArtifactReference = @p1 ORDER BY EventDate", UserId, artifact).Select(r => r[0]));
             // The repository kept the finished log's points on the aggregate, and they were pushed.
             var repository = new LogStatisticsRepository();
             repository.LoadFromFile(RepositoryFile);

@@ -35,14 +35,15 @@ namespace LogFileControl
 
         public override bool StartLog(string name, string filePath)
         {
+            // A logger writes to one file: the appender of an earlier start over the same log4net
+            // logger is closed and replaced, so no line is written twice. It is closed before the
+            // new one opens the file, so only one of them writes the byte order mark.
+            ((Logger)_myLogger.Logger).RemoveAllAppenders();
             this._appender = CreateFileAppender(BlazeFileAppender, filePath);
             if (_appender != null)
             {
                 Logger hierarchyLogger = ((Logger)_myLogger.Logger);
                 hierarchyLogger.Level = Level.Info;
-                // A logger writes to one file: the appender of an earlier start over the same
-                // log4net logger is closed and replaced, so no line is written twice.
-                hierarchyLogger.RemoveAllAppenders();
                 hierarchyLogger.AddAppender(_appender);
                 hierarchyLogger.Repository.Configured = true;
                 // Additivity is off so that these records do not also reach the root console

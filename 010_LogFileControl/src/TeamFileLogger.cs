@@ -50,6 +50,10 @@ namespace LogFileControl
 
         public override bool StartLog(string name, string filePath)
         {
+            // A logger writes to one file: the appender of an earlier start over the same log4net
+            // logger is closed and replaced, so no line is written twice. It is closed before the
+            // new one opens the file, so only one of them writes the byte order mark.
+            ((Logger)this._myLogger.Logger).RemoveAllAppenders();
             this.appender = CreateFileAppender(FileAppenderName, filePath);
             if (appender != null)
             {
@@ -57,9 +61,6 @@ namespace LogFileControl
                 // The level is set to Info so that the check at the end returns true once an
                 // appender is attached.
                 hierarchyLogger.Level = Level.Info;
-                // A logger writes to one file: the appender of an earlier start over the same
-                // log4net logger is closed and replaced, so no line is written twice.
-                hierarchyLogger.RemoveAllAppenders();
                 hierarchyLogger.AddAppender(appender);
                 hierarchyLogger.Repository.Configured = true;
                 // Turning additivity off keeps these records out of the console output set up by
