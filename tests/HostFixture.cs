@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -96,6 +97,33 @@ namespace Blaze.Tests
             Thread.Sleep(1100);
             Session.CreateNewLogFile(false);
             return File.ReadAllLines(current).Select(line => new BlazeFileLogEntry(line.TrimStart('\uFEFF'))).ToList();
+        }
+
+        /// <summary>
+        /// Starts the points flow the package runs for a new session log, and waits until it has
+        /// folded the finished log into the aggregate and ended: it refreshes the leaderboards last.
+        /// </summary>
+        public void RunPointsFlow(string finishedLog, Action start)
+        {
+            var userLeaderboard = ViewModel.NavbarViewModel.Items.Select(i => i.CommandParameter).OfType<UserLeaderboardViewModel>().Single();
+            int refreshes = 0;
+            PropertyChangedEventHandler counted = (sender, e) =>
+            {
+                if (e.PropertyName == "Leaderboard" && !File.Exists(finishedLog))
+                {
+                    Interlocked.Increment(ref refreshes);
+                }
+            };
+            userLeaderboard.PropertyChanged += counted;
+            try
+            {
+                start();
+                WaitFor(() => refreshes > 0);
+            }
+            finally
+            {
+                userLeaderboard.PropertyChanged -= counted;
+            }
         }
 
         /// <summary>

@@ -45,9 +45,8 @@ namespace Blaze.Tests
             string artifact = Guid.NewGuid().ToString("N");
             File.WriteAllLines(finished, new[] { "Build.BuildSolution", "Edit.Paste", "Edit.Undo" }.Select((e, i) => Line(time.AddSeconds(i), uuid, e, artifact)));
 
-            host.OnUi(() => host.ViewModel.RefreshLeaderboardsCommand.Execute(null));
+            host.RunPointsFlow(finished, () => host.OnUi(() => host.ViewModel.RefreshLeaderboardsCommand.Execute(null)));
 
-            HostFixture.WaitFor(() => !File.Exists(finished));
             Assert.Contains(Line(time, uuid, "Build.BuildSolution", artifact), File.ReadAllLines(LogUploadControl.AggregateFileName));
             Assert.Equal(new object[] { "Build.BuildSolution", "Edit.Paste", "Edit.Undo" },
                 host.Database.Rows("SELECT EventName FROM dbo.[Log] WHERE UIID = @p0 AND ArtifactReference = @p1 ORDER BY EventDate", UserId, artifact).Select(r => r[0]));
@@ -55,7 +54,7 @@ namespace Blaze.Tests
             var repository = new LogStatisticsRepository();
             repository.LoadFromFile(RepositoryFile);
             Assert.True(repository.GetPoints(LogUploadControl.AggregateFileName, 1) >= 5 + 1 + 1);
-            HostFixture.WaitFor(() => repository.GetPoints(1) == Convert.ToInt32(host.Database.Scalar("SELECT Points FROM dbo.UserPointsForContest WHERE UIID = @p0 AND ContestID = 1", UserId)));
+            Assert.Equal(repository.GetPoints(1), Convert.ToInt32(host.Database.Scalar("SELECT Points FROM dbo.UserPointsForContest WHERE UIID = @p0 AND ContestID = 1", UserId)));
         }
 
         [Fact]

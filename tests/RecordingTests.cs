@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using EnvDTE;
 using EventRecordModel;
+using blazeDBInterface;
 using LogFileControl;
 using Xunit;
 
@@ -109,10 +110,14 @@ namespace Blaze.Tests
             try
             {
                 Thread.Sleep(1100);
-                for (int i = 1; i <= 200; i++)
+                // The new log starts the package's points flow, which folds the first into the aggregate.
+                recording.RunPointsFlow(first, () =>
                 {
-                    new EventLogConfiguration { Name = "Rotation." + i, TypeName = "Immediate", Class1 = "Test" }.ToLog();
-                }
+                    for (int i = 1; i <= 200; i++)
+                    {
+                        new EventLogConfiguration { Name = "Rotation." + i, TypeName = "Immediate", Class1 = "Test" }.ToLog();
+                    }
+                });
             }
             finally
             {
@@ -121,7 +126,7 @@ namespace Blaze.Tests
 
             Assert.Equal(1, created);
             Assert.NotEqual(first, BlazeFileLoggerFactory.blazeLogFileName);
-            var names = File.ReadAllLines(first).Select(line => new BlazeFileLogEntry(line.TrimStart('\uFEFF')).EventName).ToList();
+            var names = File.ReadAllLines(LogUploadControl.AggregateFileName).Select(line => new BlazeFileLogEntry(line.TrimStart('\uFEFF')).EventName).ToList();
             Assert.Equal(Enumerable.Range(1, 200).Select(i => "Rotation." + i), names.Where(n => n.StartsWith("Rotation.")));
         }
 

@@ -38,7 +38,12 @@ namespace DRAVEVIO.MainApp.Options
                 Marshal.Copy(font, 0, fontData, font.Length);
                 fontCollection = new PrivateFontCollection();
                 fontCollection.AddMemoryFont(fontData, font.Length);
-                return fontCollection.Families.Length > 0;
+                // The font must also draw: some GDI+ builds cannot use a font loaded from memory,
+                // and then the buttons keep their own text.
+                using (Font probe = new Font(fontCollection.Families[0], 9f))
+                {
+                    return probe.Height > 0;
+                }
             }
             catch (SystemException)
             {
