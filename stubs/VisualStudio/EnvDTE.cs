@@ -43,11 +43,6 @@ namespace EnvDTE
 
         public string FullName { get; private set; }
 
-        public string Name
-        {
-            get { return System.IO.Path.GetFileName(FullName); }
-        }
-
         /// <summary>
         /// The folder of the document, with a trailing separator, as Visual Studio gives it.
         /// </summary>
@@ -90,11 +85,6 @@ namespace EnvDTE
     public class Commands : IEnumerable
     {
         internal readonly List<Command> Items = new List<Command>();
-
-        public int Count
-        {
-            get { return Items.Count; }
-        }
 
         public IEnumerator GetEnumerator()
         {
@@ -154,7 +144,6 @@ namespace EnvDTE
     public delegate void _dispWindowEvents_WindowActivatedEventHandler(Window GotFocus, Window LostFocus);
     public delegate void _dispWindowEvents_WindowClosingEventHandler(Window Window);
     public delegate void _dispSolutionEvents_OpenedEventHandler();
-    public delegate void _dispDTEEvents_OnStartupCompleteEventHandler();
 
     public class CommandEvents
     {
@@ -233,7 +222,6 @@ namespace EnvDTE
 
     public class DTEEvents
     {
-        public event _dispDTEEvents_OnStartupCompleteEventHandler OnStartupComplete;
     }
 
     /// <summary>
@@ -246,7 +234,6 @@ namespace EnvDTE
         public BuildEvents BuildEvents { get; } = new BuildEvents();
         public DebuggerEvents DebuggerEvents { get; } = new DebuggerEvents();
         public SolutionEvents SolutionEvents { get; } = new SolutionEvents();
-        public DTEEvents DTEEvents { get; } = new DTEEvents();
         internal WindowEvents AllWindowEvents { get; } = new WindowEvents();
 
         /// <summary>
