@@ -14,7 +14,7 @@ namespace Blaze.Tests
     /// </summary>
     public class AnalysisTests
     {
-        // The uuid of LogFileControlTests: parsing a line sets log4net's global uuid property.
+        // Parsing a line sets log4net's global uuid property to the line's uuid.
         private const string User = "6a9c1b3e-2f4d-4c7a-9b1e-0d2f3a4b5c6d";
         private static readonly string[] Events =
         {
@@ -23,12 +23,13 @@ namespace Blaze.Tests
             "2026-12-13 10:04:00Z,Edit.Find,(null)",
             "2026-12-13 10:05:00Z,Build.BuildBegin,MySolution.sln", "2026-12-13 10:06:00Z,Build.BuildDone,MySolution.sln",
             "2026-12-13 10:07:00Z,View.CodeNavigationWindow,(null)", "2026-12-13 10:07:01Z,View.File,src/B.cs/5",
-            "2026-12-13 10:07:02Z,View.OnChangeCaretLine,src/B.cs/6", "2026-12-13 10:08:00Z,Edit.Paste,src/B.cs/7:2",
+            "2026-12-13 10:07:02Z,View.OnChangeCaretLine,src/B.cs/6", "2026-12-13 10:08:30Z,Edit.Paste,src/B.cs/7:2",
             "2026-12-13 10:09:00Z,Edit.Find,(null)",
-            "2026-12-14 09:00:00Z,Build.BuildBegin,MySolution.sln", "2026-12-14 09:01:00Z,Build.BuildDone,MySolution.sln",
-            "2026-12-14 09:02:00Z,Debug.Start,(null)", "2026-12-14 09:03:00Z,Edit.Paste,src/A.cs/30",
-            "2026-12-14 09:04:00Z,Edit.Paste,src/A.cs/31", "2026-12-14 09:05:00Z,Edit.Delete,src/A.cs/32",
-            "2026-12-14 09:06:00Z,Edit.GoToDefinition,src/C.cs/3", "2026-12-14 09:07:00Z,View.File,src/A.cs/33",
+            // A month later, on the same day of the month.
+            "2027-01-13 09:00:00Z,Build.BuildBegin,MySolution.sln", "2027-01-13 09:01:00Z,Build.BuildDone,MySolution.sln",
+            "2027-01-13 09:02:00Z,Debug.Start,(null)", "2027-01-13 09:03:00Z,Edit.Paste,src/A.cs/30",
+            "2027-01-13 09:04:00Z,Edit.Paste,src/A.cs/31", "2027-01-13 09:05:00Z,Edit.Delete,src/A.cs/32",
+            "2027-01-13 09:06:00Z,Edit.GoToDefinition,src/C.cs/3", "2027-01-13 09:07:00Z,View.File,src/A.cs/33",
         };
 
         private static readonly string LogPath = WriteLog();
@@ -69,15 +70,11 @@ namespace Blaze.Tests
             LogDataCollection LDC = Load(1, type, delimiter, count);
             Assert.Equal(sizes, SessionSizes(LDC));
             Assert.Equal(sizes.Length - 1, LDC.SessionSequenceCount);
-        }
-
-        [Fact]
-        public void DelimiterEventIsTheFirstEventOfTheSessionItOpens()
-        {
-            var records = Load(1).LogDataAsList;
-            int[] cuts = Enumerable.Range(1, records.Count - 1).Where(i => records[i].SequenceValue != records[i - 1].SequenceValue).ToArray();
-            Assert.Equal(new[] { 5, 10 }, cuts);
-            Assert.All(cuts, i => Assert.Equal("Build.BuildBegin", records[i].EventName));
+            if (delimiter != null)
+            {
+                // The delimiter event is the first event of the session it opens.
+                Assert.All(LDC.LogDataAsList.GroupBy(r => r.SequenceValue).Skip(1), session => Assert.Equal(delimiter, session.First().EventName));
+            }
         }
 
         [Fact]
@@ -96,13 +93,6 @@ namespace Blaze.Tests
         }
 
         [Fact]
-        public void PointsPerSessionSumTheClassifiedPoints()
-        {
-            var points = new LogDataAnalysis().GetLogDataSequencedAnalysis().CalcPointsPerSession(Load(1));
-            Assert.Equal(new[] { 7.0, 8.0, 11.0 }, points.Select(r => r.sequenceValue));
-        }
-
-        [Fact]
         public void CategoryDataHasEveryCategoryForEachOfTheLastSessions()
         {
             LogDataCollection LDC = Load(2);
@@ -112,6 +102,8 @@ namespace Blaze.Tests
             Assert.Equal(new[] { "Navigation", "Edit", "Build", "Debug" }, all.Select(r => r.Category).Distinct());
             Assert.Equal(new[] { 2, 1, 3 }, all.Where(r => r.Category == "Edit").OrderBy(r => r.sequenceNum).Select(r => r.sequenceCount));
             Assert.Equal(new[] { 0, 0, 1 }, all.Where(r => r.Category == "Debug").OrderBy(r => r.sequenceNum).Select(r => r.sequenceCount));
+            // The minutes up to each event's successor, seconds included.
+            Assert.Equal(new[] { 3.0, 6.5, 1.0 }, all.Where(r => r.Category == "Navigation").OrderBy(r => r.sequenceNum).Select(r => Math.Round(r.sequenceValue, 9)));
 
             var lastTwo = analysis.GenreateSessionByCategoryData(LDC, 2, 2);
             Assert.Equal(new[] { 1, 2 }, lastTwo.Select(r => r.sequenceNum).Distinct().OrderBy(n => n));

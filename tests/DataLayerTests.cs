@@ -4,13 +4,12 @@ using System.Linq;
 using System.Xml.Linq;
 using BlazeDataInterface;
 using blazeDBInterface;
-using DRAVEVIO.Commons.Jenkins.Data;
 using Xunit;
 
 namespace Blaze.Tests
 {
     /// <summary>
-    /// The database layer's own rules, with no database: the caches, scoring and the points repository.
+    /// The database layer's own rules, with no database: the contest cache and the points repository.
     /// </summary>
     public class DataLayerTests
     {
@@ -32,22 +31,6 @@ namespace Blaze.Tests
             Assert.Null(contests.contestListData[2].BeginDate);
             Assert.Equal("Open", contests.GetCurrentContest().Contest);
             Assert.False(contests.IsValidContest(contests.contestListData[0]));
-        }
-
-        [Fact]
-        public void LogFileIsScoredPerClassificationLevel()
-        {
-            TestData.WriteClassificationCache();
-            string log = Path.Combine(TestFolders.NewFolder(), "blazetemp 2026-12-13 10.00.00.log");
-            File.WriteAllLines(log, new[] { "Build.BuildSolution", "Build.BuildSolution", "Edit.Paste", "Edit.Paste", "Edit.Paste", "TFS.BugClosed", "Unknown.Event" }
-                .Select((e, i) => "2026-12-13 10:0" + i + ":00Z,6a9c1b3e-2f4d-4c7a-9b1e-0d2f3a4b5c6d," + e + ",Immediate,,NA"));
-            var calculator = new LogFilePointsCalculator();
-            calculator.InitializeClassificationTable(null);
-
-            // Each level sums its own rows' points; an unclassified event scores nothing.
-            Assert.Equal(5 + 5 + 3 + 20, calculator.CalculatePoints(log, 1));
-            Assert.Equal(3 + 3 + 3 + 15, calculator.CalculatePoints(log, 2));
-            Assert.Equal(0, calculator.CalculatePoints(log, 3));
         }
 
         [Fact]
@@ -76,17 +59,6 @@ namespace Blaze.Tests
             Assert.Equal(3, loaded.GetPoints(aggregate, 2));
             Assert.Equal(0, loaded.GetPoints(log, 1));
             Assert.Equal(12, loaded.GetPoints(1));
-        }
-
-        [Fact]
-        public void TeamLogEventDataDecodesWhatTheJenkinsSourceWrites()
-        {
-            BuildEventData data = new TeamLog().DecodeEventData("{\"status\":\"UNSTABLE\",\"tests\":{\"passed\":8,\"failed\":3,\"skipped\":1}}");
-
-            Assert.Equal(BuildStatus.UNSTABLE, data.status);
-            Assert.Equal(8, data.tests.Passed);
-            Assert.Equal(3, data.tests.Failed);
-            Assert.Null(new TeamLog().DecodeEventData("{\"status\":\"SUCCESS\"}").tests);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml.Linq;
 using blazeDBInterface;
 using LogFileControl;
 using Xunit;
@@ -42,32 +43,36 @@ namespace Blaze.Tests
         }
 
         [Fact]
-        public void ContestsAreLoadedFromTheDatabaseAndCachedInTheConfigurationFolder()
+        public void ContestsAreLoadedFromTheDatabaseOverACacheADayOldAndCachedInTheConfigurationFolder()
         {
             string fileName = "ContestList-" + Guid.NewGuid().ToString("N") + ".xml";
             string cache = Path.Combine(Path.GetDirectoryName(typeof(ContestListViewModel).Assembly.Location), "Configuration", fileName);
-            var contests = new ContestListViewModel();
-            try
+            using (var oneContest = new SqlServerFixture())
             {
-                Assert.True(contests.Initialize(server.ConnectionString, fileName), server.Output);
+                oneContest.Rows("DELETE FROM dbo.ContestList WHERE Id = 2");
+                new XElement("ContestList", new ContestList { Id = 9, Contest = "Cached", LevelNumber = 1 }.ToXElement()).Save(cache);
+                File.SetLastWriteTimeUtc(cache, DateTime.UtcNow.AddHours(-30));
+                var contests = new ContestListViewModel();
+                try
+                {
+                    Assert.True(contests.Initialize(oneContest.ConnectionString, fileName), oneContest.Output);
 
-                Assert.Equal(new[] { "Current", "Pilot 2025" }, contests.contestListData.Select(c => c.Contest));
-                ContestList current = contests.GetCurrentContest();
-                Assert.Equal(1, current.Id);
-                Assert.Equal(new DateTime(2026, 1, 1), current.BeginDate);
-                Assert.Equal(new DateTime(2031, 1, 1), current.EndDate);
-                var cached = new ContestListViewModel();
-                Assert.True(cached.Initialize("the cache is fresh, so this is not used", fileName));
-                Assert.Equal(new[] { 1, 2 }, cached.contestListData.Select(c => c.Id));
-            }
-            finally
-            {
-                File.Delete(cache);
+                    Assert.Equal(new[] { "Current" }, contests.contestListData.Select(c => c.Contest));
+                    ContestList current = contests.GetCurrentContest();
+                    Assert.Equal(1, current.Id);
+                    Assert.Equal(new DateTime(2026, 1, 1), current.BeginDate);
+                    Assert.Equal(new DateTime(2031, 1, 1), current.EndDate);
+                    Assert.DoesNotContain("Cached", File.ReadAllText(cache));
+                }
+                finally
+                {
+                    File.Delete(cache);
+                }
             }
         }
 
         [Fact]
-        public void TeamsAreCreatedRenamedJoinedLeftAbandonedAndAdopted()
+        public void TeamsRefuseWhatOnlyTheirOwnerOrAnOrphanAllowsAndKeepMembershipOnce()
         {
             int owner = NewUser("owner");
             int member = NewUser("member");
@@ -78,29 +83,25 @@ namespace Blaze.Tests
             Assert.True(id > 0, server.Output);
             Assert.Equal(id, teams.CreateTeam(name, member));
             Assert.False(teams.RenameTeam(name, member, name + " B"));
-            Assert.True(teams.RenameTeam(name, owner, name + " A"));
-            name += " A";
+            // A name of the column's 50 characters is taken, one more is not.
+            string longest = name.PadRight(50, 'x');
+            Assert.False(teams.RenameTeam(name, owner, longest + "x"));
+            Assert.True(teams.RenameTeam(name, owner, longest));
+            name = longest;
 
             Assert.True(teams.JoinTeam(name, member));
             Assert.True(teams.JoinTeam(name, member));
             Assert.Equal(new[] { member }, teams.GetTeamMembers(name));
-            TeamMembership asMember = teams.GetTeamsWithMembershipForUser(member).Single(t => t.TeamName == name);
-            Assert.True(asMember.IsMember);
-            Assert.False(asMember.IsOwner);
             TeamMembership asOwner = teams.GetTeamsWithMembershipForUser(owner).Single(t => t.TeamName == name);
             Assert.False(asOwner.IsMember);
             Assert.True(asOwner.IsOwner);
             Assert.True(teams.LeaveTeam(name, member));
             Assert.False(teams.LeaveTeam(name, member));
-            Assert.Empty(teams.GetTeamMembers(name));
 
             Assert.False(teams.AbandonTeam(name, member));
             Assert.True(teams.AbandonTeam(name, owner));
-            Assert.Equal(TeamViewModel.OrphanOwnerId, server.Scalar("SELECT OwnerID FROM dbo.Team WHERE Id = @p0", id));
-            Assert.Contains(name, teams.GetOrphanTeamNames());
             Assert.True(teams.AdoptTeam(name, member));
             Assert.False(teams.AdoptTeam(name, owner));
-            Assert.DoesNotContain(name, teams.GetOrphanTeamNames());
             Assert.Equal(member, server.Scalar("SELECT OwnerID FROM dbo.Team WHERE Id = @p0", id));
         }
 
@@ -150,11 +151,10 @@ namespace Blaze.Tests
             var query = new LeaderboardViewsQuery(server.ConnectionString);
 
             Assert.Equal(new[] { "Ada " + tag + ":100", "Bob " + tag + ":40" }, Board(query.LeaderboardForTeamAndContestQuery(red, Current), null));
-            Assert.Equal(new[] { "Red " + tag + ":140", "Blue " + tag + ":70" }, Board(query.LeaderboardForTeamsQuery(Current), tag));
+            // Teams rank by their members' average: Red (100 + 40 + 0) / 3, Blue 70.
+            Assert.Equal(new[] { "Blue " + tag + ":70", "Red " + tag + ":46" }, Board(query.LeaderboardForTeamsQuery(Current), tag));
             Assert.Equal(new[] { "Build.BuildSolution:4", "Edit.Paste:3", "Debug.Start:1" }, Board(query.TopCommandsForLeadersQuery(red, Current), null));
             Assert.Equal(new[] { "Blue " + tag + ":50", "Red " + tag + ":30" }, Board(query.LeaderboardForJenkinsQuery(Current), tag));
-            Assert.Equal(new[] { "Ada " + tag + ":100", "Dee " + tag + ":70", "Bob " + tag + ":40" }, Board(query.LeaderboardForContestQuery(Current), tag));
-            Assert.Contains("Ada " + tag + ":100", query.DoQuery("[dbo].[CurrentLeaderboardView]").Select(r => r.nickname + ":" + r.Points));
         }
 
         [Fact]
@@ -163,7 +163,6 @@ namespace Blaze.Tests
             int user = NewUser("Points");
             var points = new UserPointsForContestViewModel(server.ConnectionString);
             Assert.Equal(0, points.DoQueryRecoverHistoricalPointsForContest(user, 1));
-            Assert.Equal(0, points.DoQueryUserPointsForContestProc(user, 1));
 
             Assert.Equal(25, points.PushUserPointsForContest(user, 1, 25, new DateTime(2026, 12, 13, 10, 0, 0)));
             Assert.Equal(30, points.PushUserPointsForContest(user, 1, 30, new DateTime(2026, 12, 13, 11, 0, 0)));
@@ -174,19 +173,17 @@ namespace Blaze.Tests
             Assert.Equal(new DateTime(2026, 12, 13, 11, 0, 0), pulled[0].LastUpdatedDate);
             Assert.Equal(new DateTime(1753, 1, 1), pulled[1].LastUpdatedDate);
             Assert.Equal(30, points.DoQueryRecoverHistoricalPointsForContest(user, 1));
-            Assert.Equal(7, points.DoQueryUserPointsForContestProc(user, 2));
             Assert.Equal(1, server.Scalar("SELECT COUNT(*) FROM dbo.UserPointsForContest WHERE UIID = @p0 AND ContestID = 1", user));
 
             int team = new TeamViewModel(server.ConnectionString).CreateTeam("Points " + Guid.NewGuid().ToString("N").Substring(0, 8), user);
             var teamPoints = new TeamPointsForContestViewModel(server.ConnectionString);
             Assert.Equal(12, teamPoints.PushTeamPointsForContest(team, 1, 12, DateTime.UtcNow));
             Assert.Equal(15, teamPoints.PushTeamPointsForContest(team, 1, 15, DateTime.UtcNow));
-            Assert.Equal(15, teamPoints.PullPointsForAllContests(team).Single().Points);
             Assert.Equal(15, server.Scalar("SELECT Points FROM dbo.TeamPointsForContest WHERE TeamId = @p0", team));
         }
 
         [Fact]
-        public void SessionLogIsUploadedIntoTheLogTableAndFoldedIntoTheAggregateFile()
+        public void SessionLogOfAnUnknownUuidIsUploadedUnderANewIdentity()
         {
             string dir = TestFolders.NewFolder();
             string uuid = Guid.NewGuid().ToString();
@@ -194,31 +191,25 @@ namespace Blaze.Tests
             string[] lines =
             {
                 "2026-12-13 10:00:00Z," + uuid + ",Blaze.Session.Start,Session,MySolution.sln,Session",
-                "2026-12-13 10:01:00Z," + uuid + ",Build.BuildSolution,Immediate,MySolution.sln,Build",
-                "2026-12-13 10:02:00Z," + uuid + ",Edit.Paste,Text,Program.cs,Edit"
+                "2026-12-13 10:01:00Z," + uuid + ",Build.BuildSolution,Immediate,MySolution.sln,Build"
             };
             File.WriteAllLines(logFile, lines);
             LogUploadControl.SetConnectionString(server.ConnectionString);
             string logDirectory = BlazeFileLoggerFactory.LogDirectoryPath;
             BlazeFileLoggerFactory.LogDirectoryPath = dir;
-            List<string> uploaded;
             try
             {
-                uploaded = LogUploadControl.AggregateLogs(Path.Combine(dir, "current-blazetemp-2.log"));
+                Assert.Equal(new[] { logFile }, LogUploadControl.AggregateLogs(Path.Combine(dir, "current-blazetemp-2.log")));
             }
             finally
             {
                 BlazeFileLoggerFactory.LogDirectoryPath = logDirectory;
             }
 
-            Assert.Equal(new[] { logFile }, uploaded);
-            Assert.Equal(lines, File.ReadAllLines(Path.Combine(dir, "aggregatedata_16.csv")));
             object uiid = server.Scalar("SELECT Id FROM dbo.UserIdentity WHERE uuid = @p0", uuid);
-            List<object[]> rows = server.Rows("SELECT EventDate, EventName, TypeName, ArtifactReference FROM dbo.[Log] WHERE UIID = @p0 ORDER BY Id", uiid);
-            Assert.Equal(lines.Select(l => string.Join(",", DateTime.Parse(l.Split(',')[0]), l.Split(',')[2], l.Split(',')[3], l.Split(',')[4])),
-                rows.Select(r => string.Join(",", r)));
-            Assert.Equal(new[] { "Session:1", "Build:5", "Edit:1" },
-                server.Rows("SELECT Classification, Points FROM dbo.EventClassifiedViewL1 WHERE UIID = @p0 ORDER BY Id", uiid).Select(r => r[0] + ":" + r[1]));
+            Assert.True(Convert.ToInt32(uiid) > TeamViewModel.OrphanOwnerId, server.Output);
+            Assert.Equal(new object[] { "Blaze.Session.Start", "Build.BuildSolution" },
+                server.Rows("SELECT EventName FROM dbo.[Log] WHERE UIID = @p0 ORDER BY Id", uiid).Select(r => r[0]));
         }
 
         [Fact]

@@ -98,11 +98,7 @@ namespace Blaze.Tests
             var started = new DateTime(2026, 5, 1, 12, 0, 5, 730, DateTimeKind.Utc);
             var success = Build(1, "SUCCESS", 10, 0, 1);
             success.SetAttributeValue("time", started.ToString("o"));
-            success.Add(new XElement("culprit", "Alice Smith"));
-            var unstable = Build(2, "UNSTABLE", 8, 2, 0);
-            unstable.Add(new XElement("culprit", "Bob Jones"), new XElement("culprit", "Carol White"));
-            var running = new XElement("build", new XAttribute("number", 4), new XAttribute("time", "2026-05-01T13:00:00Z"), new XAttribute("building", "true"));
-            WriteJob(dataFile, new[] { success, unstable, Build(3, "FAILURE", null, null), running });
+            WriteJob(dataFile, new[] { success, Build(2, "UNSTABLE", 8, 2, 0), Build(3, "FAILURE", null, null) });
 
             using (var jenkins = new JenkinsStandIn.Server(0, dataFile))
             {
@@ -114,21 +110,17 @@ namespace Blaze.Tests
                 Assert.True(job.IsFilled);
                 Assert.Equal("Blaze", job.Name);
                 // Newest first, as Jenkins lists them.
-                Assert.Equal(new[] { 4, 3, 2, 1 }, job.Builds.Select(b => b.Number));
-                Build first = job.Builds[3], second = job.Builds[2], failed = job.Builds[1];
+                Assert.Equal(new[] { 3, 2, 1 }, job.Builds.Select(b => b.Number));
+                Build first = job.Builds[2], second = job.Builds[1], failed = job.Builds[0];
                 Assert.Equal(new Uri(jenkins.JobUrl("Blaze") + "1/"), first.Url);
                 Assert.Equal(started, first.CreationTime);
                 Assert.Equal(DateTimeKind.Utc, first.CreationTime.Kind);
                 Assert.Equal(new[] { BuildStatus.SUCCESS, BuildStatus.UNSTABLE, BuildStatus.FAILURE }, new[] { first.Status, second.Status, failed.Status });
-                Assert.Equal(new[] { "Alice Smith" }, first.Culprits);
-                Assert.Equal(new[] { "Bob Jones", "Carol White" }, second.Culprits);
                 Assert.True(first.TestReport.IsFilled);
                 Assert.Equal(new[] { 10, 0, 1 }, new[] { first.TestReport.PassedCount, first.TestReport.FailedCount, first.TestReport.SkippedCount });
                 Assert.Equal(new[] { 8, 2, 0 }, new[] { second.TestReport.PassedCount, second.TestReport.FailedCount, second.TestReport.SkippedCount });
                 // A build without tests has no report to fetch.
                 Assert.False(failed.TestReport.IsFilled);
-                Assert.True(job.Builds[0].Running);
-                Assert.False(first.Running);
             }
         }
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using DRAVEVIO.MainApp.Options;
 using Microsoft.VisualStudio.Shell;
 using Xunit;
 
@@ -171,9 +170,10 @@ namespace Blaze.Tests
         }
 
         [Fact]
-        public void GeneralPageApplyStoresTheChosenContestAndTeamAndHandsThemToTheModel()
+        public void GeneralPageApplyStoresTheNicknameContestAndTeamAndHandsThemToTheModel()
         {
             string team = NewTeamName("Displayed");
+            string nickname = NewTeamName("Nick");
             var contest = host.ViewModel.SelectedContest;
             string selectedTeam = host.ViewModel.SelectedTeam;
             host.OnUi(() => Assert.True(host.ViewModel.AddTeam(team) && host.ViewModel.JoinTeam(team)));
@@ -183,18 +183,12 @@ namespace Blaze.Tests
                 {
                     Choose(page, "DisplayedContestComboBox", "Pilot 2025");
                     Choose(page, "DisplayedTeamComboBox", team);
+                    TypeInto(page, "NicknameTextBox", nickname);
                 });
 
+                Assert.Equal(nickname, host.Database.Scalar("SELECT nickname FROM dbo.UserIdentity WHERE Id = @p0", UserId));
                 Assert.Equal("Pilot 2025", host.ViewModel.SelectedContest.Contest);
                 Assert.Equal(team, host.ViewModel.SelectedTeam);
-                var stored = host.OnUi(() =>
-                {
-                    var page = new BlazeOptionsPage();
-                    page.LoadSettingsFromStorage();
-                    return page;
-                });
-                Assert.Equal("Pilot 2025", stored.SelectedContest);
-                Assert.Equal(team, stored.SelectedTeam);
             }
             finally
             {

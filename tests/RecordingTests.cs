@@ -82,8 +82,12 @@ namespace Blaze.Tests
         public void StopAndStartFromTheMenuSwapTheCommandsAndLogSessionEndAndOneStart()
         {
             var package = new Guid("c3334371-fc73-4a29-95c7-1df3a6f9f1a3");
+            string document = Path.Combine(TestFolders.NewFolder(), "Stopped.cs");
+            recording.Host.ActivateDocument(document);
             Assert.True(recording.Host.InvokeMenuCommand(package, 0x102));
             Assert.False(recording.Host.FindMenuCommand(package, 0x102).Visible);
+            // Stopped, the editors no longer report caret jumps.
+            recording.Host.MoveCaret(document, 77, 2);
             Assert.True(recording.Host.InvokeMenuCommand(package, 0x100));
             Assert.True(recording.Host.InvokeMenuCommand(package, 0x100));
             Assert.True(recording.Host.FindMenuCommand(package, 0x102).Visible);
@@ -94,6 +98,7 @@ namespace Blaze.Tests
             var log = recording.RotateAndRead();
 
             Assert.Contains(log, e => e.EventName == "Blaze.Session.End");
+            Assert.DoesNotContain(log, e => e.EventName == "View.OnChangeCaretLine" && e.ArtifactReference.EndsWith("/77"));
             Assert.Contains(log, e => e.EventName == "Blaze.Session.Start" && e.ArtifactReference.StartsWith("Visual Studio"));
             // A second start while recording does not hook every event twice.
             Assert.Single(log, e => e.EventName == "Build.BuildBegin" && e.ArtifactReference == "vsBuildScopeProject");

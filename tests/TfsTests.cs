@@ -67,20 +67,33 @@ namespace Blaze.Tests
         }
 
         [Fact]
-        public void OnlyItemsChangedAfterTheLastLoggedOneAreAdded()
+        public void OnlyItemsChangedAfterTheLastLoggedOneAreAddedOutsideUtcToo()
         {
-            DateTime yesterday = DateTime.UtcNow.AddDays(-1);
-            var source = OpenSolutionOfProject("Lyra", WorkItem(21, "Lyra", "Bug", "Closed", yesterday));
-            string log = source.DoQueryToGenerateLog();
-            source.DoQueryToGenerateLog();
+            // The log's dates read back as local time; outside UTC they must still compare in UTC.
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                DateTime yesterday = DateTime.UtcNow.AddDays(-1);
+                // The bug is logged before the task closed half an hour earlier.
+                var source = OpenSolutionOfProject("Lyra", WorkItem(21, "Lyra", "Bug", "Closed", yesterday),
+                    WorkItem(20, "Lyra", "Task", "Closed", yesterday.AddMinutes(-30)));
+                string log = source.DoQueryToGenerateLog();
+                source.DoQueryToGenerateLog();
 
-            OpenSolutionOfProject("Lyra",
-                WorkItem(21, "Lyra", "Bug", "Closed", yesterday),
-                WorkItem(22, "Lyra", "Bug", "Closed", yesterday.AddMinutes(-5)),
-                WorkItem(23, "Lyra", "Bug", "Closed", yesterday.AddMinutes(5)));
-            source.DoQueryToGenerateLog();
+                OpenSolutionOfProject("Lyra",
+                    WorkItem(21, "Lyra", "Bug", "Closed", yesterday),
+                    WorkItem(22, "Lyra", "Bug", "Closed", yesterday.AddMinutes(-5)),
+                    WorkItem(23, "Lyra", "Bug", "Closed", yesterday.AddMinutes(5)));
+                source.DoQueryToGenerateLog();
 
-            Assert.Equal(new[] { "TFS.BugClosed:Lyra21", "TFS.BugClosed:Lyra23" }, LoggedItems(log));
+                Assert.Equal(new[] { "TFS.BugClosed:Lyra21", "TFS.TaskClosed:Lyra20", "TFS.BugClosed:Lyra23" }, LoggedItems(log));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

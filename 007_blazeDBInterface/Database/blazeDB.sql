@@ -113,15 +113,6 @@ FROM [dbo].[UserPointsForContest] AS [p]
     INNER JOIN [dbo].[ContestList] AS [c] ON [c].[Id] = [p].[ContestID]
 WHERE [c].[BeginDate] <= GETUTCDATE() AND [c].[EndDate] > GETUTCDATE();
 GO
--- Uploaded events with their level 1 classification and points (NULL for unclassified events).
-CREATE VIEW [dbo].[EventClassifiedViewL1]
-AS
-SELECT CONVERT(INT, [l].[Id]) AS [Id], [l].[EventDate], [l].[UIID], [l].[EventName], [l].[TypeName],
-    [l].[ArtifactReference], [e].[Classification], [e].[Points]
-FROM [dbo].[Log] AS [l]
-    LEFT OUTER JOIN [dbo].[EventClassification] AS [e]
-        ON [e].[EventName] = [l].[EventName] AND [e].[ClassificationLevel] = 1;
-GO
 -- Users' points for a contest, highest first.
 CREATE PROCEDURE [dbo].[LeaderboardForContestProc]
     @contestID INT
@@ -167,22 +158,6 @@ BEGIN
     WHERE [p].[UIID] = @uiid AND [p].[ContestID] = @contestID;
 END
 GO
--- A user's points for a contest as reckoned from the uploaded events: each event inside the contest's
--- dates scores its classification's points at the contest's level (NULL when none score).
-CREATE PROCEDURE [dbo].[LeaderboardUserPointsForContest]
-    @uiid INT,
-    @contestID INT
-AS
-BEGIN
-    SET NOCOUNT ON;
-    SELECT SUM([e].[Points]) AS [Points]
-    FROM [dbo].[Log] AS [l]
-        INNER JOIN [dbo].[ContestList] AS [c] ON [c].[Id] = @contestID
-        INNER JOIN [dbo].[EventClassification] AS [e]
-            ON [e].[EventName] = [l].[EventName] AND [e].[ClassificationLevel] = [c].[LevelNumber]
-    WHERE [l].[UIID] = @uiid AND [l].[EventDate] >= [c].[BeginDate] AND [l].[EventDate] < [c].[EndDate];
-END
-GO
 -- A user's pushed points for a contest, to rebuild the local points repository: always one row,
 -- with 0 when nothing was pushed.
 CREATE PROCEDURE [dbo].[UserPointsForContestPointsRepoRecoveryProc]
@@ -195,13 +170,13 @@ BEGIN
         WHERE [p].[UIID] = @uiid AND [p].[ContestID] = @contestID), 0) AS [Points];
 END
 GO
--- Teams for a contest: the team's name as nickname and the sum of its members' points.
+-- Teams for a contest: the team's name as nickname and the average of its members' points.
 CREATE PROCEDURE [dbo].[LeaderboardForTeamsProc]
     @contestID INT
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT [t].[TeamName] AS [nickname], SUM([p].[Points]) AS [Points]
+    SELECT [t].[TeamName] AS [nickname], AVG([p].[Points]) AS [Points]
     FROM [dbo].[Team] AS [t]
         INNER JOIN [dbo].[TeamMember] AS [m] ON [m].[TeamID] = [t].[Id]
         INNER JOIN [dbo].[UserPointsForContest] AS [p] ON [p].[UIID] = [m].[UIID] AND [p].[ContestID] = @contestID

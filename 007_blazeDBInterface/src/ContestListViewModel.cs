@@ -31,9 +31,9 @@ namespace blazeDBInterface
                 if (ConfigurationFileIsStale())
                 {
                     LoadedData = LoadFromDB(connectionString);
-                    // A result with only one row is treated as a failed load and the cache is used
-                    // instead, so an existing file is not overwritten by a single contest.
-                    if (LoadedData != null && LoadedData.Count > 1)
+                    // An empty result is treated as a failed load and the cache is used instead,
+                    // so an existing file is not overwritten by an empty list.
+                    if (LoadedData != null && LoadedData.Count > 0)
                     {
                         SaveToFile(configurationFilePath, LoadedData);
                     }

@@ -52,8 +52,7 @@ namespace blazeDBInterface
 
         /// <summary>
         /// Any failure counts as stale, and a missing file reports a 1601 write time, which also
-        /// counts as stale. With the value 1, a file becomes stale only after 2 whole days, because
-        /// Days truncates and the test is strictly greater.
+        /// counts as stale. A file is stale once it is daysUntilStaleConfigFile whole days old.
         /// </summary>
         protected bool ConfigurationFileIsStale()
         {
@@ -70,7 +69,7 @@ namespace blazeDBInterface
             }
             if (fileinfo != null)
             {
-                retVal = DateTime.UtcNow.Subtract(fileinfo.LastWriteTimeUtc).Days > daysUntilStaleConfigFile;
+                retVal = DateTime.UtcNow.Subtract(fileinfo.LastWriteTimeUtc).Days >= daysUntilStaleConfigFile;
             }
             return retVal;
         }

@@ -201,14 +201,14 @@ namespace blazeDBInterface
             return team;
         }
         /// <summary>
-        /// Only the owner can rename. The new name must be shorter than 50 characters, so a
-        /// 50-character name fails here although CreateTeam accepts it. Nothing checks that the new
-        /// name is unused, and lookups by name elsewhere take the first match.
+        /// Only the owner can rename. The new name may have up to 50 characters, as in CreateTeam.
+        /// Nothing checks that the new name is unused, and lookups by name elsewhere take the first
+        /// match.
         /// </summary>
         public bool RenameTeam(String currentTeamName, int uiid, String newName)
         {
             bool renamingSucceeded = false;
-            if (connectionString != null && newName != null && currentTeamName != null && newName.Length < teamNameFieldLength)
+            if (connectionString != null && newName != null && currentTeamName != null && newName.Length <= teamNameFieldLength)
             {
                 try
                 {

@@ -291,10 +291,9 @@ namespace DataSourceTFS
                         // here comes from parsing a line, not from reaching the end; every event
                         // up to that line still counts.
                         var evt = new BlazeFileLogEntry(dataLine);
-                        if (lastEventTime.CompareTo(evt.EventDate) < 0)
+                        // Both sides of the compare are in UTC, as the stored value is.
+                        if (lastEventTime.CompareTo(evt.EventDate.ToUniversalTime()) < 0)
                         {
-                            // The compare uses the raw event date but the stored value is
-                            // converted to UTC, so mixed kinds can make a later line look older.
                             lastEventTime = evt.EventDate.ToUniversalTime();
                         }
                     }

@@ -439,10 +439,9 @@ namespace LogDataAnalysisTools
                                 {
                                     case sequenceType.Day:
                                         {
-                                            // Only the day of the month is compared. Two events
-                                            // exactly one month apart on the same day number stay
-                                            // in the same session.
-                                            if (priorLogdata.EventDate.Day != logdata.EventDate.Day)
+                                            // The whole date is compared: each calendar day is
+                                            // a session of its own.
+                                            if (priorLogdata.EventDate.Date != logdata.EventDate.Date)
                                             { SessionSequenceCount++;  }
                                             break;
                                         }

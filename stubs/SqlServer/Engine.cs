@@ -440,7 +440,7 @@ namespace SqlServerStandIn
             {
                 case ColType.Int:
                 case ColType.BigInt:
-                    return Convert.ToInt64(value, CultureInfo.InvariantCulture);
+                    return value is double real ? (long)real : Convert.ToInt64(value, CultureInfo.InvariantCulture);
                 case ColType.Bit:
                     return Convert.ToInt64(value, CultureInfo.InvariantCulture) != 0;
                 case ColType.Float:

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using MessageBox = System.Windows.Forms.MessageBox;
 using DRAVEVIO.Commons.Mvvm;
 using DRAVEVIO.MainApp.Properties;
 using blazeDBInterface;

@@ -92,6 +92,17 @@ namespace InterceptorModel
         }
 
         /// <summary>
+        /// Removes every listener still attached, e.g. when recording stops.
+        /// </summary>
+        public void RemoveAllConnectionPoints()
+        {
+            foreach (string ActiveWindowName in new List<string>(activeWindowTracking.Keys))
+            {
+                RemoveConnectionPoint(ActiveWindowName);
+            }
+        }
+
+        /// <summary>
         /// getActiveFlag is not read, so 0 and 1 return the same connection point.
         /// </summary>
         public IConnectionPoint GetConnectionPoint(int getActiveFlag, IVsTextView view)

@@ -72,6 +72,10 @@ namespace InterceptorModel
                 _solutionEvents.Opened -= SolutionHasBeenOpened;
                 _solutionEvents = null;
             }
+            if (ConnectionPt != null)
+            {
+                ConnectionPt.RemoveAllConnectionPoints();
+            }
             base.Dispose(disposing);
         }
 

@@ -79,8 +79,8 @@ namespace collector
             {
                 return _logFilePath;
             }
-            // A new recorder replaces the previous one on every call, even when the start
-            // conditions below fail.
+            // A new recorder replaces a stopped one, even when the start conditions below
+            // fail.
             Recorder = new EventRecordModel.RecordingControl(dteobj);
             // Requires SetupDataCollection to have run first, so that uuID is set and the
             // repository is ready.

@@ -697,7 +697,7 @@ namespace LogDataAnalysisTools.AnalysisTools
                                   sequenceNum = sequencedEvents.Key,
                                   LastDate = sequencedEvents.Last().EventDate,
                                   sequenceCount = sequencedEvents.Where(allevents => (allevents.Classification == category)).Count(),
-                                  sequenceValue = sequencedEvents.Where(allevents => (allevents.Classification == category)).Sum(allevents => allevents.ET.Minutes),
+                                  sequenceValue = sequencedEvents.Where(allevents => (allevents.Classification == category)).Sum(allevents => allevents.ET.TotalMinutes),
                               };
 
                 return results;
@@ -723,7 +723,7 @@ namespace LogDataAnalysisTools.AnalysisTools
                                   sequenceNum = sequencedEvents.Key, 
                                   LastDate = sequencedEvents.Last().EventDate, 
                                   sequenceCount = sequencedEvents.Count(),
-                                  sequenceValue =sequencedEvents.Sum(allevents => allevents.ET.Minutes),
+                                  sequenceValue =sequencedEvents.Sum(allevents => allevents.ET.TotalMinutes),
                               };
 
                 return results;
@@ -741,7 +741,7 @@ namespace LogDataAnalysisTools.AnalysisTools
 
 
                 // Keeps all events from sessions strictly after sequenceStartNum and sums the
-                // minutes part of each ET per session.
+                // total minutes of each ET per session.
                 var results = from eventItem in SessionLogData.LogDataAsList
                               where ((eventItem.SequenceValue > sequenceStartNum))
                               group eventItem by eventItem.SequenceValue into sequencedEvents
@@ -750,7 +750,7 @@ namespace LogDataAnalysisTools.AnalysisTools
                                   sequenceNum = sequencedEvents.Key,
                                   LastDate = sequencedEvents.Last().EventDate,
                                   sequenceCount = sequencedEvents.Count(),
-                                  sequenceValue = sequencedEvents.Sum(allevents => allevents.ET.Minutes),
+                                  sequenceValue = sequencedEvents.Sum(allevents => allevents.ET.TotalMinutes),
                               };
 
                 return results;
