@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
@@ -24,17 +23,16 @@ namespace SqlServerStandIn
     }
 
     /// <summary>
-    /// A stored procedure from the schema script: its parameters, their defaults and its body.
+    /// A stored procedure from the schema script: its parameters and its body.
     /// </summary>
     internal sealed class Procedure
     {
         public string Name;
         public List<string> Parameters = new List<string>();
-        public List<string> Defaults = new List<string>();
         public string Body;
 
         /// <summary>
-        /// Reads CREATE PROC[EDURE] name @a type [= default], ... AS [BEGIN] body [END].
+        /// Reads CREATE PROC[EDURE] name @a type, ... AS [BEGIN] body [END].
         /// </summary>
         public static Procedure Parse(string text)
         {
@@ -51,9 +49,7 @@ namespace SqlServerStandIn
             }
             foreach (string item in Sql.SplitTopLevel(list))
             {
-                Match p = Regex.Match(item.Trim(), @"^(@\w+)[^=]*(?:=\s*(.*))?$", RegexOptions.Singleline);
-                procedure.Parameters.Add(p.Groups[1].Value);
-                procedure.Defaults.Add(p.Groups[2].Success ? p.Groups[2].Value.Trim() : null);
+                procedure.Parameters.Add(Regex.Match(item.Trim(), @"^@\w+").Value);
             }
             Match block = Regex.Match(procedure.Body, @"^BEGIN\b(.*)\bEND\s*;?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (block.Success)
@@ -232,8 +228,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Runs a stored procedure with the arguments by name; missing ones take their default or
-        /// NULL. Returns the return status, 0.
+        /// Runs a stored procedure with the arguments by name; missing ones are NULL. Returns the
+        /// return status, 0.
         /// </summary>
         public int RunProcedure(string name, Dictionary<string, object> arguments, List<Result> results)
         {
@@ -245,8 +241,7 @@ namespace SqlServerStandIn
             for (int i = 0; i < procedure.Parameters.Count; i++)
             {
                 string parameter = procedure.Parameters[i];
-                values[parameter] = arguments.TryGetValue(parameter, out object value) ? value
-                    : procedure.Defaults[i] != null ? Evaluate(procedure.Defaults[i], values) : null;
+                values[parameter] = arguments.TryGetValue(parameter, out object value) ? value : null;
             }
             Log("<< EXEC " + procedure.Name + " " + string.Join(", ", procedure.Parameters.ConvertAll(p => p + " = " + (values[p] ?? "NULL"))));
             RunBatch(procedure.Body, values, results);
@@ -254,19 +249,15 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// EXEC name @a = expr, expr, ...: each argument is evaluated with the batch's parameters.
+        /// EXEC name @a = expr, ...: each argument is evaluated with the batch's parameters.
         /// </summary>
         private int RunExec(string name, string argumentText, Dictionary<string, object> values, List<Result> results)
         {
             var arguments = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            procedures.TryGetValue(Sql.Name(name), out Procedure procedure);
-            List<string> items = Sql.SplitTopLevel(argumentText);
-            for (int i = 0; i < items.Count; i++)
+            foreach (string item in Sql.SplitTopLevel(argumentText))
             {
-                Match named = Regex.Match(items[i].Trim(), @"^(@\w+)\s*=\s*(.*?)(\s+OUT(PUT)?)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                string parameter = named.Success ? named.Groups[1].Value
-                    : procedure != null && i < procedure.Parameters.Count ? procedure.Parameters[i] : "@" + i;
-                arguments[parameter] = Evaluate(named.Success ? named.Groups[2].Value : items[i].Trim(), values);
+                Match named = Regex.Match(item.Trim(), @"^(@\w+)\s*=\s*(.*?)(\s+OUT(PUT)?)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                arguments[named.Groups[1].Value] = Evaluate(named.Groups[2].Value, values);
             }
             return RunProcedure(name, arguments, results);
         }
@@ -358,7 +349,7 @@ namespace SqlServerStandIn
                 {
                     row[i] = FromSqlite(type.Value, row[i]);
                 }
-                result.Plp.Add(result.Rows.Exists(r => r[i] is string s && s.Length > 4000 || r[i] is byte[] b && b.Length > 8000));
+                result.Plp.Add(result.Rows.Exists(r => r[i] is string s && s.Length > 4000));
             }
             return result;
         }
@@ -385,7 +376,7 @@ namespace SqlServerStandIn
             {
                 return ColType.BigInt;
             }
-            if (n.Contains("DATE") || n.StartsWith("TIME"))
+            if (n.Contains("DATE"))
             {
                 return ColType.DateTime;
             }
@@ -393,23 +384,11 @@ namespace SqlServerStandIn
             {
                 return ColType.Int;
             }
-            if (n == "BIT")
-            {
-                return ColType.Bit;
-            }
-            if (Regex.IsMatch(n, "FLOAT|REAL|DEC|NUMERIC|MONEY"))
-            {
-                return ColType.Float;
-            }
-            if (Regex.IsMatch(n, "CHAR|TEXT|XML|GUID|UNIQUE"))
-            {
-                return ColType.NVarChar;
-            }
-            return Regex.IsMatch(n, "BINARY|IMAGE") ? ColType.Binary : (ColType?)null;
+            return Regex.IsMatch(n, "CHAR|TEXT|XML") ? ColType.NVarChar : (ColType?)null;
         }
 
         /// <summary>
-        /// Values go to SQLite as integers, reals, text (dates as yyyy-MM-dd HH:mm:ss.fff) or blobs.
+        /// Values go to SQLite as integers or text (dates as yyyy-MM-dd HH:mm:ss.fff).
         /// </summary>
         private static object ToSqlite(object value)
         {
@@ -417,14 +396,8 @@ namespace SqlServerStandIn
             {
                 case null:
                     return DBNull.Value;
-                case bool flag:
-                    return flag ? 1L : 0L;
                 case DateTime date:
                     return date.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
-                case decimal number:
-                    return (double)number;
-                case Guid guid:
-                    return guid.ToString();
                 default:
                     return value;
             }
@@ -441,18 +414,12 @@ namespace SqlServerStandIn
                 case ColType.Int:
                 case ColType.BigInt:
                     return value is double real ? (long)real : Convert.ToInt64(value, CultureInfo.InvariantCulture);
-                case ColType.Bit:
-                    return Convert.ToInt64(value, CultureInfo.InvariantCulture) != 0;
-                case ColType.Float:
-                    return Convert.ToDouble(value, CultureInfo.InvariantCulture);
                 case ColType.DateTime:
                     return value is string text
                         ? DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal)
                         : Convert.ToDateTime(value, CultureInfo.InvariantCulture);
-                case ColType.Binary:
-                    return value as byte[] ?? Encoding.UTF8.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
                 default:
-                    return value is byte[] bytes ? Encoding.UTF8.GetString(bytes) : Convert.ToString(value, CultureInfo.InvariantCulture);
+                    return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
         }
 

@@ -1,14 +1,12 @@
 // Stands in for SQL Server, which cannot run here: a small TDS server on 127.0.0.1 that hands every
 // statement it receives on to SQLite.
 //
-// Usage: dotnet SqlServer.dll PORT DATABASEFILE SCHEMAFILE [--trace] [--parent PID]
+// Usage: dotnet SqlServer.dll PORT DATABASEFILE SCHEMAFILE [--parent PID]
 // The schema script (T-SQL, batches separated by GO lines) is applied when the database file is new;
-// its procedures are read on every start. --trace (or SQLSERVER_STANDIN_TRACE=1) prints each
-// statement received and its translation. Runs until the process is stopped, or until the process
-// PID has ended.
+// its procedures are read on every start. SQLSERVER_STANDIN_TRACE=1 prints each statement received
+// and its translation. Runs until the process is stopped, or until the process PID has ended.
 using System;
 using System.Diagnostics;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -24,10 +22,10 @@ namespace SqlServerStandIn
         {
             if (args.Length < 3 || !int.TryParse(args[0], out int port))
             {
-                Console.Error.WriteLine("usage: SqlServer PORT DATABASEFILE SCHEMAFILE [--trace] [--parent PID]");
+                Console.Error.WriteLine("usage: SqlServer PORT DATABASEFILE SCHEMAFILE [--parent PID]");
                 return 2;
             }
-            bool trace = args.Contains("--trace") || Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_TRACE") == "1";
+            bool trace = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_TRACE") == "1";
             int parent = Array.IndexOf(args, "--parent");
             if (parent > 0 && parent + 1 < args.Length)
             {

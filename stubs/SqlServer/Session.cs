@@ -91,9 +91,6 @@ namespace SqlServerStandIn
                 case 0x0E:
                     Transaction(reader, response);
                     break;
-                case 0x06:
-                    response.Done(0xFD, Writer.DoneAttention, 0, 0);
-                    break;
                 default:
                     response.Error(new SqlError(4002, "The stand-in does not take TDS messages of type " + type + "."));
                     response.Done(0xFD, Writer.DoneError, 0, 0);
@@ -142,19 +139,23 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// sp_executesql (procedure id 10 or by name) runs its statement with the named parameters;
-        /// any other name runs that stored procedure.
+        /// sp_executesql (procedure id 10) runs its statement with the named parameters; the
+        /// stand-in takes no other RPC.
         /// </summary>
         private void Rpc(RequestReader reader, Writer response)
         {
             reader.SkipAllHeaders();
-            int nameLength = reader.UShort();
-            string procedure = nameLength == 0xFFFF ? (reader.UShort() == 10 ? "sp_executesql" : "#") : reader.Unicode(nameLength);
+            if (reader.UShort() != 0xFFFF || reader.UShort() != 10)
+            {
+                response.Error(new SqlError(2812, "The stand-in runs no procedure by RPC other than sp_executesql."));
+                response.Done(0xFE, Writer.DoneError, 0, 0);
+                return;
+            }
             reader.UShort();
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var outputs = new List<string>();
             var positional = new List<object>();
-            var trace = new StringBuilder("-- RPC " + procedure);
+            var trace = new StringBuilder("-- RPC sp_executesql");
             while (!reader.AtEnd)
             {
                 string name = reader.BVarChar();
@@ -174,45 +175,24 @@ namespace SqlServerStandIn
                 }
             }
             engine.Log(trace.ToString());
-            bool executeSql = procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase);
-            if (executeSql && positional.Count > 0)
-            {
-                Execute(response, (string)positional[0], values, outputs, true);
-            }
-            else if (procedure == "#" || executeSql)
-            {
-                response.Error(new SqlError(2812, "The stand-in runs no system procedure by id other than sp_executesql."));
-                response.Done(0xFE, Writer.DoneError, 0, 0);
-            }
-            else
-            {
-                Execute(response, null, values, outputs, true, procedure);
-            }
+            Execute(response, (string)positional[0], values, outputs, true);
         }
 
         /// <summary>
-        /// Runs a batch (or a procedure by name) and writes its results; RPCs end with the return
-        /// status, the output parameters and DONEPROC.
+        /// Runs a batch and writes its results; RPCs end with the return status, the output
+        /// parameters and DONEPROC.
         /// </summary>
-        private void Execute(Writer response, string sql, Dictionary<string, object> values, List<string> outputs, bool rpc, string procedure = null)
+        private void Execute(Writer response, string sql, Dictionary<string, object> values, List<string> outputs, bool rpc)
         {
             values = values ?? new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var results = new List<Result>();
             SqlError error = null;
-            int? returnStatus = null;
             try
             {
                 engine.Enter(this);
                 try
                 {
-                    if (procedure != null)
-                    {
-                        returnStatus = engine.RunProcedure(procedure, values, results);
-                    }
-                    else
-                    {
-                        engine.RunBatch(sql, values, results);
-                    }
+                    engine.RunBatch(sql, values, results);
                 }
                 finally
                 {
@@ -250,7 +230,7 @@ namespace SqlServerStandIn
             }
             if (rpc)
             {
-                response.ReturnStatus(returnStatus ?? (error != null ? -6 : 0));
+                response.ReturnStatus(error != null ? -6 : 0);
                 for (int i = 0; i < outputs.Count; i++)
                 {
                     object value = values[outputs[i]];

@@ -34,8 +34,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Translates one statement: dbo qualifiers, N'' literals, ISNULL, LEN, GETDATE(),
-        /// GETUTCDATE(), SCOPE_IDENTITY(), @@IDENTITY, @@ROWCOUNT, (MAX) sizes, CONVERT and TOP.
+        /// Translates one statement: dbo qualifiers, N'' literals, ISNULL, GETUTCDATE(),
+        /// SCOPE_IDENTITY(), (MAX) sizes, CONVERT and TOP (n).
         /// </summary>
         public static string Translate(string statement)
         {
@@ -45,33 +45,24 @@ namespace SqlServerStandIn
             s = Regex.Replace(s, @"(?<!\w)N(?=\u0001)", "");
             s = Regex.Replace(s, @"\(\s*MAX\s*\)", "", I);
             s = Regex.Replace(s, @"\bISNULL\s*\(", "IFNULL(", I);
-            s = Regex.Replace(s, @"\bLEN\s*\(", "LENGTH(", I);
             s = Regex.Replace(s, @"\bGETUTCDATE\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%f','now')", I);
-            s = Regex.Replace(s, @"\bGETDATE\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%f','now','localtime')", I);
-            s = Regex.Replace(s, @"\bSCOPE_IDENTITY\s*\(\s*\)|@@IDENTITY\b", "last_insert_rowid()", I);
-            s = Regex.Replace(s, @"@@ROWCOUNT\b", "changes()", I);
+            s = Regex.Replace(s, @"\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", I);
             Match m;
             while ((m = Regex.Match(s, @"\bCONVERT\s*\(", I)).Success)
             {
-                // CONVERT(type, expr[, style]) becomes CAST(expr AS type).
+                // CONVERT(type, expr) becomes CAST(expr AS type).
                 int open = m.Index + m.Length - 1;
                 int close = CloseParen(s, open);
                 List<string> args = SplitTopLevel(s.Substring(open + 1, close - open - 1));
-                s = s.Substring(0, m.Index) + "CAST(" + args[1].Trim() + " AS " + CastType(args[0].Trim()) + ")" + s.Substring(close + 1);
+                s = s.Substring(0, m.Index) + "CAST(" + args[1].Trim() + " AS " + args[0].Trim() + ")" + s.Substring(close + 1);
             }
-            while ((m = Regex.Match(s, @"\bTOP\s*(?:(\()|(\d+))", I)).Success)
+            while ((m = Regex.Match(s, @"\bTOP\s*\(", I)).Success)
             {
                 // TOP (n) moves to a LIMIT at the end of its own SELECT.
-                int after = m.Index + m.Length;
-                string limit = m.Groups[2].Value;
-                if (m.Groups[1].Success)
-                {
-                    int close = CloseParen(s, after - 1);
-                    limit = s.Substring(after, close - after);
-                    after = close + 1;
-                }
-                int end = EndOfSelect(s, after);
-                s = s.Substring(0, m.Index) + s.Substring(after, end - after).TrimEnd() + " LIMIT " + limit + s.Substring(end);
+                int close = CloseParen(s, m.Index + m.Length - 1);
+                string limit = s.Substring(m.Index + m.Length, close - m.Index - m.Length);
+                int end = EndOfSelect(s, close + 1);
+                s = s.Substring(0, m.Index) + s.Substring(close + 1, end - close - 1).TrimEnd() + " LIMIT " + limit + s.Substring(end);
             }
             return Unmask(s, literals);
         }
@@ -90,7 +81,7 @@ namespace SqlServerStandIn
             var items = new List<string>();
             foreach (string item in SplitTopLevel(m.Groups[2].Value))
             {
-                string text = Regex.Replace(item.Trim(), @"\b(NON)?CLUSTERED\b", "", I);
+                string text = item.Trim();
                 Match c = Regex.Match(text, @"^\[?(\w+)\]?\s+(\w+)\s*(?:\(\s*(\w+)\s*(?:,\s*\d+\s*)?\))?(.*)$", I);
                 if (!c.Success || Regex.IsMatch(text, @"^(CONSTRAINT|PRIMARY|FOREIGN|UNIQUE|CHECK)\b", I))
                 {
@@ -291,20 +282,6 @@ namespace SqlServerStandIn
             return s.Length;
         }
 
-        /// <summary>
-        /// A CAST target with the affinity SQLite needs: dates and guids stay text (they are stored
-        /// as text), named so that the result type can still be read from it.
-        /// </summary>
-        private static string CastType(string type)
-        {
-            string upper = type.ToUpperInvariant();
-            if (upper.StartsWith("DATE") || upper.StartsWith("SMALLDATE") || upper.StartsWith("TIME"))
-            {
-                return "DATETIME_TEXT";
-            }
-            return upper.StartsWith("UNIQUEIDENTIFIER") ? "GUID_TEXT" : type;
-        }
-
         private static string ExpressionType(string item, Func<string, string> columnType)
         {
             string e = item;
@@ -329,12 +306,9 @@ namespace SqlServerStandIn
                     case "COUNT":
                         return "INT";
                     case "MAX":
-                    case "MIN":
                     case "SUM":
                     case "AVG":
-                    case "ABS":
                     case "IFNULL":
-                    case "COALESCE":
                         return ExpressionType(SplitTopLevel(inner)[0].Trim(), columnType);
                     default:
                         return null;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Numerics;
 using System.Text;
 
 namespace SqlServerStandIn
@@ -15,11 +14,8 @@ namespace SqlServerStandIn
     {
         Int,
         BigInt,
-        Bit,
-        Float,
         DateTime,
-        NVarChar,
-        Binary
+        NVarChar
     }
 
     /// <summary>
@@ -178,7 +174,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Reads one RPC parameter: its TYPE_INFO and value, as a plain .NET value.
+        /// Reads one RPC parameter: its TYPE_INFO and value, as a plain .NET value. The program
+        /// sends INTN, DATETIMN, VARCHAR, NVARCHAR and NCHAR.
         /// </summary>
         public object Value(out bool isNull)
         {
@@ -188,61 +185,17 @@ namespace SqlServerStandIn
             switch (type)
             {
                 case 0x26: // INTN
-                case 0x68: // BITN
-                case 0x6D: // FLTN
                 case 0x6F: // DATETIMN
-                case 0x6E: // MONEYN
-                case 0x24: // GUID
                     Byte();
                     value = Fixed(type, Byte());
                     break;
-                case 0x30: value = Fixed(0x26, 1); break; // INT1
-                case 0x34: value = Fixed(0x26, 2); break; // INT2
-                case 0x38: value = Fixed(0x26, 4); break; // INT4
-                case 0x7F: value = Fixed(0x26, 8); break; // INT8
-                case 0x32: value = Fixed(0x68, 1); break; // BIT
-                case 0x3E: value = Fixed(0x6D, 8); break; // FLT8
-                case 0x3D: value = Fixed(0x6F, 8); break; // DATETIME
-                case 0x6A: // DECIMALN
-                case 0x6C: // NUMERICN
-                    Byte();
-                    Byte();
-                    int places = Byte();
-                    value = Decimal(Byte(), places);
-                    break;
-                case 0x28: // DATEN
-                    value = Time(0, Byte());
-                    break;
-                case 0x29: // TIMEN
-                case 0x2A: // DATETIME2N
-                case 0x2B: // DATETIMEOFFSETN
-                    int scale = Byte();
-                    value = Time(type == 0x2B ? -scale - 1 : type == 0x29 ? scale + 100 : scale, Byte());
-                    break;
                 case 0xA7: // BIGVARCHR
-                case 0xAF: // BIGCHAR
                 case 0xE7: // NVARCHAR
                 case 0xEF: // NCHAR
-                case 0xA5: // BIGVARBIN
-                case 0xAD: // BIGBINARY
                     bool plp = UShort() == 0xFFFF;
-                    if (type != 0xA5 && type != 0xAD)
-                    {
-                        Bytes(5);
-                    }
+                    Bytes(5);
                     byte[] raw = plp ? Plp() : Short();
                     value = Text(type, raw);
-                    break;
-                case 0x23: // TEXT
-                case 0x63: // NTEXT
-                case 0x22: // IMAGE
-                    Int();
-                    if (type != 0x22)
-                    {
-                        Bytes(5);
-                    }
-                    int length = Int();
-                    value = Text(type, length < 0 ? null : Bytes(length));
                     break;
                 default:
                     throw new SqlError(8016, "The stand-in does not read parameters of TDS type 0x" + type.ToString("X2") + ".");
@@ -259,67 +212,16 @@ namespace SqlServerStandIn
             }
             int start = Position;
             Position += length;
-            switch (type)
+            if (type == 0x26)
             {
-                case 0x26:
-                    return length == 1 ? data[start] : length == 2 ? BitConverter.ToInt16(data, start) :
-                        length == 4 ? BitConverter.ToInt32(data, start) : (object)BitConverter.ToInt64(data, start);
-                case 0x68:
-                    return data[start] != 0;
-                case 0x6D:
-                    return length == 4 ? BitConverter.ToSingle(data, start) : BitConverter.ToDouble(data, start);
-                case 0x6F:
-                    if (length == 4)
-                    {
-                        return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(data, start)).AddMinutes(BitConverter.ToUInt16(data, start + 2));
-                    }
-                    return Writer.FromDateTime(BitConverter.ToInt32(data, start), BitConverter.ToUInt32(data, start + 4));
-                case 0x6E:
-                    long money = length == 4 ? BitConverter.ToInt32(data, start) :
-                        ((long)BitConverter.ToInt32(data, start) << 32) | BitConverter.ToUInt32(data, start + 4);
-                    return money / 10000m;
-                default:
-                    return new Guid(new ReadOnlySpan<byte>(data, start, 16));
+                return length == 1 ? data[start] : length == 2 ? BitConverter.ToInt16(data, start) :
+                    length == 4 ? BitConverter.ToInt32(data, start) : (object)BitConverter.ToInt64(data, start);
             }
-        }
-
-        private object Decimal(int length, int places)
-        {
-            if (length == 0)
+            if (length == 4)
             {
-                return null;
+                return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(data, start)).AddMinutes(BitConverter.ToUInt16(data, start + 2));
             }
-            bool positive = Byte() == 1;
-            var magnitude = new BigInteger(Bytes(length - 1), true);
-            return (decimal)magnitude / (decimal)Math.Pow(10, places) * (positive ? 1 : -1);
-        }
-
-        /// <summary>
-        /// Reads date/time values: kind is the scale for datetime2, scale + 100 for time, -scale - 1
-        /// for datetimeoffset (read as its UTC time), and 0 with no time part for date.
-        /// </summary>
-        private object Time(int kind, int length)
-        {
-            if (length == 0)
-            {
-                return null;
-            }
-            int scale = kind >= 100 ? kind - 100 : kind < 0 ? -kind - 1 : kind;
-            int timeLength = kind >= 100 ? length : length - 3 - (kind < 0 ? 2 : 0);
-            long time = 0;
-            for (int i = timeLength - 1; i >= 0; i--)
-            {
-                time = (time << 8) | data[Position + i];
-            }
-            Position += timeLength;
-            long ticks = time * (long)Math.Pow(10, 7 - scale);
-            if (kind >= 100)
-            {
-                return new DateTime(ticks);
-            }
-            int days = data[Position] | (data[Position + 1] << 8) | (data[Position + 2] << 16);
-            Position += 3 + (kind < 0 ? 2 : 0);
-            return new DateTime(0).AddDays(days).AddTicks(ticks);
+            return Writer.FromDateTime(BitConverter.ToInt32(data, start), BitConverter.ToUInt32(data, start + 4));
         }
 
         private byte[] Short()
@@ -350,19 +252,7 @@ namespace SqlServerStandIn
             {
                 return null;
             }
-            switch (type)
-            {
-                case 0xE7:
-                case 0xEF:
-                case 0x63:
-                    return Encoding.Unicode.GetString(raw);
-                case 0xA7:
-                case 0xAF:
-                case 0x23:
-                    return Ansi.GetString(raw);
-                default:
-                    return raw;
-            }
+            return type == 0xA7 ? Ansi.GetString(raw) : Encoding.Unicode.GetString(raw);
         }
 
         private static Encoding GetAnsi()
@@ -385,7 +275,6 @@ namespace SqlServerStandIn
         public const ushort DoneMore = 0x01;
         public const ushort DoneError = 0x02;
         public const ushort DoneCount = 0x10;
-        public const ushort DoneAttention = 0x20;
 
         private static readonly DateTime Base = new DateTime(1900, 1, 1);
         private readonly MemoryStream buffer = new MemoryStream();
@@ -550,16 +439,8 @@ namespace SqlServerStandIn
                 case byte _:
                 case null:
                     return ColType.Int;
-                case bool _:
-                    return ColType.Bit;
-                case double _:
-                case float _:
-                case decimal _:
-                    return ColType.Float;
                 case DateTime _:
                     return ColType.DateTime;
-                case byte[] _:
-                    return ColType.Binary;
                 default:
                     return ColType.NVarChar;
             }
@@ -579,17 +460,11 @@ namespace SqlServerStandIn
             {
                 case ColType.Int: writer.Write(new byte[] { 0x26, 4 }); break;
                 case ColType.BigInt: writer.Write(new byte[] { 0x26, 8 }); break;
-                case ColType.Bit: writer.Write(new byte[] { 0x68, 1 }); break;
-                case ColType.Float: writer.Write(new byte[] { 0x6D, 8 }); break;
                 case ColType.DateTime: writer.Write(new byte[] { 0x6F, 8 }); break;
-                case ColType.NVarChar:
+                default:
                     writer.Write((byte)0xE7);
                     writer.Write((ushort)(plp ? 0xFFFF : 8000));
                     writer.Write(Collation);
-                    break;
-                default:
-                    writer.Write((byte)0xA5);
-                    writer.Write((ushort)(plp ? 0xFFFF : 8000));
                     break;
             }
         }
@@ -598,7 +473,7 @@ namespace SqlServerStandIn
         {
             if (value == null)
             {
-                if (type == ColType.NVarChar || type == ColType.Binary)
+                if (type == ColType.NVarChar)
                 {
                     if (plp)
                     {
@@ -625,14 +500,6 @@ namespace SqlServerStandIn
                     writer.Write((byte)8);
                     writer.Write(Convert.ToInt64(value));
                     break;
-                case ColType.Bit:
-                    writer.Write((byte)1);
-                    writer.Write((byte)(Convert.ToBoolean(value) ? 1 : 0));
-                    break;
-                case ColType.Float:
-                    writer.Write((byte)8);
-                    writer.Write(Convert.ToDouble(value));
-                    break;
                 case ColType.DateTime:
                     DateTime date = (DateTime)value;
                     writer.Write((byte)8);
@@ -640,7 +507,7 @@ namespace SqlServerStandIn
                     writer.Write((uint)Math.Round(date.TimeOfDay.TotalMilliseconds * 3 / 10));
                     break;
                 default:
-                    byte[] bytes = value as byte[] ?? Encoding.Unicode.GetBytes(value.ToString());
+                    byte[] bytes = Encoding.Unicode.GetBytes(value.ToString());
                     if (plp)
                     {
                         writer.Write((ulong)bytes.Length);
