@@ -9,9 +9,7 @@
 #include <stdint.h>
 #include <string.h>
 
-#define GA_PARENT 1
 #define GA_ROOT 2
-#define GA_ROOTOWNER 3
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static Display *dpy;          /* one connection, opened on first use, kept open */
@@ -170,19 +168,14 @@ intptr_t GetParent(intptr_t hwnd)
     return failed ? 0 : (intptr_t)r;
 }
 
+/* Only GA_ROOT, the top-level window; other flags give 0. */
 intptr_t GetAncestor(intptr_t hwnd, int flags)
 {
-    Window r = 0, o;
-    int i;
+    Window r = 0;
     if (!hwnd || !enter())
         return 0;
-    if (flags == GA_PARENT)   /* a top-level window's parent is the desktop, here the root */
-        r = is_toplevel((Window)hwnd) ? DefaultRootWindow(dpy) : parent_of((Window)hwnd);
-    else if (flags == GA_ROOT || flags == GA_ROOTOWNER) {
+    if (flags == GA_ROOT)
         r = toplevel_of((Window)hwnd);
-        for (i = 0; flags == GA_ROOTOWNER && r && i < 32 && (o = owner_of(r)); i++)
-            r = toplevel_of(o);
-    }
     leave();
     return failed ? 0 : (intptr_t)r;
 }
