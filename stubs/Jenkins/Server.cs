@@ -231,21 +231,15 @@ namespace JenkinsStandIn
         private XElement ServerXml(XElement data)
         {
             return new XElement("hudson",
-                new XAttribute("_class", "hudson.model.Hudson"),
-                new XElement("mode", "NORMAL"),
-                new XElement("nodeDescription", "the Jenkins stand-in"),
                 data.Elements("job").Select(job => new XElement("job",
-                    new XAttribute("_class", "hudson.model.FreeStyleProject"),
                     new XElement("name", (string)job.Attribute("name")),
                     new XElement("url", this.JobUrl((string)job.Attribute("name"))))),
                 new XElement("primaryView",
-                    new XAttribute("_class", "hudson.model.AllView"),
-                    new XElement("name", "all"),
                     new XElement("url", this.BaseUrl)));
         }
 
         /// <summary>
-        /// The job document: its names, its url and its builds, newest first.
+        /// The job document: its display name, its url and its builds, newest first.
         /// </summary>
         /// <param name="job">The job in the data file.</param>
         /// <returns>The document.</returns>
@@ -253,14 +247,9 @@ namespace JenkinsStandIn
         {
             string name = (string)job.Attribute("name");
             return new XElement("freeStyleProject",
-                new XAttribute("_class", "hudson.model.FreeStyleProject"),
                 new XElement("displayName", name),
-                new XElement("fullDisplayName", name),
-                new XElement("fullName", name),
-                new XElement("name", name),
                 new XElement("url", this.JobUrl(name)),
                 job.Elements("build").OrderByDescending(b => (int)b.Attribute("number")).Select(b => new XElement("build",
-                    new XAttribute("_class", "hudson.model.FreeStyleBuild"),
                     new XElement("number", (int)b.Attribute("number")),
                     new XElement("url", this.BuildUrl(name, b)))));
         }
@@ -282,7 +271,6 @@ namespace JenkinsStandIn
             if (HasTests(build))
             {
                 testAction = new XElement("action",
-                    new XAttribute("_class", "hudson.tasks.junit.TestResultAction"),
                     new XElement("failCount", Count(build, "failed")),
                     new XElement("skipCount", Count(build, "skipped")),
                     new XElement("totalCount", Count(build, "passed") + Count(build, "failed") + Count(build, "skipped")),
@@ -290,12 +278,9 @@ namespace JenkinsStandIn
             }
 
             return new XElement("freeStyleBuild",
-                new XAttribute("_class", "hudson.model.FreeStyleBuild"),
                 testAction,
                 new XElement("building", ((bool?)build.Attribute("building") ?? false) ? "true" : "false"),
-                new XElement("displayName", "#" + number),
                 new XElement("fullDisplayName", name + " #" + number),
-                new XElement("id", number),
                 new XElement("number", number),
                 result == null ? null : new XElement("result", result),
                 new XElement("timestamp", (time - Epoch).Ticks / TimeSpan.TicksPerMillisecond),
@@ -317,8 +302,6 @@ namespace JenkinsStandIn
             }
 
             return new XElement("testResult",
-                new XAttribute("_class", "hudson.tasks.junit.TestResult"),
-                new XElement("empty", Count(build, "passed") + Count(build, "failed") + Count(build, "skipped") == 0 ? "true" : "false"),
                 new XElement("failCount", Count(build, "failed")),
                 new XElement("passCount", Count(build, "passed")),
                 new XElement("skipCount", Count(build, "skipped")));
