@@ -10,16 +10,14 @@
 //     <workspace name="Proj" localPath="/home/me/src/Proj"
 //                collection="http://tfs.local:8080/tfs/DefaultCollection" project="Proj" />
 //     <collection uri="http://tfs.local:8080/tfs/DefaultCollection">
-//       <workItem id="12" project="Proj" type="Bug" state="Closed" title="Crash on save"
-//                 changedDate="2026-12-01T10:00:00Z" Microsoft.VSTS.Common.Priority="2" />
+//       <workItem id="12" project="Proj" type="Bug" state="Closed" changedDate="2026-12-01T10:00:00Z" />
 //     </collection>
 //   </tfs>
 // <workspace> elements are the client's local workspace cache: a local folder mapped to a collection
 // and team project (name is optional and only for the reader). <collection> elements are the server:
-// a collection URI that is not listed is unreachable. Each work item attribute is a field: a name
-// with a dot is a reference name as is; any other name x is System.X (project and type are short for
-// System.TeamProject and System.WorkItemType). id is required. Fields whose name ends in "Date" are
-// dates (without a zone they are UTC); System.Id and System.Rev are numbers; the rest are text.
+// a collection URI that is not listed is unreachable. Each work item attribute is a field: a name x
+// is System.X (project and type are short for System.TeamProject and System.WorkItemType). id is
+// required. Fields whose name ends in "Date" are dates (without a zone they are UTC); the rest are text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,27 +84,17 @@ namespace Microsoft.TeamFoundation
                 {
                     fields[FieldReference(attribute.Name.LocalName)] = attribute.Value;
                 }
-                string id;
-                int number;
-                if (!fields.TryGetValue("System.Id", out id) || !int.TryParse(id, out number))
-                {
-                    throw new InvalidDataException(FilePath + ": every <workItem> needs an integer id.");
-                }
                 items.Add(fields);
             }
             return items;
         }
 
         /// <summary>
-        /// The reference name for a work item attribute: names with a dot are kept, project and type
-        /// are System.TeamProject and System.WorkItemType, any other name x is System.x.
+        /// The reference name for a work item attribute: project and type are System.TeamProject and
+        /// System.WorkItemType, any other name x is System.x.
         /// </summary>
         private static string FieldReference(string name)
         {
-            if (name.Contains("."))
-            {
-                return name;
-            }
             if (string.Equals(name, "project", StringComparison.OrdinalIgnoreCase))
             {
                 return "System.TeamProject";
@@ -116,19 +104,6 @@ namespace Microsoft.TeamFoundation
                 return "System.WorkItemType";
             }
             return "System." + name;
-        }
-
-        /// <summary>
-        /// A required attribute's value; InvalidDataException naming the file when it is missing.
-        /// </summary>
-        internal static string Required(XElement element, string attributeName)
-        {
-            var value = (string)element.Attribute(attributeName);
-            if (string.IsNullOrEmpty(value))
-            {
-                throw new InvalidDataException(FilePath + ": <" + element.Name.LocalName + "> needs the attribute " + attributeName + ".");
-            }
-            return value;
         }
 
         /// <summary>

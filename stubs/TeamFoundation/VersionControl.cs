@@ -32,8 +32,8 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             }
             return new WorkspaceInfo(
                 (string)mapping.Attribute("localPath"),
-                new Uri(TfsDataFile.Required(mapping, "collection")),
-                TfsDataFile.Required(mapping, "project"));
+                new Uri((string)mapping.Attribute("collection")),
+                (string)mapping.Attribute("project"));
         }
     }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -12,27 +11,23 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     /// <summary>
     /// The WIQL the work item query specifications send, parsed once and run over work item fields:
     /// SELECT field, ... FROM WorkItems [WHERE condition AND condition ...]. Each condition compares
-    /// a field ([System.State] or System.State) by =, &lt;&gt;, &lt;, &gt;, &lt;=, &gt;= with an
-    /// @parameter of the context or a literal ('text', a number, a date as 'text'). Dates compare as
-    /// dates, numbers as numbers, text without case. Anything else gives ValidationException.
+    /// a field ([System.State] or System.State) by = or &gt; with an @parameter of the context or a
+    /// 'text' literal. Dates compare as dates, text without case. Anything else gives ValidationException.
     /// </summary>
     internal sealed class WiqlQuery
     {
         internal static readonly string[] SystemFields =
         {
-            "System.Id", "System.Rev", "System.TeamProject", "System.WorkItemType", "System.State",
-            "System.Reason", "System.Title", "System.AssignedTo", "System.CreatedDate", "System.CreatedBy",
-            "System.ChangedDate", "System.ChangedBy", "System.AreaPath", "System.IterationPath",
-            "System.Description", "System.Tags"
+            "System.Id", "System.TeamProject", "System.WorkItemType", "System.State", "System.ChangedDate"
         };
 
-        private static readonly string[] Comparisons = { "=", "<>", "<", ">", "<=", ">=" };
+        private static readonly string[] Comparisons = { "=", ">" };
 
         /// <summary>
-        /// One token after optional white space: a [field], a 'text', a number, an @parameter, a word
-        /// (keyword or bare field), a comparison or a comma.
+        /// One token after optional white space: a [field], a 'text', an @parameter, a word (keyword
+        /// or bare field), a comparison or a comma.
         /// </summary>
-        private static readonly Regex TokenPattern = new Regex(@"\G\s*(\[[^\]]*\]|'[^']*'|\d+(?:\.\d+)?|@\w+|[A-Za-z_][\w.]*|<>|<=|>=|[=<>,])");
+        private static readonly Regex TokenPattern = new Regex(@"\G\s*(\[[^\]]*\]|'[^']*'|@\w+|[A-Za-z_][\w.]*|[=>,])");
 
         private readonly IDictionary context;
         private readonly ISet<string> knownFields;
@@ -80,25 +75,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
 
         /// <summary>
-        /// A field value from the data file as its type: DateTime (UTC) for fields named *Date,
-        /// double for System.Id and System.Rev, else the text.
+        /// A field value from the data file as its type: DateTime (UTC) for fields named *Date, else
+        /// the text.
         /// </summary>
         internal static object ValueOf(string field, string raw)
         {
-            try
+            if (IsDate(field))
             {
-                if (IsDate(field))
-                {
-                    return DateTime.Parse(raw, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
-                }
-                if (IsNumber(field))
-                {
-                    return double.Parse(raw, NumberStyles.Float, CultureInfo.InvariantCulture);
-                }
-            }
-            catch (FormatException)
-            {
-                throw new InvalidDataException(TfsDataFile.FilePath + ": " + field + " has the value '" + raw + "', which is not a " + (IsDate(field) ? "date." : "number."));
+                return DateTime.Parse(raw, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
             }
             return raw;
         }
@@ -106,12 +90,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         private static bool IsDate(string field)
         {
             return field.EndsWith("Date", StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static bool IsNumber(string field)
-        {
-            return string.Equals(field, "System.Id", StringComparison.OrdinalIgnoreCase)
-                || string.Equals(field, "System.Rev", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -134,27 +112,18 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             string raw;
             if (!item.TryGetValue(field, out raw) || raw.Length == 0)
             {
-                // An empty field equals only the empty text, and differs from every other value.
-                var empty = Equals(operand, string.Empty);
-                return comparison == "=" ? empty : comparison == "<>" && !empty;
+                // An empty field equals only the empty text, and is greater than nothing.
+                return comparison == "=" && Equals(operand, string.Empty);
             }
             var value = ValueOf(field, raw);
             var order = value is string
                 ? string.Compare((string)value, (string)operand, StringComparison.OrdinalIgnoreCase)
                 : ((IComparable)value).CompareTo(operand);
-            switch (comparison)
-            {
-                case "=": return order == 0;
-                case "<>": return order != 0;
-                case "<": return order < 0;
-                case ">": return order > 0;
-                case "<=": return order <= 0;
-                default: return order >= 0;
-            }
+            return comparison == "=" ? order == 0 : order > 0;
         }
 
         /// <summary>
-        /// Reads a field name; ValidationException when the collection has no such field.
+        /// Reads a field name; ValidationException when it is not one of the served fields.
         /// </summary>
         private string ReadField()
         {
@@ -168,8 +137,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
 
         /// <summary>
-        /// Reads a literal or @parameter and converts it to the field's type: DateTime (UTC),
-        /// double or text.
+        /// Reads a 'text' or @parameter and converts it to the field's type: DateTime (UTC) from a
+        /// DateTime parameter, or text.
         /// </summary>
         private object ReadValueFor(string field)
         {
@@ -178,10 +147,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             if (token.StartsWith("'"))
             {
                 value = token.Substring(1, token.Length - 2);
-            }
-            else if (char.IsDigit(token[0]))
-            {
-                value = token;
             }
             else if (token.StartsWith("@"))
             {
@@ -193,29 +158,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             }
             if (IsDate(field))
             {
-                DateTime date;
                 if (value is DateTime)
                 {
                     // Unspecified times are local, as the real client takes them.
                     return ((DateTime)value).ToUniversalTime();
                 }
-                if (value is string && DateTime.TryParse((string)value, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal | DateTimeStyles.AdjustToUniversal, out date))
-                {
-                    return date;
-                }
                 throw Error(token + " is not a date, which " + field + " needs");
             }
-            var text = Convert.ToString(value, CultureInfo.InvariantCulture);
-            if (IsNumber(field))
-            {
-                double number;
-                if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
-                {
-                    throw Error(token + " is not a number, which " + field + " needs");
-                }
-                return number;
-            }
-            return text;
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

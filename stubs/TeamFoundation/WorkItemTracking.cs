@@ -44,7 +44,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             this.store = store;
             var knownFields = new HashSet<string>(WiqlQuery.SystemFields, StringComparer.OrdinalIgnoreCase);
-            knownFields.UnionWith(store.ReadWorkItems().SelectMany(item => item.Keys));
             wiqlQuery = new WiqlQuery(wiql, context, knownFields);
         }
 
@@ -93,19 +92,11 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
 
         /// <summary>
-        /// The last change, in local time as the real client gives it; MinValue when the item has none.
+        /// The last change, in local time as the real client gives it.
         /// </summary>
         public DateTime ChangedDate
         {
-            get
-            {
-                string raw;
-                if (!fields.TryGetValue("System.ChangedDate", out raw) || raw.Length == 0)
-                {
-                    return DateTime.MinValue;
-                }
-                return ((DateTime)WiqlQuery.ValueOf("System.ChangedDate", raw)).ToLocalTime();
-            }
+            get { return ((DateTime)WiqlQuery.ValueOf("System.ChangedDate", fields["System.ChangedDate"])).ToLocalTime(); }
         }
     }
 }
