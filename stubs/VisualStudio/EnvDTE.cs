@@ -95,44 +95,25 @@ namespace EnvDTE
     public enum vsBuildScope
     {
         vsBuildScopeSolution = 1,
-        vsBuildScopeBatch = 2,
         vsBuildScopeProject = 3
     }
 
     public enum vsBuildAction
     {
         vsBuildActionBuild = 1,
-        vsBuildActionRebuildAll = 2,
-        vsBuildActionClean = 3,
-        vsBuildActionDeploy = 4
+        vsBuildActionClean = 3
     }
 
     public enum dbgEventReason
     {
-        dbgEventReasonNone = 1,
         dbgEventReasonGo = 2,
-        dbgEventReasonAttachProgram = 3,
-        dbgEventReasonDetachProgram = 4,
-        dbgEventReasonLaunchProgram = 5,
-        dbgEventReasonEndProgram = 6,
         dbgEventReasonStopDebugging = 7,
-        dbgEventReasonStep = 8,
-        dbgEventReasonBreakpoint = 9,
-        dbgEventReasonExceptionThrown = 10,
-        dbgEventReasonExceptionNotHandled = 11,
-        dbgEventReasonUserBreak = 12,
-        dbgEventReasonContextSwitch = 13
+        dbgEventReasonBreakpoint = 9
     }
 
     public enum dbgExecutionAction
     {
-        dbgExecutionActionDefault = 1,
-        dbgExecutionActionGo = 2,
-        dbgExecutionActionStopDebugging = 3,
-        dbgExecutionActionStepInto = 4,
-        dbgExecutionActionStepOut = 5,
-        dbgExecutionActionStepOver = 6,
-        dbgExecutionActionRunToCursor = 7
+        dbgExecutionActionDefault = 1
     }
 
     public delegate void _dispCommandEvents_AfterExecuteEventHandler(string Guid, int ID, object CustomIn, object CustomOut);

@@ -84,13 +84,6 @@ namespace VisualStudio.StandIn
             }
             return null;
         }
-
-        public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
-        {
-            // There is no COM here; managed callers use GetService.
-            ppvObject = IntPtr.Zero;
-            return VSConstants.E_NOTIMPL;
-        }
         #endregion
 
         #region Package
@@ -146,20 +139,6 @@ namespace VisualStudio.StandIn
         public void CloseOptionsPage(DialogPage page, bool apply)
         {
             page.Close(apply);
-        }
-
-        /// <summary>
-        /// The tool window the package created, or null.
-        /// </summary>
-        public ToolWindowPane FindToolWindow(Type toolWindowType)
-        {
-            return Package.FindToolWindow(toolWindowType, 0, false);
-        }
-
-        public bool IsToolWindowShown(ToolWindowPane pane)
-        {
-            var frame = pane == null ? null : pane.Frame as Package.WindowFrame;
-            return frame != null && frame.IsShown;
         }
 
         private bool OnGlobalInvoke(CommandID commandID, object arg)

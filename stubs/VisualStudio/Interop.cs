@@ -7,7 +7,6 @@ namespace Microsoft.VisualStudio
     public static class VSConstants
     {
         public const int S_OK = 0;
-        public const int E_NOTIMPL = unchecked((int)0x80004001);
 
         /// <summary>
         /// The command group of Visual Studio's standard commands.
@@ -22,7 +21,6 @@ namespace Microsoft.VisualStudio.OLE.Interop
 
     public interface IServiceProvider
     {
-        int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject);
     }
 
     public interface IConnectionPoint
@@ -78,9 +76,6 @@ namespace Microsoft.VisualStudio.TextManager.Interop
     [Guid("E1965DA9-E791-49E2-9F9D-ED766D885967")]
     public interface IVsTextViewEvents
     {
-        void OnSetFocus(IVsTextView pView);
-        void OnKillFocus(IVsTextView pView);
-        void OnSetBuffer(IVsTextView pView, IVsTextLines pBuffer);
         void OnChangeScrollInfo(IVsTextView pView, int iBar, int iMinUnit, int iMaxUnits, int iVisibleUnits, int iFirstVisibleUnit);
         void OnChangeCaretLine(IVsTextView pView, int iNewLine, int iOldLine);
     }

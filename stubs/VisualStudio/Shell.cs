@@ -18,7 +18,7 @@ namespace Microsoft.VisualStudio.Shell
     /// <summary>
     /// Base of a package. The host sites it and then calls Initialize.
     /// </summary>
-    public abstract class Package : IServiceProvider
+    public abstract class Package
     {
         private IServiceProvider site;
         private readonly Dictionary<Type, DialogPage> dialogPages = new Dictionary<Type, DialogPage>();
@@ -43,11 +43,6 @@ namespace Microsoft.VisualStudio.Shell
         protected virtual object GetService(Type serviceType)
         {
             return site == null ? null : site.GetService(serviceType);
-        }
-
-        object IServiceProvider.GetService(Type serviceType)
-        {
-            return GetService(serviceType);
         }
 
         /// <summary>
@@ -87,29 +82,19 @@ namespace Microsoft.VisualStudio.Shell
             if (!toolWindows.TryGetValue(toolWindowType, out pane) && create)
             {
                 pane = (ToolWindowPane)Activator.CreateInstance(toolWindowType);
-                pane.Frame = new WindowFrame(pane);
+                pane.Frame = new WindowFrame();
                 toolWindows[toolWindowType] = pane;
             }
             return pane;
         }
 
         /// <summary>
-        /// The frame the host gives a tool window; Show marks it shown.
+        /// The frame the host gives a tool window.
         /// </summary>
         internal sealed class WindowFrame : IVsWindowFrame
         {
-            internal WindowFrame(ToolWindowPane pane)
-            {
-                Pane = pane;
-            }
-
-            internal ToolWindowPane Pane { get; private set; }
-
-            internal bool IsShown { get; private set; }
-
             public int Show()
             {
-                IsShown = true;
                 return VSConstants.S_OK;
             }
         }
@@ -122,13 +107,6 @@ namespace Microsoft.VisualStudio.Shell
     /// </summary>
     public class DialogPage : Component
     {
-        public enum ApplyKind
-        {
-            Apply,
-            Cancel,
-            CancelNoNavigate
-        }
-
         protected virtual IWin32Window Window
         {
             get { return null; }
@@ -136,10 +114,7 @@ namespace Microsoft.VisualStudio.Shell
 
         protected virtual void OnApply(PageApplyEventArgs e)
         {
-            if (e.ApplyBehavior == ApplyKind.Apply)
-            {
-                SaveSettingsToStorage();
-            }
+            SaveSettingsToStorage();
         }
 
         protected virtual void OnClosed(EventArgs e)
@@ -193,7 +168,7 @@ namespace Microsoft.VisualStudio.Shell
         {
             if (apply)
             {
-                OnApply(new PageApplyEventArgs { ApplyBehavior = ApplyKind.Apply });
+                OnApply(new PageApplyEventArgs());
             }
             OnClosed(EventArgs.Empty);
         }
@@ -216,7 +191,6 @@ namespace Microsoft.VisualStudio.Shell
 
     public class PageApplyEventArgs : EventArgs
     {
-        public DialogPage.ApplyKind ApplyBehavior { get; set; }
     }
 
     /// <summary>
@@ -242,10 +216,6 @@ namespace Microsoft.VisualStudio.Shell
     {
         private readonly Func<CommandID, object, bool> globalInvoke;
 
-        public OleMenuCommandService(IServiceProvider serviceProvider) : this(serviceProvider, null)
-        {
-        }
-
         internal OleMenuCommandService(IServiceProvider serviceProvider, Func<CommandID, object, bool> globalInvoke) : base(serviceProvider)
         {
             this.globalInvoke = globalInvoke;
@@ -253,14 +223,14 @@ namespace Microsoft.VisualStudio.Shell
 
         public override bool GlobalInvoke(CommandID commandID, object arg)
         {
-            return globalInvoke != null ? globalInvoke(commandID, arg) : base.GlobalInvoke(commandID, arg);
+            return globalInvoke(commandID, arg);
         }
     }
 
     /// <summary>
     /// A managed service provider over the host's OLE service provider.
     /// </summary>
-    public class ServiceProvider : IServiceProvider, IDisposable
+    public class ServiceProvider : IServiceProvider
     {
         private readonly OLE.Interop.IServiceProvider oleProvider;
 
@@ -283,10 +253,6 @@ namespace Microsoft.VisualStudio.Shell
             // The host's provider answers managed requests directly; there is no COM here.
             var managed = oleProvider as IServiceProvider;
             return managed == null ? null : managed.GetService(serviceType);
-        }
-
-        public void Dispose()
-        {
         }
     }
 
@@ -367,12 +333,10 @@ namespace Microsoft.VisualStudio.Shell
         public ProvideOptionPageAttribute(Type pageType, string categoryName, string pageName, short categoryResourceID, short pageNameResourceID, bool supportsAutomation)
         {
             PageType = pageType;
-            CategoryName = categoryName;
             PageName = pageName;
         }
 
         public Type PageType { get; private set; }
-        public string CategoryName { get; private set; }
         public string PageName { get; private set; }
     }
 

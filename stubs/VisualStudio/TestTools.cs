@@ -9,18 +9,9 @@ namespace Microsoft.VisualStudio.TestTools.Execution
     /// <summary>
     /// Base of a data collector: the test runner creates it and hands it the run's events.
     /// </summary>
-    public abstract class DataCollector : IDisposable
+    public abstract class DataCollector
     {
         public abstract void Initialize(XmlElement configurationElement, DataCollectionEvents events, DataCollectionSink dataSink, DataCollectionLogger logger, DataCollectionEnvironmentContext environmentContext);
-
-        public void Dispose()
-        {
-            Dispose(true);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-        }
     }
 
     public class DataCollectionEvents
@@ -54,16 +45,16 @@ namespace Microsoft.VisualStudio.TestTools.Execution
 
     public class SessionId
     {
+        private readonly Guid id;
+
         public SessionId(Guid id)
         {
-            Id = id;
+            this.id = id;
         }
-
-        public Guid Id { get; private set; }
 
         public override string ToString()
         {
-            return Id.ToString();
+            return id.ToString();
         }
     }
 
