@@ -22,7 +22,10 @@ namespace Blaze.Tests
     {
         public HostFixture()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TestFolders.NewFolder());
+            string configuration = TestFolders.NewFolder();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configuration);
+            // Set whether or not a test before this one has read the default log folder.
+            BlazeFileLoggerFactory.LogDirectoryPath = Path.Combine(configuration, "blazeLog");
             TestData.WriteClassificationCache();
             Database = new SqlServerFixture();
             // The package reads the connection file shipped beside the assemblies; the tests' copy
