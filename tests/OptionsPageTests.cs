@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using blazeDBInterface;
+using DRAVEVIO.MainApp;
 using Microsoft.VisualStudio.Shell;
 using Xunit;
 
@@ -158,7 +160,6 @@ namespace Blaze.Tests
                 Assert.True(IsMember(first));
                 Assert.True(IsMember(second));
 
-                // The first joined team cannot be left from the page; the second can.
                 Choose(page, "JoinedTeamsListBox", second);
                 Click(page, "LeaveTeamButton");
 
@@ -166,6 +167,14 @@ namespace Blaze.Tests
                 Assert.False(IsMember(second));
                 // Leaving a team the user owns abandons it as well.
                 Assert.Equal(4, host.Database.Scalar("SELECT OwnerID FROM dbo.Team WHERE TeamName = @p0", second));
+
+                // The team shown first among the joined ones can be left too.
+                string top = Shown(page, "JoinedTeamsListBox")[0];
+                Choose(page, "JoinedTeamsListBox", top);
+                Click(page, "LeaveTeamButton");
+
+                Assert.Contains(top, Shown(page, "AvailableTeamsListBox"));
+                Assert.False(IsMember(top));
             });
         }
 
@@ -198,6 +207,21 @@ namespace Blaze.Tests
                     host.ViewModel.SelectedTeam = selectedTeam;
                 });
             }
+        }
+
+        [Fact]
+        public void TheTeamListReportsChangesOfATeamPutInPlaceOfAnother()
+        {
+            var teams = new ObservableMemberCollection<TeamMembership> { new TeamMembership { TeamName = "Old" } };
+            TeamMembership replaced = teams[0];
+            teams[0] = new TeamMembership { TeamName = "New" };
+            int resets = 0;
+            teams.CollectionChanged += (sender, e) => resets++;
+
+            teams[0].IsMember = true;
+            Assert.Equal(1, resets);
+            replaced.IsMember = true;
+            Assert.Equal(1, resets);
         }
 
         /// <summary>

@@ -118,6 +118,8 @@ namespace Blaze.Tests
             {
                 var logViewPoints = new LogViewPoints();
                 logViewPoints.InitializeDataSources(new List<ContestList>(), null, null);
+                // With no contest list loaded, nothing is scored, and nothing fails.
+                logViewPoints.InitializeDataSources(null, null, null);
                 logViewPoints.UpdatePointsIfLogFileModified(log, new List<ContestList> { level1In2025, level2In2025, level1In2026 });
                 return new[] { level1In2025, level2In2025, level1In2026 }.Select(c => logViewPoints.GetPointsCurrentFile(log, c)).ToArray();
             });

@@ -241,8 +241,8 @@ namespace DRAVEVIO.MainApp
             // Data sources must be set up before Start, since Start iterates the map built here.
             _dataSourceController.SetupDataSources(ref _applicationDte2, viewModel);
 
-            // Start data sources
-            _dataSourceController.Start(this, EventArgs.Empty);
+            // Start data sources, showing Stop in the menu in place of Start
+            StartRecording(this, EventArgs.Empty);
             
             // The view model is initialized after data collection starts and only then registered
             // for resolving.

@@ -24,14 +24,27 @@ namespace DRAVEVIO.MainApp {
                         item.PropertyChanged += item_PropertyChanged;
                     }
                     break;
-                // Unsubscribe removed items so they no longer raise resets; Replace and Reset
-                // actions are not handled here, so those items keep or miss their handlers.
+                // Unsubscribe removed items so they no longer raise resets; a replaced item is
+                // unsubscribed and its replacement subscribed. Clear is handled in ClearItems,
+                // since the Reset it raises no longer holds the items.
                 case NotifyCollectionChangedAction.Remove:
                     foreach (T item in e.OldItems) {
                         item.PropertyChanged -= item_PropertyChanged;
                     }
                     break;
+                case NotifyCollectionChangedAction.Replace:
+                    foreach (T item in e.OldItems) {
+                        item.PropertyChanged -= item_PropertyChanged;
+                    }
+                    goto case NotifyCollectionChangedAction.Add;
             }
+        }
+
+        protected override void ClearItems() {
+            foreach (T item in this) {
+                item.PropertyChanged -= item_PropertyChanged;
+            }
+            base.ClearItems();
         }
 
         private void item_PropertyChanged(object sender, PropertyChangedEventArgs e) {

@@ -194,9 +194,8 @@ namespace DRAVEVIO.MainApp.Options
 
         private void LeaveTeamButton_Click(object sender, EventArgs e)
         {
-            // Index 0 is refused as well, so the first joined team can never be left from here;
-            // with nothing selected the index is -1 and is refused too.
-            if (this.JoinedTeamsListBox.SelectedIndex < 1)
+            // With nothing selected the index is -1 and is refused.
+            if (this.JoinedTeamsListBox.SelectedIndex < 0)
                 return;
 
             TeamMembership tm = (TeamMembership)this.JoinedTeamsListBox.SelectedItem;
@@ -207,8 +206,8 @@ namespace DRAVEVIO.MainApp.Options
                 tm.IsMember = false;
                 this.UpdateTeamMembershipControls();
 
-                // If this was the displayed team, default to the first joined team.
-                if (tm.TeamName.Equals(this.DisplayedTeam))
+                // If this was the displayed team, default to the first joined team, if any is left.
+                if (tm.TeamName.Equals(this.DisplayedTeam) && this.DisplayedTeamComboBox.Items.Count > 0)
                     this.Presenter.SelectedTeam = ((TeamMembership)this.DisplayedTeamComboBox.Items[0]).TeamName;
 
                 this.Presenter.AbandonTeam(tm.TeamName);

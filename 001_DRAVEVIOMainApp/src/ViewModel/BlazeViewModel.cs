@@ -327,16 +327,23 @@ namespace DRAVEVIO.MainApp.ViewModel
             {
                 LeaderboardRefreshTaskAvailable = false;
                 var cancelSource = new CancellationTokenSource();
-                // The contest and team are read when the task starts; if the selection changes
-                // mid-query the results still go to the view models with the newer selection read
-                // in the continuation.
+                // The contest and team are read before the task starts; if the selection changes
+                // mid-query the results are dropped, as the refresh for the newer selection shows
+                // its own.
+                ContestList contest = this.SelectedContest;
+                string team = this.SelectedTeam;
                 Task.Factory.StartNew(() => 
-                        UpdateBothLeaderboardsFromDB(this.SelectedContest, this.SelectedTeam),
+                        UpdateBothLeaderboardsFromDB(contest, team),
                         cancelSource.Token,
                         TaskCreationOptions.LongRunning,
                         TaskScheduler.Default)
                     .ContinueWith(t =>
                     {
+                        if (contest != this.SelectedContest || team != this.SelectedTeam)
+                        {
+                            LeaderboardRefreshTaskAvailable = true;
+                            return;
+                        }
                         // The tuple order is user, team, top commands, build server, matching the
                         // Tuple.Create order in UpdateBothLeaderboardsFromDB; note that it differs
                         // from the order the lists are declared there.
@@ -549,9 +556,7 @@ namespace DRAVEVIO.MainApp.ViewModel
                 if (value != _teamListWithMembershipFlag)
                 {
                     _teamListWithMembershipFlag = value;
-                    // The property name raised here is not the property's own name, so bindings to
-                    // TeamListWithMembershipFlag by name are not notified when it is replaced.
-                    OnPropertyChanged("TeamRosterWithMembership");
+                    OnPropertyChanged("TeamListWithMembershipFlag");
                 }
             }
         }

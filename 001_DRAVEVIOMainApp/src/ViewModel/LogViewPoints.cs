@@ -70,9 +70,11 @@ namespace DRAVEVIO.MainApp.ViewModel
                 }
             }
 
-            // Runs on every path, so new data sources are scored even when contests are null;
-            // AddNewLogFileForPoints then iterates a null list.
-            AddLogsFromNewDataSources(contestListData);   
+            // Runs on both paths, but only with contests to score the new data sources for.
+            if (contestListData != null)
+            {
+                AddLogsFromNewDataSources(contestListData);
+            }
         }
 
         /// <summary>
@@ -303,6 +305,7 @@ namespace DRAVEVIO.MainApp.ViewModel
         {
             DateTime now = DateTime.UtcNow;
             bool ret = false;
+            bool failed = false;
             if (null != uivm && uivm.GetUserIdentityID() != -1)
             {
                 if (contestList != null)
@@ -317,9 +320,9 @@ namespace DRAVEVIO.MainApp.ViewModel
                             DateTime? lastWritten = logStatistics.GetLastModified(LogUploadControl.AggregateFileName);
 
                             var result = new UserPointsForContestViewModel(dbConnectionStr).PushUserPointsForContest(uivm.EstablishedUserIdentity.Id, current.Id, pts, lastWritten);
-                            // Only the last pushed contest decides the result, so an earlier
-                            // failure can be hidden by a later success.
-                            ret = result >= 0; // returns true even when no points were effected
+                            // One failed contest makes the result false, whatever the others give.
+                            failed |= result < 0;
+                            ret = !failed; // returns true even when no points were effected
                         }
                     }
                 }
@@ -379,12 +382,9 @@ namespace DRAVEVIO.MainApp.ViewModel
             }
             catch (IOException e)
             {
-                // A read error is swallowed if the repository file exists; it is rethrown only
-                // when the file is missing, so callers can fall back to the database.
-                if (!File.Exists(logStatisticsRepositoryFilePath))
-                {
-                    throw e;
-                }
+                // A read error is rethrown, whether or not the file exists, so callers can fall
+                // back to the database.
+                throw e;
             }
             catch (InvalidOperationException e)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using System.ComponentModel;
+using System.Runtime.ExceptionServices;
 
 namespace DRAVEVIO.Commons.Mvvm.Commands
 {
@@ -54,7 +55,7 @@ namespace DRAVEVIO.Commons.Mvvm.Commands
 
 		/// <summary>
 		/// Subscriptions go to CommandManager.RequerySuggested, so WPF decides when CanExecute is
-		/// queried again; the command never raises this itself.
+		/// queried again; the command asks for that when its worker completes.
 		/// </summary>
 		public event EventHandler CanExecuteChanged
 		{ add { CommandManager.RequerySuggested += value; }
@@ -93,10 +94,12 @@ namespace DRAVEVIO.Commons.Mvvm.Commands
 			// BackgroundWorker raises this on the thread that called RunWorkerAsync when that
 			// thread has a WPF dispatcher, so the flag and the ended event are set back there.
 			IsExecuting = false;
+			CommandManager.InvalidateRequerySuggested();
 			EventHandler ended = ExecutionEnded;
 			// The worker's completion data is passed as the event args, so a handler can read any
-			// error the action threw.
+			// error the action threw; with no handler the error is thrown here.
 			if (ended != null) { ended(this, e); }
+			else if (e.Error != null) { ExceptionDispatchInfo.Capture(e.Error).Throw(); }
 		}
 
 		#endregion
