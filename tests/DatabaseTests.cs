@@ -213,6 +213,22 @@ namespace Blaze.Tests
         }
 
         [Fact]
+        public void ALogStillHeldByItsWriterIsUploadedOnlyOnceItIsReleased()
+        {
+            string dir = TestFolders.NewFolder();
+            string logFile = Path.Combine(dir, "session-blazetemp-1.log");
+            File.WriteAllLines(logFile, new[] { "2026-12-13 10:00:00Z," + Guid.NewGuid() + ",Edit.Paste,Immediate,MySolution.sln,NA" });
+
+            using (new FileStream(logFile, FileMode.Append, FileAccess.Write, FileShare.Read))
+            {
+                Assert.Empty(AggregateLogsIn(dir));
+            }
+
+            Assert.Equal(new[] { logFile }, AggregateLogsIn(dir));
+            Assert.Single(File.ReadAllLines(Path.Combine(dir, "aggregatedata_16.csv")));
+        }
+
+        [Fact]
         public void WithoutTheDatabaseTheCodeKeepsItsFallbacks()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -229,6 +245,24 @@ namespace Blaze.Tests
             Assert.Null(new LeaderboardViewsQuery(unreachable).LeaderboardForTeamsQuery(Current));
             Assert.Equal(-1, new UserPointsForContestViewModel(unreachable).PushUserPointsForContest(1, 1, 5, null));
             Assert.Equal(-1, new TeamViewModel(unreachable).CreateTeam("Offline", 1));
+        }
+
+        /// <summary>
+        /// Aggregates and uploads the finished logs of the given log folder to this server.
+        /// </summary>
+        private List<string> AggregateLogsIn(string dir)
+        {
+            LogUploadControl.SetConnectionString(server.ConnectionString);
+            string logDirectory = BlazeFileLoggerFactory.LogDirectoryPath;
+            BlazeFileLoggerFactory.LogDirectoryPath = dir;
+            try
+            {
+                return LogUploadControl.AggregateLogs(null);
+            }
+            finally
+            {
+                BlazeFileLoggerFactory.LogDirectoryPath = logDirectory;
+            }
         }
 
         /// <summary>

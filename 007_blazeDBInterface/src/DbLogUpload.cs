@@ -78,7 +78,7 @@ namespace blazeDBInterface
         {
             Boolean uploadSucceeded = false;
             // The whole file is read into memory while FileShare.None locks out writers. If the
-            // read fails partway, only the lines read so far are uploaded.
+            // file cannot be read whole, nothing is uploaded and false is returned.
             if (LogFileName != null  && File.Exists(LogFileName))
                 {
                 logFileNameBeingUploaded = LogFileName;        // save filename for dispose method.
@@ -100,6 +100,8 @@ namespace blazeDBInterface
                 catch (IOException ioEx)
                 {// log error with complete path to log file
                     DbLog4NetUploadErrorLog4Net.Error("Error reading file " + LogFileName + " to upload to database\n " + ioEx.ToString());
+                    fileBuffer = null;  // nothing read counts, and Dispose saves no resume point
+                    return uploadSucceeded;
                 }
 
                 string lastUUIDInLog = null;
@@ -108,7 +110,8 @@ namespace blazeDBInterface
                 RecoveryBlock = new FileReadRecoveryLocation(LogFileName);
                 committedLineNumber = 0;
                     // Resumes from a saved line if one exists; committedLineNumber and the
-                    // recovery record always name the first line not yet uploaded.
+                    // recovery record always name the first line not yet uploaded or set aside
+                    // in the .err file.
                     int startingPoint = RecoveryBlock.GetRecoveryLocation();
                     if (startingPoint > committedLineNumber)
                     {
@@ -162,12 +165,14 @@ namespace blazeDBInterface
                         }
                         else
                         {
-                            // A rejected block is copied to the .err file but the commit point
-                            // does not move. The loop then goes on to the next block, so on
-                            // success later the committed range covers the rejected lines too.
+                            // A rejected block is copied to the .err file instead, and the commit
+                            // point moves past it, so neither the aggregate nor a later .err write
+                            // takes its lines again.
                             String failedUploadFilename = LogFileName + ".err";
                             DbLog4NetUploadErrorLog4Net.Error("Upload data block from " + committedLineNumber.ToString() + " to line " + nextLogPointer.ToString() + "in file " + LogFileName + " failed due to database problem.  Records saved to file " + failedUploadFilename);
                             saveToHistoricalFile(failedUploadFilename, committedLineNumber, nextLogPointer);
+                            committedLineNumber = nextLogPointer;
+                            RecoveryBlock.SaveRecoveryLocation(committedLineNumber);
                         }
                     }
                     // Only a full pass removes the recovery record. Any exception keeps it so the

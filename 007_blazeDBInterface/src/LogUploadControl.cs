@@ -173,6 +173,14 @@ namespace blazeDBInterface
                         {
                             Log4NetUploadControlErrorLog4Net.Error("Error opening input file exclusively\n" + err);
                         }
+                        finally
+                        {
+                            // closed before the finally below deletes it
+                            if (oldfile != null)
+                            {
+                                oldfile.Dispose();
+                            }
+                        }
                     }
                 }
             }
