@@ -141,6 +141,7 @@ namespace blazeDBInterface
                 try
                 {
                     d.Save(filePath);
+                    success = true;
                 }
                 catch (System.IO.IOException IOEx)
                 {
@@ -148,8 +149,6 @@ namespace blazeDBInterface
                 }
 
             }
-            // Always returns false, even after a successful save, so callers cannot use the
-            // result.
             return success;
         }
         #endregion private methods

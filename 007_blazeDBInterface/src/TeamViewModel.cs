@@ -490,7 +490,7 @@ namespace blazeDBInterface
 
         /// <summary>
         /// Joining a team the user already belongs to counts as success. If the member lookup fails
-        /// and returns null, Contains throws NullReferenceException.
+        /// and returns null, the join fails.
         /// </summary>
         public bool JoinTeam(String teamName, int uiid)
         {
@@ -503,7 +503,11 @@ namespace blazeDBInterface
             else
             {
                 List<int> membersOfTeam = GetTeamMembers(teamName);
-                if (membersOfTeam.Contains(uiid))
+                if (membersOfTeam == null)
+                {
+                    // GetTeamMembers has logged the SQL error
+                }
+                else if (membersOfTeam.Contains(uiid))
                 {
                     TeamViewErrorLog4Net.Info("Attempted to join team that user is already a member of");
                     joinSucceeded = true;
@@ -719,9 +723,8 @@ namespace blazeDBInterface
             List<TeamMembership> teamMemberships = new List<TeamMembership>();
             foreach (Team team in GetTeamsAsList())
             {
-                // The List constructor throws ArgumentNullException if GetTeamMembers returns
-                // null, so one failed member query aborts the whole result.
-                List<int> uiidsForTeamMembers = new List<int>(GetTeamMembers(team.TeamName));
+                // A failed member query (null) shows the team without the user as a member.
+                List<int> uiidsForTeamMembers = new List<int>(GetTeamMembers(team.TeamName) ?? new List<int>());
                 TeamMembership teamMembership = new TeamMembership
                 {
                     TeamName = team.TeamName, IsMember = uiidsForTeamMembers.Contains(uiid), 

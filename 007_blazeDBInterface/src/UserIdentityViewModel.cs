@@ -100,18 +100,17 @@ namespace blazeDBInterface
         }
 
         /// <summary>
-        /// The connection string is only kept when uuid is non-null, so a null uuid leaves the
-        /// model unable to reach the database.
+        /// A null uuid sets no placeholder identity; the connection string is kept either way.
         /// </summary>
         public UserIdentityViewModel(String uuid, String connectionStringP)
         {
             if (uuid != null)
             {
                 EstablishedUserIdentity = InitDefaultUserIdentity(uuid);
-                if (connectionStringP != null)
-                {
-                    this.connectionString = connectionStringP;
-                }
+            }
+            if (connectionStringP != null)
+            {
+                this.connectionString = connectionStringP;
             }
         }
 

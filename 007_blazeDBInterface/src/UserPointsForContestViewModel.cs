@@ -43,8 +43,8 @@ namespace blazeDBInterface
                     {
                         point_result.AddRange(blazeDBConnectionContext.blazeDBConnection.UserPointsForContestPointsRepoRecoveryProc(uiid, contestID));
                     }
-                    // point_result is never null at this point; the check always passes.
-                    if (point_result != null)
+                    // No row for the user and contest leaves -1.
+                    if (point_result.Count > 0)
                     {
                         UserPointsForContestQueryResult userContestData = point_result.ToList().First();
                         recoveredPoints = GetCurrentPoints(userContestData);
