@@ -95,5 +95,20 @@ namespace Blaze.Tests
                 TimeZoneInfo.ClearCachedData();
             }
         }
+
+        [Fact]
+        public void FailedLookupsReportTheirOwnStatus()
+        {
+            // The folder is mapped to a collection the server does not list.
+            string folder = TestFolders.NewFolder();
+            string data = Path.Combine(folder, "tfs.xml");
+            new XElement("tfs", new XElement("workspace", new XAttribute("localPath", folder), new XAttribute("collection", Collection), new XAttribute("project", "Draco"))).Save(data);
+            Environment.SetEnvironmentVariable("BLAZE_TFS_DATA", data);
+
+            Assert.Equal(2, TfsConnectionFactory.GetTfsConnectionObjFromLocalFile(Path.Combine(TestFolders.NewFolder(), "Other.sln")));
+            Assert.Equal(3, TfsConnectionFactory.GetTfsConnectionObjFromLocalFile(Path.Combine(folder, "Draco.sln")));
+            // A server address typed without its scheme.
+            Assert.Equal(1, TfsConnectionFactory.ValidateTfsConnectionForUrl("tfs.local/tfs/DefaultCollection"));
+        }
     }
 }

@@ -93,8 +93,12 @@ namespace DataSourceTFS
                 TFSConnectionFactoryLog.Warn("Server URL not specified");
                 return null;
             }
-            // A malformed URL throws here, outside the try blocks of both callers.
-            Uri tfsUri = new Uri(server);
+            // A malformed URL gives no connection object, as a missing one does.
+            Uri tfsUri;
+            if (!Uri.TryCreate(server, UriKind.Absolute, out tfsUri))
+            {
+                return null;
+            }
             ICredentialsProvider provider = new UICredentialsProvider();
             return new TfsTeamProjectCollection(tfsUri, provider);                    
         }
@@ -153,10 +157,9 @@ namespace DataSourceTFS
                     TFSConnectionFactoryLog.Warn("Workspace mapping info not obtained for solution file, is it mapped to a TFS project?" + itemPath);
                     retStatus = 2;                    
                 }
-                // This check runs last and overrides earlier codes: whenever the project is
-                // missing, a service outage (3) or workspace failure (4) is reported as 1. Code 2
-                // also becomes 1, because no project is set in that branch.
-                if ((_teamProject == null) || (string.IsNullOrEmpty(_teamProject.Name)))
+                // Runs last and only when no earlier code was set, so a service outage (3),
+                // workspace failure (4) or missing mapping (2) keeps its own code.
+                if ((retStatus == 0) && ((_teamProject == null) || (string.IsNullOrEmpty(_teamProject.Name))))
                 {
                     TFSConnectionFactoryLog.Warn("Team project was not found");
                     retStatus = 1;

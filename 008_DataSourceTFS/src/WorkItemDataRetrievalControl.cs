@@ -192,7 +192,8 @@ namespace DataSourceTFS
                     try
                     {
                         var mostRecentWorkItemDateFromSpec = logStartDateTime;
-                        foreach (WorkItem workItem in QueryWorkItemsBySpec(spec, logStartDateTime, projectName))
+                        // No connection or store gives no items for the spec.
+                        foreach (WorkItem workItem in (System.Collections.IEnumerable)QueryWorkItemsBySpec(spec, logStartDateTime, projectName) ?? new WorkItem[0])
                         {
                             // Converted to UTC before comparing, because the floor read back from
                             // the log is also kept in UTC.
@@ -216,15 +217,22 @@ namespace DataSourceTFS
                                 }
                             }
                         }
-                        // Each spec that completes overwrites the reported date, so the result
-                        // carries the latest date of the last successful spec, not the maximum
-                        // over all specs; a spec that logs nothing reports the floor.
-                        newLoggedTime = mostRecentWorkItemDateFromSpec;
+                        // The reported date is the latest over all specs that complete; when
+                        // none logs anything it stays the floor.
+                        if (newLoggedTime.CompareTo(mostRecentWorkItemDateFromSpec) < 0)
+                        {
+                            newLoggedTime = mostRecentWorkItemDateFromSpec;
+                        }
                     }
                     catch (ValidationException queryException)
                     {
                         // log all query errors, continue
                         PointsRetrieverErrorLog.Error("Work item query error", queryException);
+                    }
+                    catch (Microsoft.TeamFoundation.TeamFoundationServiceUnavailableException serviceException)
+                    {
+                        // an unreachable server fails this run's queries, not the caller's points flow
+                        PointsRetrieverErrorLog.Error("Work item server unavailable", serviceException);
                     }
                 }
                 // Null is returned instead when the project name is null or setup and logging have

@@ -92,9 +92,9 @@ namespace LogFileControl
         public void ToLog(BlazeFileLogger logger)
         {
             BlazeFileLogger blazeLogger = logger;
-            // Written with the "u" format, for example 2020-01-02 03:04:05Z, which
-            // DateTime.TryParse can read back.
-            ThreadContext.Properties["TimeStamp"] = this.EventDate.ToString("u");
+            // Converted to UTC and written with the "u" format, for example 2020-01-02 03:04:05Z,
+            // which DateTime.TryParse can read back.
+            ThreadContext.Properties["TimeStamp"] = this.EventDate.ToUniversalTime().ToString("u");
             ThreadContext.Properties["EventName"] = this.EventName;
             ThreadContext.Properties["TypeName"] = this.TypeName;
             ThreadContext.Properties["ArtifactReference"] = this.ArtifactReference;

@@ -67,6 +67,9 @@ namespace LogFileControl
                 {
                     bufferingAppender.Flush();
                 }
+                // Detached as well as closed, so later records on the shared log4net logger do
+                // not reach a closed appender.
+                ((Logger)_myLogger.Logger).RemoveAppender(_appender);
                 _appender.Close();
             }
            

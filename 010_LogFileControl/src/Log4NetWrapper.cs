@@ -46,9 +46,9 @@ namespace LogFileControl
             {
                 if (File.Exists(filePathToConfigurationFile))
                 {
-                    // ConfigureAndWatch reloads the file whenever it changes, and a non-empty
-                    // result counts as success.
-                    comfigResult =  XmlConfigurator.ConfigureAndWatch(new FileInfo(filePathToConfigurationFile)).Count > 0; ;
+                    // ConfigureAndWatch reloads the file whenever it changes; its result holds the
+                    // configuration's warnings and errors, so an empty one counts as success.
+                    comfigResult =  XmlConfigurator.ConfigureAndWatch(new FileInfo(filePathToConfigurationFile)).Count == 0; ;
                 }
              }
             catch (IOException)
@@ -75,12 +75,13 @@ namespace LogFileControl
         {
             if (filePath != null)
             {
-                // A new appender is added on every call, so calling it twice writes each record
-                // twice.
                 var teamFileAppender = (FileAppender)CreateFileAppender(name, filePath);
                 if (teamFileAppender != null && _myLogger != null)
                 {
                     Logger hierarchyLogger = (Logger)_myLogger.Logger;
+                    // The appenders of an earlier start are closed and replaced, so no record is
+                    // written twice.
+                    hierarchyLogger.RemoveAllAppenders();
                     hierarchyLogger.AddAppender(teamFileAppender);
                     hierarchyLogger.Repository.Configured = true;
                     hierarchyLogger.Additivity = false;
@@ -108,12 +109,13 @@ namespace LogFileControl
         {
             if (_myLogger != null && _myLogger.Logger != null)
             {
-                // This closes every appender in the repository, including ones that belong to
-                // other loggers.
-                foreach (log4net.Appender.IAppender appender in _myLogger.Logger.Repository.GetAppenders())
+                // Only this logger's own appenders are closed; other loggers keep writing.
+                foreach (log4net.Appender.IAppender appender in ((Logger)_myLogger.Logger).Appenders)
                 {
                     appender.Close();
                 }
+                // The closed appenders are detached too, so later records do not reach them.
+                ((Logger)_myLogger.Logger).RemoveAllAppenders();
             }
         }
 

@@ -69,9 +69,9 @@ namespace LogFileControl
         public void ToLog(TeamFileLogger fileLogger)
         {
             TeamFileLogger teamLogger = fileLogger;
-            // The "u" format gives for example 2020-01-02 03:04:05Z, which the line constructor
-            // can parse back.
-            ThreadContext.Properties["Timestamp"] = Timestamp.ToString("u");
+            // Converted to UTC, the "u" format gives for example 2020-01-02 03:04:05Z, which the
+            // line constructor can parse back.
+            ThreadContext.Properties["Timestamp"] = Timestamp.ToUniversalTime().ToString("u");
             ThreadContext.Properties["TeamId"] = TeamId;
             ThreadContext.Properties["ArtifactId"] = ArtifactId;
             ThreadContext.Properties["EventName"] = EventName;

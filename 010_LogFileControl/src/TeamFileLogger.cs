@@ -87,6 +87,9 @@ namespace LogFileControl
                 {
                     buffering.Flush();
                 }
+                // Detached as well as closed, so later records on the shared log4net logger do
+                // not reach a closed appender.
+                ((Logger)this._myLogger.Logger).RemoveAppender(appender);
                 appender.Close();
             }
 
