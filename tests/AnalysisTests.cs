@@ -78,6 +78,17 @@ namespace Blaze.Tests
         }
 
         [Fact]
+        public void RegroupingALoadedLogMatchesLoadingItSoGrouped()
+        {
+            // The charts regroup their loaded log when another grouping is picked.
+            LogDataCollection LDC = Load(1);
+            LDC.GenerateSequencesInLogDataCollection(LogDataCollection.sequenceType.Day, null, 1000);
+            Func<LogDataCollection, string[]> parts = c => c.LogDataAsList.Select(r => string.Join(",", r.SequenceValue, r.ArtifactReference, r.ArtifactLineNum, r.ArtifactNewVisitIndicator)).ToArray();
+            Assert.Equal("0,src/A.cs,12,1", parts(LDC)[0]);
+            Assert.Equal(parts(Load(1, LogDataCollection.sequenceType.Day, null)), parts(LDC));
+        }
+
+        [Fact]
         public void EditRatioIsEditsPerNavigationEvent()
         {
             var ratios = new LogDataAnalysis().GetLogDataSequencedAnalysis().CalcEditRatio(Load(1));

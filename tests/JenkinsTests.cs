@@ -150,7 +150,12 @@ namespace Blaze.Tests
             // The calculator orders each job's builds by time itself.
             File.WriteAllLines(log, Enumerable.Reverse(lines));
 
-            Dictionary<int, int> points = new BuildPointsCalculator().GetTeamPointsForBuilds(log, contest, 3, 10, 0.9, 5);
+            Dictionary<int, int> points;
+            // Scored while the team logger still has the log open for writing, as log4net opens it.
+            using (new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.Read))
+            {
+                points = new BuildPointsCalculator().GetTeamPointsForBuilds(log, contest, 3, 10, 0.9, 5);
+            }
 
             // The window is start < date <= end. job-a: build runs of three end on Mar 2 and 3
             // (2 x 10) and a test run of three passing at least 90% on Mar 2 (5); job-b's run ends on

@@ -145,7 +145,7 @@ namespace Blaze.State
                     System.IO.File.WriteAllText(userkeyfile, _uguid);
                     return true;
                 }
-                catch (IOException e) {
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) {
                     // Clearing the id keeps the caller from using an identifier that was not
                     // persisted.
                     _uguid=null;

@@ -296,7 +296,7 @@ namespace Blaze.Charts.View
         {
             Tag = new String[]{ "Day", "Week", "Month", "Quarter", "Year"};
             // Values are in days: a "Month" entry yields 30.
-            Value = new int[] { 2, 7, 30, 90, 365 };
+            Value = new int[] { 1, 7, 30, 90, 365 };
         }
         
         public void initializeNums()

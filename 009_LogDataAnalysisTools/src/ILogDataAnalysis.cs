@@ -76,6 +76,10 @@ namespace LogDataAnalysisTools
                 set { this._artifactNewVisitIndicator = value; }
             }
 
+            // The artifact reference as logged, kept once sequencing has replaced
+            // ArtifactReference with its window name.
+            internal String LoggedArtifactReference { get; set; }
+
             /// <summary>
             /// The CSV output is the gap to the next event in days, then the session number, then
             /// the artifact line number.
@@ -224,6 +228,7 @@ namespace LogDataAnalysisTools
                     catch (IOException exp)
                     {
                         Console.WriteLine("IO Exception on stream reader " + exp.ToString());
+                        throw;
                     }
                 }
                 // The result is sorted by user and then by time, which the cleanup and sequencing
@@ -274,6 +279,7 @@ namespace LogDataAnalysisTools
                     catch (IOException exp)
                     {
                         Console.WriteLine("IO Exception on stream reader " + exp.ToString());
+                        throw;
                     }
                 }
                 return collector.OrderBy(element => element.uuid).ThenBy(element => element.EventDate).ToList();
@@ -393,9 +399,14 @@ namespace LogDataAnalysisTools
                         logdata.ArtifactNewVisitIndicator = 0;
                         String window;
                         int lineNum;
+                        // A repeated sequencing parses the reference as logged, not the window
+                        // name an earlier one left.
+                        if (logdata.LoggedArtifactReference != null)
+                            logdata.ArtifactReference = logdata.LoggedArtifactReference;
                         if (LogDataCollection.ExtractArtifactReferenceParts(logdata, out window, out lineNum))
                         {
                             logdata.ArtifactLineNum = lineNum;
+                            logdata.LoggedArtifactReference = logdata.ArtifactReference;
                             logdata.ArtifactReference = window;
                             if (artifactRef != null)
                             {
@@ -637,10 +648,10 @@ namespace LogDataAnalysisTools
 
                 try
                 {
-                    // FileShare.None makes opening fail with IOException while another process has
-                    // the file open. The result is then a partial or empty dictionary, not an
-                    // error.
-                    using (StreamReader sr = new StreamReader(new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.None)))
+                    // FileShare.ReadWrite lets the log be read while the team logger still has it
+                    // open for writing. A missing file, or a read error, leaves the dictionary
+                    // empty or partial.
+                    using (StreamReader sr = new StreamReader(new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     {
                         string logline;
                         while ((logline = sr.ReadLine()) != null)
