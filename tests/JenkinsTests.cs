@@ -175,7 +175,11 @@ namespace Blaze.Tests
             // As the points flow calls the data source: query, upload, then points per contest.
             var source = DataSourceControl.GetDataServices().OfType<JenkinsTeamDataRetrievalControl>().Single();
             string log = source.DoQueryToGenerateLog();
-            Assert.Equal(new[] { log }, source.UploadDataFromLog(host.Database.ConnectionString));
+            // Uploaded while the team logger has the log open for writing, as log4net opens it.
+            using (new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.Read))
+            {
+                Assert.Equal(new[] { log }, source.UploadDataFromLog(host.Database.ConnectionString));
+            }
             source.UpdatePointsForLogFile(log, contest, host.Database.ConnectionString);
             return log;
         }

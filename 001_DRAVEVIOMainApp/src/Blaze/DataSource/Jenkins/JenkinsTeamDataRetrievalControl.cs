@@ -202,9 +202,10 @@ namespace Blaze.DataSource.Jenkins
             var teamLogs = new Dictionary<int?, Dictionary<string, List<blazeDBInterface.TeamLog>>>();
             try
             {
-                // FileShare.None locks the log while reading, so an IOException here is caught and
-                // logged and upload proceeds with whatever was read.
-                using (StreamReader sr = new StreamReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None)))
+                // FileShare.ReadWrite lets the log be read while the team logger has it open for
+                // writing; an IOException here is caught and logged and upload proceeds with
+                // whatever was read.
+                using (StreamReader sr = new StreamReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     string line;
                     while ((line = sr.ReadLine()) != null)
@@ -321,9 +322,9 @@ namespace Blaze.DataSource.Jenkins
         private static Dictionary<string, Dictionary<string, System.DateTime>> GetLastUpdatesInLog(string logPath)
         {
             var lastUpdatesInLog = new Dictionary<string, Dictionary<string, System.DateTime>>();
-            // Opened with the default read sharing, so this can fail while another handle holds
-            // the file with FileShare.None.
-            using (StreamReader teamLogReader = new StreamReader(new FileStream(logPath, FileMode.Open, FileAccess.Read)))
+            // FileShare.ReadWrite lets the log be read while the team logger has it open for
+            // writing.
+            using (StreamReader teamLogReader = new StreamReader(new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 try
                 {
