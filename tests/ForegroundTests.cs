@@ -43,6 +43,12 @@ namespace Blaze.Tests
         }
 
         [Fact]
+        public void AForegroundInterceptorNeverRegisteredDisposes()
+        {
+            new InterceptorModel.ActiveApplicationEventInterceptor(new System.ComponentModel.Design.ServiceContainer(), new EventRecordModel.EventLogConfiguration()).Dispose();
+        }
+
+        [Fact]
         public void VisualStudioGoingToTheBackgroundIsLogged()
         {
             Form other = host.OnUi(() =>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using EnvDTE;
 using EventRecordModel;
 using blazeDBInterface;
@@ -102,6 +103,57 @@ namespace Blaze.Tests
             Assert.Contains(log, e => e.EventName == "Blaze.Session.Start" && e.ArtifactReference.StartsWith("Visual Studio"));
             // A second start while recording does not hook every event twice.
             Assert.Single(log, e => e.EventName == "Build.BuildBegin" && e.ArtifactReference == "vsBuildScopeProject");
+        }
+
+        [Fact]
+        public void AStopRightAfterAStartLeavesRecordingOff()
+        {
+            var package = new Guid("c3334371-fc73-4a29-95c7-1df3a6f9f1a3");
+            Assert.True(recording.Host.InvokeMenuCommand(package, 0x102));
+            // The recorder's setup task takes the scheduler of its caller; on a one-at-a-time
+            // scheduler it runs only after the stop, as on a busy machine.
+            EnvDTE80.DTE2 dte = recording.Host;
+            Task.Factory.StartNew(() =>
+            {
+                recording.Collector.StartDataCollection(ref dte);
+                recording.Collector.StopDataCollection();
+            }, CancellationToken.None, TaskCreationOptions.None, new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler).Wait();
+            Thread.Sleep(1000);
+            bool active = recording.Collector.DataCollectionIsActive;
+            recording.Host.RaiseBuild(vsBuildScope.vsBuildScopeProject, vsBuildAction.vsBuildActionBuild);
+            var log = recording.RotateAndRead();
+            Assert.True(recording.Host.InvokeMenuCommand(package, 0x100));
+            HostFixture.WaitFor(() => recording.Collector.DataCollectionIsActive);
+
+            Assert.False(active);
+            Assert.DoesNotContain(log, e => e.EventName == "Build.BuildBegin");
+        }
+
+        [Fact]
+        public void TheCommandFileSkipsPlaceholderRowsAndABadRowLoadsNoEvents()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(EventMonitoringRegistry).Assembly.Location), "Configuration", "CommandGUIDs.xml");
+            string shipped = File.ReadAllText(file);
+            const string row = "<ItemRow><Name>{0}</Name><ID>{1}</ID><Guid>{2}</Guid><Class1>Edit</Class1><TypeID>Immediate</TypeID></ItemRow>";
+            string copy = string.Format(row, "Edit.Copy", "15", "{5EFC7975-14BC-11CF-9B2B-00AA00573819}");
+            Func<string, List<EventLogConfiguration>> load = rows =>
+            {
+                File.WriteAllText(file, "<CommandGUIDs>" + copy + rows + "</CommandGUIDs>");
+                return new EventMonitoringRegistry().LoadCommandFileToEventList();
+            };
+            try
+            {
+                Assert.Equal(new[] { "Edit.Copy" }, load(string.Format(row, "Edit.Unknown", "1", "(null)")).Select(e => e.Name));
+                // As with malformed XML, a row without a numeric ID or a child element loads nothing.
+                Assert.Empty(load(string.Format(row, "Edit.Cut", "sixteen", "{5EFC7975-14BC-11CF-9B2B-00AA00573819}")));
+                Assert.Empty(load("<ItemRow><Name>Edit.Cut</Name><ID>16</ID></ItemRow>"));
+            }
+            finally
+            {
+                // Deleted first, since a failed load may leave the file open for reading.
+                File.Delete(file);
+                File.WriteAllText(file, shipped);
+            }
         }
 
         [Fact]

@@ -42,14 +42,6 @@ namespace EnvDTE
         }
 
         public string FullName { get; private set; }
-
-        /// <summary>
-        /// The folder of the document, with a trailing separator, as Visual Studio gives it.
-        /// </summary>
-        public string Path
-        {
-            get { return System.IO.Path.GetDirectoryName(FullName) + System.IO.Path.DirectorySeparatorChar; }
-        }
     }
 
     public class Window

@@ -181,19 +181,19 @@ namespace EventRecordModel
       }
       catch (XmlException)
       {
-        // Returns without disposing the reader, which is otherwise only disposed at the end of the
+        // A malformed file yields an empty list; the reader is disposed here as at the end of the
         // method.
+        memoryResponse.Dispose();
         return retEvents;
       }
       IEnumerable<EventLogConfiguration> seqCommandsToWatchFor = null;
       try
       {
-        // The query is lazy, so this catch never sees its errors. A missing child element throws
-        // later, during the ToList below, and a bad ID makes int.Parse throw FormatException
-        // there.
+        // The query is run here by ToList, so this catch sees its errors: a missing child element
+        // throws NullReferenceException and a bad ID makes int.Parse throw FormatException.
         seqCommandsToWatchFor =
-            from row in xdoc.Descendants("ItemRow")
-            where !row.Element("Guid").Equals("(null)")
+            (from row in xdoc.Descendants("ItemRow")
+            where row.Element("Guid").Value != "(null)"
             select new EventLogConfiguration()
             {
               Name = row.Element("Name").Value,
@@ -201,13 +201,16 @@ namespace EventRecordModel
               Guid = row.Element("Guid").Value,
               Class1 = row.Element("Class1").Value,
               TypeName = row.Element("TypeID").Value
-            };
+            }).ToList();
       }
-      catch (NullReferenceException e)
+      catch (SystemException e)
       {
-        EventInterestErrorlog.Error("Null reference observed within xdoc query" + e.ToString());
+        // A bad row makes the whole file count as malformed, as with malformed XML.
+        EventInterestErrorlog.Error("Bad row observed within xdoc query" + e.ToString());
+        memoryResponse.Dispose();
+        return retEvents;
       }
-      // Entries with an empty or missing Name are dropped here.
+      // Entries with an empty Name are dropped here.
       retEvents =
           (from item in seqCommandsToWatchFor
            where item.Name != null && item.Name != ""

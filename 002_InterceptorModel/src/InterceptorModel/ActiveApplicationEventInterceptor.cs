@@ -57,8 +57,12 @@ namespace InterceptorModel
 
         protected override void Dispose(bool disposing)
         {
-            eventTypeObject.Stop();
-            eventTypeObject.Dispose();
+            // The timer exists only once RegisterEvent has run.
+            if (eventTypeObject != null)
+            {
+                eventTypeObject.Stop();
+                eventTypeObject.Dispose();
+            }
             isDisposed = true;
         }
 

@@ -78,15 +78,15 @@ namespace InterceptorModel
                     try
                     {
                         // Unadvise needs the text view still open under the same key. If it is
-                        // gone, the NullReferenceException is caught before Remove, so the entry
-                        // stays tracked.
+                        // gone, the NullReferenceException is caught and the entry is still
+                        // removed, so a later activation of that file attaches a new listener.
                         GetConnectionPoint(0, GetTextView(ActiveWindowName)).Unadvise(activeWindowTracking[ActiveWindowName]);
-                        activeWindowTracking.Remove(ActiveWindowName);
                     }
                     catch (System.ArgumentException)
                     { }
                     catch (System.NullReferenceException)
                     { }
+                    activeWindowTracking.Remove(ActiveWindowName);
                 }
             }
         }

@@ -107,9 +107,9 @@ namespace InterceptorModel
                 if (Window.Document != null)
                 {
                     // This key must be built exactly as in textViewOnWindowActivated, from the
-                    // document path plus the caption. Otherwise the tracked listener is not found
-                    // and stays attached.
-                    string ActiveWindowName = Path.Combine(Window.Document.Path, Window.Caption.ToString());
+                    // document's full path, which stays when the caption changes. Otherwise the
+                    // tracked listener is not found and stays attached.
+                    string ActiveWindowName = Window.Document.FullName;
                     lastEventTime = DateTime.UtcNow;
                     if (ActiveWindowName != null)
                     {
@@ -144,9 +144,9 @@ namespace InterceptorModel
                     eventRec.Name = "View."+ActiveWindowName;
                     if (GotFocus.Document != null)
                     {                        
-                        // The document folder joined with the caption forms the key used to find
-                        // the open text view and to track its listener.
-                        string ActiveFileName = Path.Combine(GotFocus.Document.Path, ActiveWindowName);
+                        // The document's full path is the key used to find the open text view and
+                        // to track its listener.
+                        string ActiveFileName = GotFocus.Document.FullName;
                         if (ActiveFileName != null)
                         {
                             // Document windows log only the SHA-1 hex of the caption, so file
@@ -154,10 +154,10 @@ namespace InterceptorModel
                             eventRec.ArtifactReference = WindowCode(ActiveWindowName);
                             lastActiveWindowCommonValue = WindowCode(ActiveWindowName);
                             eventRec.Name = "View.File";
-                            // The listener keeps this same record object. Its caret and scroll
-                            // entries therefore use whatever reference the record holds when they
-                            // fire.
-                            ConnectionPt.SetConnectionPoint(ActiveFileName, eventRec);
+                            // The listener keeps a copy of the record, so its caret and scroll
+                            // entries carry this file's reference whichever window was activated
+                            // last.
+                            ConnectionPt.SetConnectionPoint(ActiveFileName, new EventRecordModel.EventLogConfiguration(eventRec));
                         }
                     }                    
                     eventRec.ToLog();

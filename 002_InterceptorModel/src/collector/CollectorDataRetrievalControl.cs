@@ -33,7 +33,8 @@ namespace collector
             // assure repository integrity
             CollectorDataRetrievalControl.uuID = new userGUID();
             uuID.Initialize(LogFileControl.BlazeFileLoggerFactory.LogDirectoryPath);
-            if (uuID != null)
+            // The id stays null when it could be neither loaded nor stored.
+            if (uuID.ToString() != null)
             {
                 // Published as a log4net global property so every log entry can carry the user id.
                 log4net.GlobalContext.Properties["blazeUUID"] = uuID.ToString();
@@ -66,6 +67,9 @@ namespace collector
         public EventRecordModel.RecordingControl Recorder { get; set; }
         public bool DataCollectionIsActive { get; private set; }
         public bool InitializeInProgress = false;
+        // Set by a stop and cleared by a start, so a setup still running at a stop leaves
+        // recording off.
+        bool _stopRequested;
 
         /// <summary>
         /// Starts the data collection in a background thread.
@@ -73,6 +77,7 @@ namespace collector
         /// <param name="dteobj"></param>
         public string StartDataCollection(ref EnvDTE80.DTE2 dteobj)
         {
+            _stopRequested = false;
             // A recorder that runs or is starting is kept; a second one would log every event
             // twice.
             if (DataCollectionIsActive || InitializeInProgress)
@@ -99,8 +104,9 @@ namespace collector
                          .ContinueWith(t =>
                          {
                              InitializeInProgress = false;
-                             // Recording resumes only when setup returned true.
-                             if (t.Result.Equals(true))
+                             // Recording resumes only when setup returned true and no stop came
+                             // during it.
+                             if (t.Result.Equals(true) && !_stopRequested)
                              {
                                  Recorder.ResumeRecording();
                                  DataCollectionIsActive = Recorder.RecordingActive;
@@ -129,6 +135,7 @@ namespace collector
         public void StopDataCollection()
         {
             // Requires a recorder created earlier by StartDataCollection.
+            _stopRequested = true;
             Recorder.PauseRecorder();
             DataCollectionIsActive = Recorder.RecordingActive;
         }
