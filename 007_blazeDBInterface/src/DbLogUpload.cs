@@ -160,20 +160,18 @@ namespace blazeDBInterface
                         if (UploadLogDataInBulk(LogBuffer))
                         {
                             saveToHistoricalFile(aggregateFileName, committedLineNumber, nextLogPointer);
-                            committedLineNumber = nextLogPointer;
-                            RecoveryBlock.SaveRecoveryLocation(committedLineNumber);
                         }
                         else
                         {
-                            // A rejected block is copied to the .err file instead, and the commit
-                            // point moves past it, so neither the aggregate nor a later .err write
-                            // takes its lines again.
+                            // A rejected block is copied to the .err file instead.
                             String failedUploadFilename = LogFileName + ".err";
                             DbLog4NetUploadErrorLog4Net.Error("Upload data block from " + committedLineNumber.ToString() + " to line " + nextLogPointer.ToString() + "in file " + LogFileName + " failed due to database problem.  Records saved to file " + failedUploadFilename);
                             saveToHistoricalFile(failedUploadFilename, committedLineNumber, nextLogPointer);
-                            committedLineNumber = nextLogPointer;
-                            RecoveryBlock.SaveRecoveryLocation(committedLineNumber);
                         }
+                        // Either way the commit point moves past the block, so neither the
+                        // aggregate nor a later .err write takes its lines again.
+                        committedLineNumber = nextLogPointer;
+                        RecoveryBlock.SaveRecoveryLocation(committedLineNumber);
                     }
                     // Only a full pass removes the recovery record. Any exception keeps it so the
                     // next run starts at committedLineNumber.
