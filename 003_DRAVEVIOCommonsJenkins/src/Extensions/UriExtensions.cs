@@ -14,21 +14,21 @@ namespace DRAVEVIO.Commons.Jenkins.Extensions
         /// <returns>The Uri that was made.</returns>
         public static Uri MakeXmlApiUri(this Uri url)
         {
-            string urlStringBuilder = url.AbsoluteUri;
+            string urlString = url.AbsoluteUri;
 
             // Adding the slash first prevents the suffix being appended twice, so an xml api url
             // passes through unchanged.
-            if (!urlStringBuilder.EndsWith("/"))
+            if (!urlString.EndsWith("/"))
             {
-                urlStringBuilder += "/";
+                urlString += "/";
             }
 
-            if (!urlStringBuilder.EndsWith("/api/xml/"))
+            if (!urlString.EndsWith("/api/xml/"))
             {
-                urlStringBuilder += "api/xml/";
+                urlString += "api/xml/";
             }
 
-            return new Uri(urlStringBuilder);
+            return new Uri(urlString);
         }
     }
 }

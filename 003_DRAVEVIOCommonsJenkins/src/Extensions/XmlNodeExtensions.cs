@@ -19,12 +19,12 @@ namespace DRAVEVIO.Commons.Jenkins.Extensions
         {
             // A missing match yields an empty string rather than null, so callers can parse or
             // compare without checking for null.
-            XmlNode tempNode = node.SelectSingleNode(xpath);
+            XmlNode firstMatch = node.SelectSingleNode(xpath);
 
-            if(tempNode == null)
+            if(firstMatch == null)
                 return string.Empty;
 
-            return tempNode.InnerText;
+            return firstMatch.InnerText;
         }
 
         /// <summary>
