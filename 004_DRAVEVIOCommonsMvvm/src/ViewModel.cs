@@ -16,12 +16,12 @@ namespace DRAVEVIO.Commons.Mvvm
         {
             // Copying the delegate to a local first means a handler removed on another thread
             // between the null check and the call cannot cause a null reference.
-            PropertyChangedEventHandler e = PropertyChanged;
-            if (e != null)
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
             {
                 // The sender is always this view model, and the property name is passed through
                 // unchecked.
-                e( this, new PropertyChangedEventArgs( propertyName ) );
+                handler( this, new PropertyChangedEventArgs( propertyName ) );
             }
         }
 
