@@ -112,9 +112,9 @@ namespace Blaze.State
             bool loadsuccessful = false;
             if (File.Exists(userkeyfile)) {
                 try {
-                    string temp = System.IO.File.ReadAllText(userkeyfile);
+                    string fileContent = System.IO.File.ReadAllText(userkeyfile);
                     // We need to eliminate possible newlines and spaces that we might not notice...
-                    uGUID = temp.TrimEnd(new char[] { '\n', '\r',' ' });
+                    uGUID = fileContent.TrimEnd(new char[] { '\n', '\r',' ' });
                     if (uGUID == null) {
                         // The message says the file is deleted, but this branch only logs; the
                         // file stays and a new id is written over it afterwards.
