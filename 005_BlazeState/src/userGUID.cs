@@ -100,8 +100,7 @@ namespace Blaze.State
             // Only the parse result is used; the stored text keeps the caller's exact format
             // rather than a normalised one.
             Guid candidateguid;
-            bool success = System.Guid.TryParse(candidate, out candidateguid);
-            return success;
+            return System.Guid.TryParse(candidate, out candidateguid);
         }
 
         /// <summary>
