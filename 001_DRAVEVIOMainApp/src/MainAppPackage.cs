@@ -129,7 +129,7 @@ namespace DRAVEVIO.MainApp
 
 
             // Add our command handlers for menu (commands must exist in the .vsct file)
-            _applicationDte2 = (DTE2)VisualStudioAPIFactory.getDte2();
+            _applicationDte2 = VisualStudioAPIFactory.getDte2();
 
             AddMenuCommands();
 
