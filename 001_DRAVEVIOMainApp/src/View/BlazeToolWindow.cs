@@ -18,7 +18,7 @@ namespace DRAVEVIO.MainApp.View
     /// This class derives from the ToolWindowPane class provided from the MPF in order to use its 
     /// implementation of the IVsWindowPane interface.
     /// </summary>
-    [Guid("8b1bd9c6-d7c0-4b4f-8b7f-19d366ad4820")]
+    [Guid(GuidList.guidToolWindowPersistanceString)]
     public class BlazeToolWindow : ToolWindowPane
     {
         /// <summary>
