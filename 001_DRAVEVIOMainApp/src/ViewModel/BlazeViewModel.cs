@@ -323,7 +323,7 @@ namespace DRAVEVIO.MainApp.ViewModel
         /// </summary>
         private void UpdateLeaderboards()
         {
-            if (LeaderboardRefreshTaskAvailable && null != _userIdentity && _userIdentity.GetUserIdentityID() != -1)
+            if (LeaderboardRefreshTaskAvailable && null != _userIdentity && _userIdentity.GetUserIdentityID() != UserIdentityViewModel.DefaultId)
             {
                 LeaderboardRefreshTaskAvailable = false;
                 var cancelSource = new CancellationTokenSource();
@@ -572,7 +572,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.CreateTeam(teamName, userIdentityID) > 0;
                 if (result && null != TeamListWithMembershipFlag)
@@ -591,7 +591,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.RenameTeam(teamName, _userIdentity.GetUserIdentityID(), newTeamName);
                 if (result && null != TeamListWithMembershipFlag)
@@ -657,7 +657,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.JoinTeam(teamName, userIdentityID);
                 if (result)
@@ -678,7 +678,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.LeaveTeam(teamName, userIdentityID);
                 if (result)
@@ -893,7 +893,7 @@ namespace DRAVEVIO.MainApp.ViewModel
 
         private void RefreshLeaderboards()
         {
-            if (null != _userIdentity && -1 != _userIdentity.GetUserIdentityID())
+            if (null != _userIdentity && UserIdentityViewModel.DefaultId != _userIdentity.GetUserIdentityID())
             {
                 // A fresh log file is started and the aggregation handler is called directly, so
                 // the current session's activity is scored before the leaderboards reload.

@@ -146,7 +146,7 @@ namespace DRAVEVIO.MainApp.ViewModel
                 int userID = uivm1.GetUserIdentityID();
                 // A user ID of -1 means no identity, so nothing is recovered; a result of -1 from
                 // the query means no points for that contest.
-                if (-1 != userID && vm != null)
+                if (UserIdentityViewModel.DefaultId != userID && vm != null)
                 {
                     int ptsDB = vm.DoQueryRecoverHistoricalPointsForContest(userID, contestID);
                     if (-1 != ptsDB)
@@ -278,7 +278,7 @@ namespace DRAVEVIO.MainApp.ViewModel
         {
             UserPointsForContestViewModel vm = new UserPointsForContestViewModel(dbConnectionStr);
             List<UserPointsForContest> lstUserPts = new List<UserPointsForContest>();
-            if (null != uivm && uivm.GetUserIdentityID() != -1)
+            if (null != uivm && uivm.GetUserIdentityID() != UserIdentityViewModel.DefaultId)
             {
                 lstUserPts = vm.PullPointsForAllContests(uivm.GetUserIdentityID());
 
@@ -306,7 +306,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             DateTime now = DateTime.UtcNow;
             bool ret = false;
             bool failed = false;
-            if (null != uivm && uivm.GetUserIdentityID() != -1)
+            if (null != uivm && uivm.GetUserIdentityID() != UserIdentityViewModel.DefaultId)
             {
                 if (contestList != null)
                 {
