@@ -253,9 +253,9 @@ namespace DRAVEVIO.MainApp
 
         #endregion
 
-        ToolWindowPane IToolWindowFinder.FindToolWindow(Type type, int i, bool b)
+        ToolWindowPane IToolWindowFinder.FindToolWindow(Type type, int id, bool create)
         {
-            return base.FindToolWindow(type, i, b);
+            return base.FindToolWindow(type, id, create);
         }
     }
 }

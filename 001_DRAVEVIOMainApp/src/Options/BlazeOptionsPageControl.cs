@@ -257,9 +257,9 @@ namespace DRAVEVIO.MainApp.Options
         private void UpdateTeamMembershipControls()
         {
             // Teams go into two lists by IsMember; a team cannot appear in both.
-            var lu = this.teams.ToLookup(t => t.IsMember);                  // Split list into two:
-            this.availableTeams = lu[false].ToList();                       // Available teams... (can't leave, therefore not member)
-            this.joinedTeams = lu[true].ToList();                           // Joined teams...    (can leave, therefore member)
+            var byMembership = this.teams.ToLookup(t => t.IsMember);        // Split list into two:
+            this.availableTeams = byMembership[false].ToList();             // Available teams... (can't leave, therefore not member)
+            this.joinedTeams = byMembership[true].ToList();                 // Joined teams...    (can leave, therefore member)
             
             this.AvailableTeamsListBox.DataSource = new BindingSource { DataSource = availableTeams };
             this.AvailableTeamsListBox.DisplayMember = "TeamName";

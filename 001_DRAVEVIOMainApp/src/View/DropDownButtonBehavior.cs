@@ -63,14 +63,14 @@ namespace DRAVEVIO.MainApp.View
         private static void ShowContextMenu(object sender, RoutedEventArgs e)
         {
             // The menu opens only when the event's OriginalSource is itself a Button.
-            var b = e.OriginalSource as Button;
-            if (b != null)
+            var button = e.OriginalSource as Button;
+            if (button != null)
             {
                 // Bottom placement is measured against PlacementTarget, so the target is set to
                 // the button to show the menu directly below it.
-                b.ContextMenu.Placement = PlacementMode.Bottom;
-                b.ContextMenu.PlacementTarget = b;
-                b.ContextMenu.IsOpen = true;
+                button.ContextMenu.Placement = PlacementMode.Bottom;
+                button.ContextMenu.PlacementTarget = button;
+                button.ContextMenu.IsOpen = true;
                 // Marking the event handled stops the bubbling MouseLeftButtonUp from reaching
                 // handlers that skip handled events.
                 e.Handled = true;

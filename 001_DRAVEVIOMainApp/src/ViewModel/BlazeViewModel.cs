@@ -450,12 +450,12 @@ namespace DRAVEVIO.MainApp.ViewModel
         {
             // Captured into a local so the background task uses the log file name as it was when
             // the update started.
-            string _currentLogFilePath = BlazeFileLoggerFactory.blazeLogFileName;
-            if (null != logPointsViewObj && !updatePointsCurrentlyRunning && null != _currentLogFilePath)
+            string currentLogFilePath = BlazeFileLoggerFactory.blazeLogFileName;
+            if (null != logPointsViewObj && !updatePointsCurrentlyRunning && null != currentLogFilePath)
             {
                 updatePointsCurrentlyRunning = true;
                 Task.Factory.StartNew( () => 
-                        logPointsViewObj.UpdatePointsIfLogFileModified(_currentLogFilePath, _clvm.contestListData) 
+                        logPointsViewObj.UpdatePointsIfLogFileModified(currentLogFilePath, _clvm.contestListData) 
                     ).ContinueWith(t => 
                     {
                         userStatsViewModel.Update(

@@ -135,15 +135,15 @@ namespace DRAVEVIO.MainApp.ViewModel
         /// </summary>
         /// <param name="contestListData">The contests.</param>
         /// <param name="dbConnectionString">The database connection string.</param>
-        /// <param name="uivm1">The user identity.</param>
-        private void RecoverHistoricalDataInPointsRepo(List<ContestList> contestListData, string dbConnectionString, UserIdentityViewModel uivm1)
+        /// <param name="uivm">The user identity.</param>
+        private void RecoverHistoricalDataInPointsRepo(List<ContestList> contestListData, string dbConnectionString, UserIdentityViewModel uivm)
         {
             UserPointsForContestViewModel vm = new UserPointsForContestViewModel(dbConnectionString);
 
             foreach (var current in contestListData)
             {
                 int contestID = current.Id;
-                int userID = uivm1.GetUserIdentityID();
+                int userID = uivm.GetUserIdentityID();
                 // A user ID of -1 means no identity, so nothing is recovered; a result of -1 from
                 // the query means no points for that contest.
                 if (UserIdentityViewModel.DefaultId != userID && vm != null)

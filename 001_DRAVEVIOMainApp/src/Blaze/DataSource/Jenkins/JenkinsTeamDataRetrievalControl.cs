@@ -390,9 +390,9 @@ namespace Blaze.DataSource.Jenkins
             get
             {
                 // A new wrapper is made and set up on every access; the setter does nothing.
-                LogFileControl.Log4NetWrapper _log = new LogFileControl.Log4NetWrapper();
-                _log.SetupLog("Blaze");
-                return _log;
+                LogFileControl.Log4NetWrapper log = new LogFileControl.Log4NetWrapper();
+                log.SetupLog("Blaze");
+                return log;
             }
             set { }
         }
