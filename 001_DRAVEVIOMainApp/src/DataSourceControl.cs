@@ -69,12 +69,12 @@ namespace DRAVEVIO.MainApp
                 _dataSourceObjects.Add(jenkinsSourceName, jenkinsDataSource);
             }
             // Add another data source for generating collector data
-            String newDataSourceName = "CollectorDataRetrievalControl";
+            String collectorSourceName = "CollectorDataRetrievalControl";
             var collectorDataSource = new CollectorDataRetrievalControl();
 
             if (collectorDataSource.SetupDataCollection(null))
             {
-                _dataSourceObjects.Add(newDataSourceName, collectorDataSource);
+                _dataSourceObjects.Add(collectorSourceName, collectorDataSource);
             }
 
        

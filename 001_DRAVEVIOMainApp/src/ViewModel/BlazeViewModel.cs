@@ -333,7 +333,7 @@ namespace DRAVEVIO.MainApp.ViewModel
                 ContestList contest = this.SelectedContest;
                 string team = this.SelectedTeam;
                 Task.Factory.StartNew(() => 
-                        UpdateBothLeaderboardsFromDB(contest, team),
+                        QueryLeaderboardsFromDB(contest, team),
                         cancelSource.Token,
                         TaskCreationOptions.LongRunning,
                         TaskScheduler.Default)
@@ -345,7 +345,7 @@ namespace DRAVEVIO.MainApp.ViewModel
                             return;
                         }
                         // The tuple order is user, team, top commands, build server, matching the
-                        // Tuple.Create order in UpdateBothLeaderboardsFromDB; note that it differs
+                        // Tuple.Create order in QueryLeaderboardsFromDB; note that it differs
                         // from the order the lists are declared there.
                         userLeaderboardViewModel.Update(
                             this.SelectedContest.Contest, 
@@ -382,7 +382,7 @@ namespace DRAVEVIO.MainApp.ViewModel
         /// and a contest; the team and build-server boards need only a contest. Missing inputs
         /// yield empty lists.
         /// </summary>
-        private Tuple<List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>> UpdateBothLeaderboardsFromDB(ContestList selectedContest, string selectedTeam)
+        private Tuple<List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>> QueryLeaderboardsFromDB(ContestList selectedContest, string selectedTeam)
         {
             var vq = new LeaderboardViewsQuery(_DBConnectionStr);
             var userLeaderboardContent = new List<LeaderboardQueryResult>();
@@ -521,7 +521,7 @@ namespace DRAVEVIO.MainApp.ViewModel
 
             // Kick off the updates in the background
             Task.Factory.StartNew(
-                ResolvePointsAndUpdateTable => 
+                state => 
                 {
                     // Local points are aggregated first, then data-source logs are uploaded, and
                     // then points are updated for the data sources, so each step sees the previous

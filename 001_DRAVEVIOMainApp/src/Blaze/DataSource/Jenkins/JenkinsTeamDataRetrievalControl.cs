@@ -249,12 +249,12 @@ namespace Blaze.DataSource.Jenkins
             {
                 foreach (var teamId in teamLogs.Keys)
                 {
-                    int nonNullable = teamId.Value;
-                    foreach (var artifactId in teamLogs[nonNullable].Keys)
+                    int teamIdValue = teamId.Value;
+                    foreach (var artifactId in teamLogs[teamIdValue].Keys)
                     {
                         // On the first failed upload the method stops and returns without this
                         // file, so later teams and artifacts wait for the next attempt.
-                        if (!db.UploadLogsForTeamAndArtifactId(artifactId, nonNullable, teamLogs[nonNullable][artifactId]))
+                        if (!db.UploadLogsForTeamAndArtifactId(artifactId, teamIdValue, teamLogs[teamIdValue][artifactId]))
                         {
                             return logsSent;
                         }
