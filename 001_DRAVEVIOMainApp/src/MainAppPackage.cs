@@ -129,7 +129,7 @@ namespace DRAVEVIO.MainApp
 
 
             // Add our command handlers for menu (commands must exist in the .vsct file)
-            _applicationDte2 = (DTE2)VisualStudioAPIFactory.getDte2();
+            _applicationDte2 = VisualStudioAPIFactory.getDte2();
 
             AddMenuCommands();
 
@@ -253,9 +253,9 @@ namespace DRAVEVIO.MainApp
 
         #endregion
 
-        ToolWindowPane IToolWindowFinder.FindToolWindow(Type type, int i, bool b)
+        ToolWindowPane IToolWindowFinder.FindToolWindow(Type type, int id, bool create)
         {
-            return base.FindToolWindow(type, i, b);
+            return base.FindToolWindow(type, id, create);
         }
     }
 }

@@ -323,7 +323,7 @@ namespace DRAVEVIO.MainApp.ViewModel
         /// </summary>
         private void UpdateLeaderboards()
         {
-            if (LeaderboardRefreshTaskAvailable && null != _userIdentity && _userIdentity.GetUserIdentityID() != -1)
+            if (LeaderboardRefreshTaskAvailable && null != _userIdentity && _userIdentity.GetUserIdentityID() != UserIdentityViewModel.DefaultId)
             {
                 LeaderboardRefreshTaskAvailable = false;
                 var cancelSource = new CancellationTokenSource();
@@ -333,7 +333,7 @@ namespace DRAVEVIO.MainApp.ViewModel
                 ContestList contest = this.SelectedContest;
                 string team = this.SelectedTeam;
                 Task.Factory.StartNew(() => 
-                        UpdateBothLeaderboardsFromDB(contest, team),
+                        QueryLeaderboardsFromDB(contest, team),
                         cancelSource.Token,
                         TaskCreationOptions.LongRunning,
                         TaskScheduler.Default)
@@ -345,7 +345,7 @@ namespace DRAVEVIO.MainApp.ViewModel
                             return;
                         }
                         // The tuple order is user, team, top commands, build server, matching the
-                        // Tuple.Create order in UpdateBothLeaderboardsFromDB; note that it differs
+                        // Tuple.Create order in QueryLeaderboardsFromDB; note that it differs
                         // from the order the lists are declared there.
                         userLeaderboardViewModel.Update(
                             this.SelectedContest.Contest, 
@@ -382,7 +382,7 @@ namespace DRAVEVIO.MainApp.ViewModel
         /// and a contest; the team and build-server boards need only a contest. Missing inputs
         /// yield empty lists.
         /// </summary>
-        private Tuple<List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>> UpdateBothLeaderboardsFromDB(ContestList selectedContest, string selectedTeam)
+        private Tuple<List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>, List<LeaderboardQueryResult>> QueryLeaderboardsFromDB(ContestList selectedContest, string selectedTeam)
         {
             var vq = new LeaderboardViewsQuery(_DBConnectionStr);
             var userLeaderboardContent = new List<LeaderboardQueryResult>();
@@ -450,12 +450,12 @@ namespace DRAVEVIO.MainApp.ViewModel
         {
             // Captured into a local so the background task uses the log file name as it was when
             // the update started.
-            string _currentLogFilePath = BlazeFileLoggerFactory.blazeLogFileName;
-            if (null != logPointsViewObj && !updatePointsCurrentlyRunning && null != _currentLogFilePath)
+            string currentLogFilePath = BlazeFileLoggerFactory.blazeLogFileName;
+            if (null != logPointsViewObj && !updatePointsCurrentlyRunning && null != currentLogFilePath)
             {
                 updatePointsCurrentlyRunning = true;
                 Task.Factory.StartNew( () => 
-                        logPointsViewObj.UpdatePointsIfLogFileModified(_currentLogFilePath, _clvm.contestListData) 
+                        logPointsViewObj.UpdatePointsIfLogFileModified(currentLogFilePath, _clvm.contestListData) 
                     ).ContinueWith(t => 
                     {
                         userStatsViewModel.Update(
@@ -521,7 +521,7 @@ namespace DRAVEVIO.MainApp.ViewModel
 
             // Kick off the updates in the background
             Task.Factory.StartNew(
-                ResolvePointsAndUpdateTable => 
+                state => 
                 {
                     // Local points are aggregated first, then data-source logs are uploaded, and
                     // then points are updated for the data sources, so each step sees the previous
@@ -572,7 +572,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.CreateTeam(teamName, userIdentityID) > 0;
                 if (result && null != TeamListWithMembershipFlag)
@@ -591,7 +591,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.RenameTeam(teamName, _userIdentity.GetUserIdentityID(), newTeamName);
                 if (result && null != TeamListWithMembershipFlag)
@@ -657,7 +657,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.JoinTeam(teamName, userIdentityID);
                 if (result)
@@ -678,7 +678,7 @@ namespace DRAVEVIO.MainApp.ViewModel
             bool result = false;
             TeamViewModel tvm = new TeamViewModel(_DBConnectionStr);
             int userIdentityID = _userIdentity.GetUserIdentityID();
-            if (null != tvm && -1 != userIdentityID)
+            if (null != tvm && UserIdentityViewModel.DefaultId != userIdentityID)
             {
                 result = tvm.LeaveTeam(teamName, userIdentityID);
                 if (result)
@@ -893,7 +893,7 @@ namespace DRAVEVIO.MainApp.ViewModel
 
         private void RefreshLeaderboards()
         {
-            if (null != _userIdentity && -1 != _userIdentity.GetUserIdentityID())
+            if (null != _userIdentity && UserIdentityViewModel.DefaultId != _userIdentity.GetUserIdentityID())
             {
                 // A fresh log file is started and the aggregation handler is called directly, so
                 // the current session's activity is scored before the leaderboards reload.

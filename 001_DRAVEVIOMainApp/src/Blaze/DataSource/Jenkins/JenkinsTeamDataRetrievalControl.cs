@@ -249,12 +249,12 @@ namespace Blaze.DataSource.Jenkins
             {
                 foreach (var teamId in teamLogs.Keys)
                 {
-                    int nonNullable = teamId.Value;
-                    foreach (var artifactId in teamLogs[nonNullable].Keys)
+                    int teamIdValue = teamId.Value;
+                    foreach (var artifactId in teamLogs[teamIdValue].Keys)
                     {
                         // On the first failed upload the method stops and returns without this
                         // file, so later teams and artifacts wait for the next attempt.
-                        if (!db.UploadLogsForTeamAndArtifactId(artifactId, nonNullable, teamLogs[nonNullable][artifactId]))
+                        if (!db.UploadLogsForTeamAndArtifactId(artifactId, teamIdValue, teamLogs[teamIdValue][artifactId]))
                         {
                             return logsSent;
                         }
@@ -390,9 +390,9 @@ namespace Blaze.DataSource.Jenkins
             get
             {
                 // A new wrapper is made and set up on every access; the setter does nothing.
-                LogFileControl.Log4NetWrapper _log = new LogFileControl.Log4NetWrapper();
-                _log.SetupLog("Blaze");
-                return _log;
+                LogFileControl.Log4NetWrapper log = new LogFileControl.Log4NetWrapper();
+                log.SetupLog("Blaze");
+                return log;
             }
             set { }
         }
