@@ -109,14 +109,14 @@ namespace Blaze.Tests
             LogDataCollection LDC = Load(2);
             var analysis = new LogDataAnalysis().GetLogDataSequencedAnalysisByCategory();
 
-            var all = analysis.GenreateSessionByCategoryData(LDC, 50, 2).ToList();
+            var all = analysis.GenerateSessionByCategoryData(LDC, 50, 2).ToList();
             Assert.Equal(new[] { "Navigation", "Edit", "Build", "Debug" }, all.Select(r => r.Category).Distinct());
             Assert.Equal(new[] { 2, 1, 3 }, all.Where(r => r.Category == "Edit").OrderBy(r => r.sequenceNum).Select(r => r.sequenceCount));
             Assert.Equal(new[] { 0, 0, 1 }, all.Where(r => r.Category == "Debug").OrderBy(r => r.sequenceNum).Select(r => r.sequenceCount));
             // The minutes up to each event's successor, seconds included.
             Assert.Equal(new[] { 3.0, 6.5, 1.0 }, all.Where(r => r.Category == "Navigation").OrderBy(r => r.sequenceNum).Select(r => Math.Round(r.sequenceValue, 9)));
 
-            var lastTwo = analysis.GenreateSessionByCategoryData(LDC, 2, 2);
+            var lastTwo = analysis.GenerateSessionByCategoryData(LDC, 2, 2);
             Assert.Equal(new[] { 1, 2 }, lastTwo.Select(r => r.sequenceNum).Distinct().OrderBy(n => n));
         }
     }

@@ -77,7 +77,7 @@ namespace Blaze.Charts.View
             this.categoryLevel = categoryLevel;
             this.lsd = new LogDataSequecncedAnalysisByCategory();
             this.maxSequences = NumHistoricalSessions;
-            this.SessionsByCategoryData = lsd.GenreateSessionByCategoryData(LDC, maxSequences, categoryLevel);
+            this.SessionsByCategoryData = lsd.GenerateSessionByCategoryData(LDC, maxSequences, categoryLevel);
 
         }
 
@@ -197,7 +197,7 @@ namespace Blaze.Charts.View
                     if (this.lsd != null)
                     {
                         maxSequences = TimelineForTrackBar.GetValue(trackBar1.Value);
-                        this.SessionsByCategoryData = lsd.GenreateSessionByCategoryData(this.LDC, maxSequences, categoryLevel);
+                        this.SessionsByCategoryData = lsd.GenerateSessionByCategoryData(this.LDC, maxSequences, categoryLevel);
                     }
                     break;
                 case 2:
@@ -217,7 +217,7 @@ namespace Blaze.Charts.View
                         {
                             LDC.GenerateSequencesInLogDataCollection(LogDataCollection.sequenceType.Day, null, 1000);
                         }
-                        this.SessionsByCategoryData = lsd.GenreateSessionByCategoryData(this.LDC, maxSequences, categoryLevel);
+                        this.SessionsByCategoryData = lsd.GenerateSessionByCategoryData(this.LDC, maxSequences, categoryLevel);
                     }
                     break;
                 default:

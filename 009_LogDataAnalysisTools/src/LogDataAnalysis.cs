@@ -685,7 +685,7 @@ namespace LogDataAnalysisTools
         
         public class LogDataSequecncedAnalysisByCategory : LogDataSequencedAnalysis
         {
-            public IEnumerable<SequencesByCateogryRec> GenreateSessionByCategoryData(LogDataAnalysisTools.LogDataStore.LogDataCollection LDC, int maxSequences, int categoryLevel)
+            public IEnumerable<SequencesByCateogryRec> GenerateSessionByCategoryData(LogDataAnalysisTools.LogDataStore.LogDataCollection LDC, int maxSequences, int categoryLevel)
             {
                 // This query runs on LDC before the null check below, so a null LDC throws here
                 // instead of returning empty.
