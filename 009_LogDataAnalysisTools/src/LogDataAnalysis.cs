@@ -570,14 +570,14 @@ namespace LogDataAnalysisTools
             public Dictionary<int, int> GetTeamPointsForBuilds(String logFilePath, ContestList selectedContest, int buildSuccessCountThreshold, int pointsPerBuildSequence, double passRateTarget, int pointsPerTestSequence)
             {
                 Dictionary<int, int> returnVal = new Dictionary<int, int>();
-                Dictionary<int?, Dictionary<String, List<TeamLog>>> exampleInitializeFromLogFile = this.InitializeFromLogFile(logFilePath);
-                if (exampleInitializeFromLogFile.Count > 0)
+                Dictionary<int?, Dictionary<String, List<TeamLog>>> logsByTeamAndArtifact = this.InitializeFromLogFile(logFilePath);
+                if (logsByTeamAndArtifact.Count > 0)
                 {
-                    foreach (int teamid in exampleInitializeFromLogFile.Keys)
+                    foreach (int teamid in logsByTeamAndArtifact.Keys)
                     {
                         if (!returnVal.ContainsKey(teamid))
                             returnVal.Add(teamid, 0);
-                        foreach (String artifactid in exampleInitializeFromLogFile[teamid].Keys)
+                        foreach (String artifactid in logsByTeamAndArtifact[teamid].Keys)
                         {
                             int correctCount = 0;
                             int succeedCount = 0;
@@ -586,11 +586,11 @@ namespace LogDataAnalysisTools
                             // OrderBy(HasValue) puts entries without a timestamp first, in
                             // false-before-true order. Those entries still change the run
                             // counters.
-                            foreach (TeamLog x in exampleInitializeFromLogFile[teamid][artifactid].OrderBy(l => l.Timestamp.HasValue).ThenBy(l => l.Timestamp))
+                            foreach (TeamLog teamLog in logsByTeamAndArtifact[teamid][artifactid].OrderBy(l => l.Timestamp.HasValue).ThenBy(l => l.Timestamp))
                             {
-                                DRAVEVIO.Commons.Jenkins.Data.BuildEventData ted = x.DecodeEventData(x.EventData);
-                                correctCount = TestResultIncrementer(passRateTarget, ted, correctCount);
-                                succeedCount = BuildResultIncrementor(ted, succeedCount);
+                                DRAVEVIO.Commons.Jenkins.Data.BuildEventData buildEvent = teamLog.DecodeEventData(teamLog.EventData);
+                                correctCount = TestResultIncrementer(passRateTarget, buildEvent, correctCount);
+                                succeedCount = BuildResultIncrementor(buildEvent, succeedCount);
                                 // A failed build resets the test streak too, so a test streak
                                 // never outlasts the build streak it belongs to.
                                 if (succeedCount == 0)
@@ -600,9 +600,9 @@ namespace LogDataAnalysisTools
                                 // passes with a threshold of 3 adds 3 dates, so it earns points 3
                                 // times.
                                 if (succeedCount >= buildSuccessCountThreshold)
-                                    succeedDates.Add(x.Timestamp);
+                                    succeedDates.Add(teamLog.Timestamp);
                                 if (correctCount >= buildSuccessCountThreshold)
-                                    correctDates.Add(x.Timestamp);
+                                    correctDates.Add(teamLog.Timestamp);
                             }
                             returnVal[teamid] += pointsPerBuildSequence * countSequencesOfPassingBuilds(succeedDates, selectedContest.BeginDate, selectedContest.EndDate);
                             returnVal[teamid] += pointsPerTestSequence * countSequencesOfPassingBuilds(correctDates, selectedContest.BeginDate, selectedContest.EndDate);
