@@ -189,7 +189,7 @@ namespace LogDataAnalysisTools.AnalysisTools
                         // idx. It leaves uuid and sequenceCountDivisor at their defaults.
                         windowedMovingAverage.Add(  new LogDataSequencedRecord { sequenceNum = SequenceDataElements[idx].sequenceNum,
                                                                 sequenceCount = SequenceDataElements[idx].sequenceCount,
-                                                                sequenceValue = (movingAverage ) /(double)movingAvgWindowSize, 
+                                                                sequenceValue = movingAverage / movingAvgWindowSize, 
                                                                 LastDate = SequenceDataElements[idx].LastDate
 
                                                                 });
@@ -207,7 +207,7 @@ namespace LogDataAnalysisTools.AnalysisTools
                     {
                         sequenceNum = SequenceDataElements[numElements - 1].sequenceNum,
                         sequenceCount = SequenceDataElements[numElements - 1].sequenceCount,
-                        sequenceValue = (movingAverage) / ((double) numElements),
+                        sequenceValue = movingAverage / numElements,
                         LastDate = SequenceDataElements[numElements - 1].LastDate
                     });
 
