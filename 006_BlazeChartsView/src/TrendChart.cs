@@ -11,7 +11,7 @@ namespace Blaze.Charts.View
         private LogDataAnalysisTools.AnalysisTools.LogDataSequencedAnalysis EditRatioData;
         private LogDataAnalysisTools.AnalysisTools.LogDataSequencedAnalysis NavRatioData;
         private LogDataAnalysisTools.LogDataStore.LogDataCollection LDC;
-        private int NumHistorialSessions; 
+        private int numHistoricalSessions; 
         /// <summary> 
         /// Required designer variable.
         /// </summary>
@@ -68,14 +68,14 @@ namespace Blaze.Charts.View
         /// Both ratio objects come from the same analyzer, but each gets its own
         /// CalcNavRatioForEachSession or CalcEditRatio call before smoothing.
         /// </summary>
-        public TrendChart(int NumHistorialSessions) : this()
+        public TrendChart(int NumHistoricalSessions) : this()
         {
             //        Log Data Analysis object activities            //  
             LogDataAnalysisTools.LogDataAnalysis logDataAnalyzer = new LogDataAnalysisTools.LogDataAnalysis();
             NavRatioData = logDataAnalyzer.GetLogDataSequencedAnalysis(); //  Navigation Ratio 
             EditRatioData = logDataAnalyzer.GetLogDataSequencedAnalysis(); //  Edit Ratio
             //           Log Data Analysis object end            //
-            this.NumHistorialSessions = NumHistorialSessions;
+            this.numHistoricalSessions = NumHistoricalSessions;
 
         }
 
@@ -91,7 +91,7 @@ namespace Blaze.Charts.View
         }
 
         /// <summary>
-        /// The parameter is not read here; the NumHistorialSessions field sets the point limit
+        /// The parameter is not read here; the numHistoricalSessions field sets the point limit
         /// instead.
         /// </summary>
         public void blazeTrendChart_Load(int NumHistoricalSessions)  
@@ -111,7 +111,7 @@ namespace Blaze.Charts.View
                     NavRatioData.CalcNavRatioForEachSession(LDC); 
 
                     //add data to trendchart
-                    foreach(var value in NavRatioData.SmoothValuePerSequence(20,NumHistorialSessions))
+                    foreach(var value in NavRatioData.SmoothValuePerSequence(20,numHistoricalSessions))
                     {
                         navRatioSeries.Points.AddXY(value.LastDate, value.sequenceValue);
                     }
@@ -130,7 +130,7 @@ namespace Blaze.Charts.View
                     EditRatioData.CalcEditRatio(LDC); 
 
                     //add data to trendchart
-                    foreach (var value in EditRatioData.SmoothValuePerSequence(20,NumHistorialSessions))
+                    foreach (var value in EditRatioData.SmoothValuePerSequence(20,numHistoricalSessions))
                     {
                         editRatioSeries.Points.AddXY(value.LastDate, value.sequenceValue);
                     }
@@ -190,16 +190,16 @@ namespace Blaze.Charts.View
             switch (reinitializeLevel)
             {
                 case 1:
-                    NumHistorialSessions = TimelineForTrackBar.GetValue(trackBar1.Value);
+                    numHistoricalSessions = TimelineForTrackBar.GetValue(trackBar1.Value);
                     break;
                 case 2:
-                    NumHistorialSessions = TimelineForTrackBar.GetValue(trackBar1.Value);
+                    numHistoricalSessions = TimelineForTrackBar.GetValue(trackBar1.Value);
                     LDC.GenerateSequencesInLogDataCollection(LogDataAnalysisTools.LogDataStore.LogDataCollection.sequenceType.EventName, XAxisParam.GetAltValue(XscaleCombo.SelectedIndex), 1000); // 1000 = size of the sequences
                     break;
                 case 0:
                     break;
             }
-            blazeTrendChart_Load(NumHistorialSessions); //loading with 20 orignal data point in EMA
+            blazeTrendChart_Load(numHistoricalSessions); //loading with 20 orignal data point in EMA
             reinitializeLevel = 0;
         }
 
