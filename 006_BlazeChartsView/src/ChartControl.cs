@@ -16,7 +16,7 @@ namespace Blaze.Charts.View
         protected ComboBox YValuesCombo = new ComboBox();
         protected Label TrackBarLabel = new Label();
         protected TrackBar trackBar1 = new TrackBar();
-        protected Button button1 = new Button();
+        protected Button drawButton = new Button();
         protected ProgressBar progressBar1 = new ProgressBar();
 
         protected AxisParameters XAxisParam = new AxisParameters();
@@ -43,9 +43,9 @@ namespace Blaze.Charts.View
             YValuesCombo.DropDownStyle = ComboBoxStyle.DropDownList;
             trackBar1.Minimum = 0;
             trackBar1.TickStyle = TickStyle.BottomRight;
-            button1.Text = "Draw";
+            drawButton.Text = "Draw";
             controlPanel.Controls.AddRange(new Control[] { XscaleComboLabel, XscaleCombo, YValuesComboLabel, YValuesCombo,
-                TrackBarLabel, trackBar1, trackBarTagLabel, button1, progressBar1 });
+                TrackBarLabel, trackBar1, trackBarTagLabel, drawButton, progressBar1 });
             chartPanel.Dock = DockStyle.Fill;
             this.Controls.Add(chartPanel);
             this.Controls.Add(controlPanel);

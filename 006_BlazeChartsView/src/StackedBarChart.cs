@@ -49,7 +49,7 @@ namespace Blaze.Charts.View
             this.YValuesCombo.DataSource = YAxisParam.GetOptions();
             this.XscaleCombo.DataSource = XAxisParam.GetOptions();
 
-            button1.Click += button1_Click;
+            drawButton.Click += drawButton_Click;
             
             this.YValuesCombo.Hide();
             this.YValuesComboLabel.Hide();
@@ -145,7 +145,7 @@ namespace Blaze.Charts.View
                 // Runs even when loading fails, so the button is always re-enabled and pending
                 // changes are reset.
                 this.progressBar1.Hide();
-                this.button1.Enabled = true;
+                this.drawButton.Enabled = true;
                 this.reinitializeLevel = 0;
             }
         }
@@ -180,9 +180,9 @@ namespace Blaze.Charts.View
         {
         }
 
-        protected void button1_Click(object sender, EventArgs e)
+        protected void drawButton_Click(object sender, EventArgs e)
         {
-            this.button1.Enabled = false;
+            this.drawButton.Enabled = false;
             // Series are cleared first because the cross-table binding adds one series per
             // category; without this, old categories would remain beside the new ones.
             stackedBarChart.Series.Clear();
@@ -229,7 +229,7 @@ namespace Blaze.Charts.View
             this.reinitializeLevel = 0;
         }
 
-        private void SessionsByCateogryProgressEvent(object sender, int progress)
+        private void SessionsByCategoryProgressEvent(object sender, int progress)
         {
             // Progress may be reported from a worker thread, so the bar is updated through Invoke
             // on the chart's UI thread.

@@ -45,7 +45,7 @@ namespace Blaze.Charts.View
             YAxisParam.Value = new string[] { "sequenceCount", "sequenceValue" };
             YValuesCombo.DataSource = YAxisParam.GetOptions();
             XscaleCombo.DataSource = XAxisParam.GetOptions();
-            button1.Click += new EventHandler(this.button1_Click);
+            drawButton.Click += new EventHandler(this.drawButton_Click);
             YValuesCombo.Hide();
             YValuesComboLabel.Hide();
             trendChart.ChartAreas[0].AxisY.Title = "Ratio";
@@ -146,7 +146,7 @@ namespace Blaze.Charts.View
             finally
             {
                 progressBar1.Hide();
-                button1.Enabled = true;
+                drawButton.Enabled = true;
                 // Clearing the level here means a load counts as having applied every pending
                 // change.
                 reinitializeLevel = 0;
@@ -179,11 +179,11 @@ namespace Blaze.Charts.View
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        protected void button1_Click(object sender, EventArgs e)
+        protected void drawButton_Click(object sender, EventArgs e)
         {
             // Clearing the series first keeps the fixed names NavRatio and EditRatio from
             // colliding when added again.
-            button1.Enabled = false;
+            drawButton.Enabled = false;
             trendChart.Series.Clear();
             // Level 0 redraws with the current data. Level 1 only rereads the point limit. Level 2
             // also regenerates sequences from the selected activity.
