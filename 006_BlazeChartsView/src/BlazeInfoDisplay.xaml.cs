@@ -21,12 +21,10 @@ namespace Blaze.Charts.View
         /// </summary>
         void loadWebBrowser(string websiteURL)
         {
-            string url = websiteURL;
-            
             try
             {
-                if (url != null)
-                    newWebBrowser.Source = new Uri(url);  
+                if (websiteURL != null)
+                    newWebBrowser.Source = new Uri(websiteURL);  
             }
             catch (System.SystemException) 
             { 
