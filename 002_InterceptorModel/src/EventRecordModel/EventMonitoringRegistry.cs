@@ -104,7 +104,7 @@ namespace EventRecordModel
     /// <summary>
     /// Disengage all event monitoring interceptors and remove from memory
     /// </summary>
-    public void DisengageMonitoringIDEEVents()
+    public void DisengageMonitoringIDEEvents()
     {
       // Disposes interceptors but keeps the entries and their Interceptor references, so the list
       // can be engaged again.
@@ -345,7 +345,7 @@ namespace EventRecordModel
     /// Loads the list on a worker thread. The completed handler appends the results, and may run on
     /// the UI thread when a synchronization context is present.
     /// </summary>
-    public void LoadIDEEVentRegistryInBackground(object dteobj)
+    public void LoadIDEEventRegistryInBackground(object dteobj)
     {
       runQueryWorker = new BackgroundWorker();
       runQueryWorker.DoWork += new DoWorkEventHandler(LoadEventMonitorRegistry_DoWork);

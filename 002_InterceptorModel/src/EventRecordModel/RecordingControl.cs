@@ -150,7 +150,7 @@ namespace EventRecordModel
     {
       if (EventMonitorRegistryObj != null)
       {
-        EventMonitorRegistryObj.DisengageMonitoringIDEEVents();
+        EventMonitorRegistryObj.DisengageMonitoringIDEEvents();
         _RecordingActive = false;
         RecordStopLogEntry.ToLog();
       }
