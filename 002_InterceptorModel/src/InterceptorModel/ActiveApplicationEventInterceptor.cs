@@ -16,7 +16,7 @@ namespace InterceptorModel
     {
         public ActiveApplicationEventInterceptor(IServiceProvider serviceProvider, EventLogConfiguration eventRec) : base(serviceProvider, eventRec) { }
 
-        private System.Timers.Timer eventTypeObject;
+        private System.Timers.Timer timer;
         /// <summary>
         /// Static, so subscribers hear inactivity from every instance. It is raised with a fresh
         /// object as sender, not the interceptor.
@@ -39,37 +39,37 @@ namespace InterceptorModel
         {
             if (!this.isDisposed)
             {
-                if (eventTypeObject == null)
+                if (timer == null)
                 {
-                    eventTypeObject = new System.Timers.Timer();
+                    timer = new System.Timers.Timer();
                     // Interval in milliseconds. It also sets how often the foreground and
                     // inactivity checks run.
-                    eventTypeObject.Interval = 30000;   // 30 seconds.
+                    timer.Interval = 30000;   // 30 seconds.
                 }
-                if (eventTypeObject != null)
-                    eventTypeObject.Elapsed += new System.Timers.ElapsedEventHandler(timer1_Tick);
+                if (timer != null)
+                    timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
                 // Starting to record counts as activity, so the first tick does not report a user
                 // who was never idle as inactive.
                 lastEventTime = DateTime.UtcNow;
-                eventTypeObject.Start();
+                timer.Start();
             }
         }
 
         protected override void Dispose(bool disposing)
         {
             // The timer exists only once RegisterEvent has run.
-            if (eventTypeObject != null)
+            if (timer != null)
             {
-                eventTypeObject.Stop();
-                eventTypeObject.Dispose();
+                timer.Stop();
+                timer.Dispose();
             }
             isDisposed = true;
         }
 
-        void timer1_Tick(object sender, EventArgs e)
+        void timer_Elapsed(object sender, EventArgs e)
         {
             // The foreground check runs before the sleep check on every tick.
-            GetActiveWindow();
+            CheckForForeground();
             CheckForSleep();
         }
 
@@ -99,7 +99,7 @@ namespace InterceptorModel
         /// <summary>
         /// Checks the foreground window title and records when Visual Studio moves to the background or foreground.
         /// </summary>
-        private void GetActiveWindow()
+        private void CheckForForeground()
         {
             string activeTitle = NativeMethods.GetActiveWindowTitle();
             if (activeTitle != null)

@@ -11,7 +11,7 @@ namespace InterceptorModel
         /// <summary>
         /// This event is raised from the build done handler below.
         /// </summary>
-        public event EventHandler<EventArgs> DebugRunEvent;
+        public event EventHandler<EventArgs> BuildDoneEvent;
 
         private EnvDTE.BuildEvents buildDoneEvent;
 
@@ -46,9 +46,9 @@ namespace InterceptorModel
             // Refreshing the shared timestamp counts the finished build as activity for the
             // inactivity check.
             lastEventTime = DateTime.UtcNow;
-            if (DebugRunEvent != null)
+            if (BuildDoneEvent != null)
             {
-                DebugRunEvent(this, new EventArgs());
+                BuildDoneEvent(this, new EventArgs());
             }
         }
     }
