@@ -150,7 +150,7 @@ namespace EventRecordModel
     /// <returns></returns>
     public List<EventLogConfiguration> LoadCommandFileToEventList()
     {
-      StreamReader memoryResponse;
+      StreamReader commandFileReader;
       List<EventLogConfiguration> retEvents;
 
       try
@@ -168,7 +168,7 @@ namespace EventRecordModel
       {
         // Reads Configuration\CommandGUIDs.xml next to the executing assembly, not the current
         // directory.
-        memoryResponse = new StreamReader(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Configuration", "CommandGUIDs.xml"));
+        commandFileReader = new StreamReader(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Configuration", "CommandGUIDs.xml"));
       }
       catch (System.SystemException e)
       {
@@ -177,13 +177,13 @@ namespace EventRecordModel
       }
       try
       {
-        xdoc = XDocument.Load(memoryResponse);
+        xdoc = XDocument.Load(commandFileReader);
       }
       catch (XmlException)
       {
         // A malformed file yields an empty list; the reader is disposed here as at the end of the
         // method.
-        memoryResponse.Dispose();
+        commandFileReader.Dispose();
         return retEvents;
       }
       IEnumerable<EventLogConfiguration> seqCommandsToWatchFor = null;
@@ -207,7 +207,7 @@ namespace EventRecordModel
       {
         // A bad row makes the whole file count as malformed, as with malformed XML.
         EventInterestErrorlog.Error("Bad row observed within xdoc query" + e.ToString());
-        memoryResponse.Dispose();
+        commandFileReader.Dispose();
         return retEvents;
       }
       // Entries with an empty Name are dropped here.
@@ -215,9 +215,9 @@ namespace EventRecordModel
           (from item in seqCommandsToWatchFor
            where item.Name != null && item.Name != ""
            select item).ToList();
-      if (memoryResponse != null)
+      if (commandFileReader != null)
       {
-        memoryResponse.Dispose();
+        commandFileReader.Dispose();
       }
       return (retEvents);
     }

@@ -24,7 +24,7 @@ namespace InterceptorModel
         }
         
         public event EventHandler<EventArgs> AfterExecute;
-        private CommandEvents eventTypeObject;
+        private CommandEvents commandEvents;
 
         /// <summary>
         /// Hooks the AfterExecute event of this entry's command, by its Guid and ID.
@@ -33,17 +33,17 @@ namespace InterceptorModel
         {
             if (!this.isDisposed && dteobj != null)
             {
-                eventTypeObject = dteobj.Events.get_CommandEvents(eventRec.Guid, eventRec.EventID);
-                eventTypeObject.AfterExecute += OnAfterExecute;
+                commandEvents = dteobj.Events.get_CommandEvents(eventRec.Guid, eventRec.EventID);
+                commandEvents.AfterExecute += OnAfterExecute;
             }
         }
 
         protected override void Dispose(bool disposing)
         {
-            if (eventTypeObject != null)
+            if (commandEvents != null)
             {
-                eventTypeObject.AfterExecute -= OnAfterExecute;
-                eventTypeObject = null;
+                commandEvents.AfterExecute -= OnAfterExecute;
+                commandEvents = null;
             }
             base.Dispose(disposing);
         }

@@ -63,7 +63,7 @@ namespace InterceptorModel
             IntPtr handle, parentHandle;
             // 256-character buffer. Longer titles are cut, and GetWindowText returns the count
             // actually copied.
-            StringBuilder message = new StringBuilder(256);
+            StringBuilder title = new StringBuilder(256);
             
             // Zero means no window currently has the foreground.
             handle = GetForegroundWindow();
@@ -78,18 +78,18 @@ namespace InterceptorModel
                 {
                     // A zero return means an empty title or a failed call. Either way the window
                     // is treated as not found.
-                    if (GetWindowText(parentHandle, message, 256) > 0)
+                    if (GetWindowText(parentHandle, title, 256) > 0)
                     {
                         foundActive = true;
                     }
                 }
                 // default behavior to handle a normal root window
-                else if (GetWindowText(handle, message, 256) > 0)
+                else if (GetWindowText(handle, title, 256) > 0)
                     foundActive = true;
             }
             if (foundActive)
             {
-                return message.ToString();
+                return title.ToString();
             }
             // Null means no foreground window or no readable title. The caller then leaves the
             // foreground state unchanged.

@@ -86,11 +86,11 @@ namespace InterceptorModel
         {
             if (myServiceProviderObj != null)
             {
-                EnvDTE.DTE dteobj1 = myServiceProviderObj.GetService(typeof(EnvDTE.DTE)) as EnvDTE.DTE;
+                EnvDTE.DTE dte = myServiceProviderObj.GetService(typeof(EnvDTE.DTE)) as EnvDTE.DTE;
                 // Only acts when a document is active. A solution opened with no document shown
                 // records nothing.
-                if (dteobj1 != null && dteobj1.ActiveDocument != null && dteobj1.ActiveWindow != null)
-                    textViewOnWindowActivated(dteobj1.ActiveWindow, null);
+                if (dte != null && dte.ActiveDocument != null && dte.ActiveWindow != null)
+                    textViewOnWindowActivated(dte.ActiveWindow, null);
             }
         }
         
