@@ -59,7 +59,7 @@ namespace InterceptorModel
                     TextViewListener listener = new TextViewListener(eventRec);
                     // The cookie is also left in connCookie, but removal only uses the copy stored
                     // in the map.
-                    connPoint.Advise((object)listener, out connCookie);
+                    connPoint.Advise(listener, out connCookie);
                     activeWindowTracking.Add(ActiveWindowName, connCookie);
                 }
                 catch (System.SystemException e) 
