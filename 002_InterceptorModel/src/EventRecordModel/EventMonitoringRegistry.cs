@@ -290,10 +290,8 @@ namespace EventRecordModel
         table.Add(item.ToXElement());
       }
       doc.Add(table);
-      string file;
-      file = "new_commandguids.xml";
       // A relative path, so the file lands in the process's current working directory.
-      doc.Save(file);
+      doc.Save("new_commandguids.xml");
     }
     /// <summary>
     ///  What is the scope of the DTE object

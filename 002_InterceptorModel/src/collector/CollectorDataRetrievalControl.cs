@@ -148,8 +148,7 @@ namespace collector
         /// <returns></returns>
         public List<string> UploadDataFromLog(string dbConnectionString, DateTime? startDateTime = null)
         {
-            List<string> updated = new List<string>();
-            return updated;
+            return new List<string>();
         }
 
 
@@ -162,8 +161,7 @@ namespace collector
         /// <returns></returns>
         public int UpdatePointsForLogFile(string filePath, ContestList contestRecord, string dbConnectionString)
         {
-            int result = 0;
-            return result;
+            return 0;
         }
     }
 }
