@@ -46,7 +46,7 @@ namespace EventRecordModel
       {
         // A timeout of -1 waits without limit, so this only returns false if the wait is
         // abandoned; a recursive entry on the same thread throws LockRecursionException instead.
-        if (lockObject.TryEnterWriteLock(-1))
+        if (lockObject.TryEnterWriteLock(Timeout.Infinite))
         {
           try
           {
@@ -90,7 +90,7 @@ namespace EventRecordModel
     {
       try
       {
-        if (lockObject.TryEnterWriteLock(-1))
+        if (lockObject.TryEnterWriteLock(Timeout.Infinite))
         {
           try
           {
