@@ -60,14 +60,14 @@ namespace InterceptorModel
             if (scrollCount % scrollCountReportingInterval == 0 ||
                 Math.Abs(lastScrollPos-iFirstVisibleUnit) > scrollPositionMoveReportingSize)
             {
-                EventRecordModel.EventLogConfiguration c = new EventRecordModel.EventLogConfiguration();
-                c.Name = "View.OnChangeScrollInfo";
-                c.ArtifactReference = eventRec.ArtifactReference + "/" + iFirstVisibleUnit.ToString() + ":" + iVisibleUnits;
-                c.Guid = eventRec.Guid;
-                c.TypeName = eventRec.TypeName;
-                c.EventID = eventRec.EventID;
-                c.Class1 = eventRec.Class1;
-                c.ToLog();
+                EventRecordModel.EventLogConfiguration scrollEvent = new EventRecordModel.EventLogConfiguration();
+                scrollEvent.Name = "View.OnChangeScrollInfo";
+                scrollEvent.ArtifactReference = eventRec.ArtifactReference + "/" + iFirstVisibleUnit.ToString() + ":" + iVisibleUnits;
+                scrollEvent.Guid = eventRec.Guid;
+                scrollEvent.TypeName = eventRec.TypeName;
+                scrollEvent.EventID = eventRec.EventID;
+                scrollEvent.Class1 = eventRec.Class1;
+                scrollEvent.ToLog();
             }
             // Updated on every call, so a slow drift in small steps never triggers the jump rule
             // by itself.
