@@ -202,7 +202,7 @@ namespace blazeDBInterface
         /// Fixed instead of read from the mapping, because the column is VarChar(MAX) and reports
         /// no length.
         /// </summary>
-        private const int ArtifiactReferenceLength = 8000;
+        private const int ArtifactReferenceLength = 8000;
 
         /// <summary>
         /// WARNING for field lengths: If the length of the ArtifactReference field is changed, code 
@@ -219,7 +219,7 @@ namespace blazeDBInterface
         /// </summary>
         static Log()
         {
-            getLengthProperiesOfLogTableFields();
+            getLengthPropertiesOfLogTableFields();
         }
 
         /// <summary>
@@ -232,11 +232,11 @@ namespace blazeDBInterface
             // 50 for TypeName.
             EventName = TruncateToLength(eventName, EventNameLength);
             TypeName = TruncateToLength(typeName, TypeNameLength);
-            ArtifactReference = TruncateToLength(artifactReference, ArtifiactReferenceLength);
+            ArtifactReference = TruncateToLength(artifactReference, ArtifactReferenceLength);
             UIID = uiid;
         }
 
-        private static void getLengthProperiesOfLogTableFields()
+        private static void getLengthPropertiesOfLogTableFields()
         {
             // The probe uses the parameterless constructor; the truncating constructor would read
             // the lengths before they are set.

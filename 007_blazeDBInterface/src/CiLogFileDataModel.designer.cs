@@ -39,7 +39,7 @@ namespace blazeDBInterface
 
         static TeamLog()
         {
-            GetLengthProperiesOfLogTableFields();
+            GetLengthPropertiesOfLogTableFields();
         }
 		
 		public TeamLog()
@@ -59,7 +59,7 @@ namespace blazeDBInterface
             }
         }
 
-        private static void GetLengthProperiesOfLogTableFields()
+        private static void GetLengthPropertiesOfLogTableFields()
         {
             TeamLog lengthProbe = new TeamLog();
             EventNameLength = AbstractLog.GetLengthProperty(lengthProbe, "EventName");

@@ -658,7 +658,7 @@ namespace blazeDBInterface
         /// <returns></returns>
         public bool AddJenkinsJobForTeam(String jobUrl, String teamName)
         {
-            bool addSucceded = false;
+            bool addSucceeded = false;
             int teamID = GetTeamID(teamName);
             if (teamID >= 0)
             {
@@ -672,7 +672,7 @@ namespace blazeDBInterface
                             BlazeDBDataContext blazeDBConnection = blazeDBConnectionContext.blazeDBConnection;
                             blazeDBConnection.JenkinsJobForTeams.InsertOnSubmit(newForTeam);
                             blazeDBConnection.SubmitChanges();
-                            addSucceded = true;
+                            addSucceeded = true;
                         }
                     }
                     catch (System.Data.SqlClient.SqlException ex)
@@ -685,7 +685,7 @@ namespace blazeDBInterface
             {
                 TeamViewErrorLog4Net.Info("Attempted to add Jenkins job for a team not found in team table");
             }
-            return addSucceded;
+            return addSucceeded;
         }
 
         /// <summary>
