@@ -24,14 +24,14 @@ namespace blazeDBInterface
         /// if the property has no single Column attribute, has no parenthesis, or has a non-numeric
         /// size such as MAX.
         /// </summary>
-        protected static int GetLengthProperty(object obj, string field)
+        protected static int GetLengthProperty(object entity, string field)
         {
             int length = 0;
-            object[] o = obj.GetType().GetProperty(field).GetCustomAttributes(typeof(ColumnAttribute),true);
+            object[] columnAttributes = entity.GetType().GetProperty(field).GetCustomAttributes(typeof(ColumnAttribute),true);
 
-            if(o.Length == 1)
+            if(columnAttributes.Length == 1)
             {
-                string dbtype = ((ColumnAttribute)o[0]).DbType;
+                string dbtype = ((ColumnAttribute)columnAttributes[0]).DbType;
                 int braces_beg = dbtype.IndexOf('(');
                 int braces_end = dbtype.IndexOf(')');
 

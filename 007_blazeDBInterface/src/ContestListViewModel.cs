@@ -99,27 +99,27 @@ namespace blazeDBInterface
 
         private List<ContestList> LoadFromFile(String filePath)
         {
-            IEnumerable<ContestList> d = null;
+            IEnumerable<ContestList> contests = null;
             try
             {
                 // The query is lazy, so XML parse errors are thrown here by Load but problems
                 // building ContestList from a row only appear in ToList.
-                d = from row in XDocument.Load(filePath).Descendants("ContestRec")
+                contests = from row in XDocument.Load(filePath).Descendants("ContestRec")
                     select new ContestList(row);
             }
             catch (System.Xml.XmlException xmlEx)
             {
                 PersistedDatabaseTable.PersistedDatabaseTableErrorLog4Net.Error("ContestList file format error, " + xmlEx);
-                d = null;
+                contests = null;
             }
             catch (System.IO.IOException)
             {
                 Console.WriteLine("Error reading file in ContestList" + filePath);
-                d = null;
+                contests = null;
             }
-            if (d != null)
+            if (contests != null)
             {
-                return d.ToList();
+                return contests.ToList();
             }
             return null;
         }
@@ -130,17 +130,17 @@ namespace blazeDBInterface
             bool success = false;
             if (filePath != null)
             {
-                XDocument d = new XDocument(new XDeclaration("1.0", "UTF-8", null));
+                XDocument document = new XDocument(new XDeclaration("1.0", "UTF-8", null));
 
-                XElement e = new XElement("ContestList");
+                XElement contestListElement = new XElement("ContestList");
                 foreach (ContestList c in DatatoSave)
                 {
-                    e.Add(c.ToXElement());
+                    contestListElement.Add(c.ToXElement());
                 }
-                d.Add(e);
+                document.Add(contestListElement);
                 try
                 {
-                    d.Save(filePath);
+                    document.Save(filePath);
                     success = true;
                 }
                 catch (System.IO.IOException IOEx)

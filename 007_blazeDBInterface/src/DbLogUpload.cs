@@ -87,10 +87,10 @@ namespace blazeDBInterface
                 try
                 {
 
-                    using (StreamReader FileStream = new StreamReader(new FileStream(LogFileName, FileMode.Open, FileAccess.Read, FileShare.None)))
+                    using (StreamReader reader = new StreamReader(new FileStream(LogFileName, FileMode.Open, FileAccess.Read, FileShare.None)))
                     {
                         String line;
-                        while ((line = FileStream.ReadLine()) != null)
+                        while ((line = reader.ReadLine()) != null)
                         {// copy file to buffer list.
                             fileBuffer.Add(line);
                         }
@@ -210,12 +210,12 @@ namespace blazeDBInterface
             return savingSucceeded;
         }
 
-        private DateTime getEventDateFromLogField(String p)
+        private DateTime getEventDateFromLogField(String dateField)
         {
             DateTime EventDate;
             // An unparsable date is stamped with the current UTC time, so the line is still
             // uploaded instead of dropped.
-            if (!DateTime.TryParse(p, out EventDate))
+            if (!DateTime.TryParse(dateField, out EventDate))
             {
                 EventDate = DateTime.UtcNow; // default, should never be doing this because of mistranslated dates
             }
@@ -266,9 +266,9 @@ namespace blazeDBInterface
                         throw new InvalidOperationException("UIID found in database during aggregate loading was invalid or not found");
                     }
                 }
-                catch (Exception newUser)
+                catch (Exception lookupError)
                 {
-                    throw newUser;
+                    throw lookupError;
                 }
                 finally
                 {

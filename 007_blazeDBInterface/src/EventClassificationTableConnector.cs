@@ -181,9 +181,9 @@ namespace blazeDBInterface
             {
                 retList = XDocument.Load(filePath).Descendants("Row").Select(row => new EventClassification(row));
             }
-            catch (XmlException elf)
+            catch (XmlException xmlEx)
             {
-                PersistedDatabaseTableErrorLog4Net.Error("Classification file format error, " + elf);
+                PersistedDatabaseTableErrorLog4Net.Error("Classification file format error, " + xmlEx);
             }
             return retList;
         }

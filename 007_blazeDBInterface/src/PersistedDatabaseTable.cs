@@ -81,15 +81,15 @@ namespace blazeDBInterface
         {
             if (filePath != null && File.Exists(filePath))
             {
-                var eventClassificationTable = new List<T>();
-                XmlSerializer eventClassificationTableSerializer = new XmlSerializer(typeof(List<T>));
+                var table = new List<T>();
+                XmlSerializer tableSerializer = new XmlSerializer(typeof(List<T>));
                 using (TextReader fileReader = new StreamReader(filePath))
                 using (XmlReader xmlReader = XmlReader.Create(fileReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
                 {
-                    eventClassificationTable = (List<T>)eventClassificationTableSerializer.Deserialize(xmlReader);
-                    if (eventClassificationTable != null)
+                    table = (List<T>)tableSerializer.Deserialize(xmlReader);
+                    if (table != null)
                     {
-                        return eventClassificationTable;
+                        return table;
                     }
                 }
             }
@@ -103,11 +103,11 @@ namespace blazeDBInterface
         {
             if (filePath != null)
             {
-                XmlSerializer eventClassificationTableSerializer = new XmlSerializer(typeof(List<T>));
+                XmlSerializer tableSerializer = new XmlSerializer(typeof(List<T>));
                 // Overwrites the file completely. A null list still writes an XML document.
                 using (TextWriter fileWriter = new StreamWriter(filePath))
                 {
-                    eventClassificationTableSerializer.Serialize(fileWriter, dataList);
+                    tableSerializer.Serialize(fileWriter, dataList);
                 }
             }
         }

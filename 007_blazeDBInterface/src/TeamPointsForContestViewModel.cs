@@ -51,25 +51,25 @@ namespace blazeDBInterface
                     {
                         var teamPtsForContests = dataContext.blazeDBConnection.TeamPointsForContests;
                         // Query the DB; returns 0 or 1 items
-                        TeamPointsForContest dbtlog = teamPtsForContests.SingleOrDefault(sel => (sel.TeamId == teamId) && (sel.ContestId == contestId));
+                        TeamPointsForContest storedTeamPoints = teamPtsForContests.SingleOrDefault(sel => (sel.TeamId == teamId) && (sel.ContestId == contestId));
                         // If record exists, update the table
-                        if (dbtlog != null)
+                        if (storedTeamPoints != null)
                         {
                             // The update overwrites the stored values unconditionally; the date is
                             // not compared first.
-                            dbtlog.Points = points;
-                            dbtlog.LastUpdatedDate = lastModified;
+                            storedTeamPoints.Points = points;
+                            storedTeamPoints.LastUpdatedDate = lastModified;
                             dataContext.blazeDBConnection.SubmitChanges();
                         }
                         else
                         {
                             // Otherwise, create a new record and put it into the database
-                            TeamPointsForContest widgy = new TeamPointsForContest()
+                            TeamPointsForContest newTeamPoints = new TeamPointsForContest()
                                                           {TeamId = teamId, 
                                                            ContestId = contestId, 
                                                            Points = points, 
                                                            LastUpdatedDate = lastModified };
-                            dataContext.blazeDBConnection.TeamPointsForContests.InsertOnSubmit(widgy);
+                            dataContext.blazeDBConnection.TeamPointsForContests.InsertOnSubmit(newTeamPoints);
                             dataContext.blazeDBConnection.SubmitChanges();
                         }
                     }

@@ -48,10 +48,10 @@ namespace blazeDBInterface
             if (_instance != null && string.IsNullOrEmpty(_instance.Add.connectionString) && !string.IsNullOrEmpty(configFileName))
             {
                 // Assemble the full path, go fetch the data
-                string fileData = AssembleFilePath(configFileName);
+                string configFilePath = AssembleFilePath(configFileName);
                 // Deserializes a whole new connectionStrings; its constructor runs and sees
                 // _instance already set.
-                var connstr = DeSerializeFromFile<connectionStrings>(fileData);
+                var connstr = DeSerializeFromFile<connectionStrings>(configFilePath);
                 // Did we get data from the file?  Update the data if yes
                 if (connstr != null)
                 {
@@ -90,12 +90,12 @@ namespace blazeDBInterface
            
             // A missing file or malformed XML throws here, and the exception propagates to
             // Initialize's caller.
-            System.Xml.Serialization.XmlSerializer x = new XmlSerializer(typeof(T));
+            System.Xml.Serialization.XmlSerializer serializer = new XmlSerializer(typeof(T));
             // A FileStream is needed to read the XML document.
             using (TextReader readStream = new StreamReader(filePath))
             {
                 // Call the Deserialize method to restore the object's state.
-                return (T)x.Deserialize(readStream);
+                return (T)serializer.Deserialize(readStream);
             }
         }
 
@@ -104,10 +104,10 @@ namespace blazeDBInterface
             // A null path writes nothing and reports no error.
             if (filePath != null)
             {
-                System.Xml.Serialization.XmlSerializer x = new XmlSerializer(typeof(T));
+                System.Xml.Serialization.XmlSerializer serializer = new XmlSerializer(typeof(T));
                 using (System.IO.TextWriter writer = new System.IO.StreamWriter(filePath))
                 {
-                    x.Serialize(writer, data);
+                    serializer.Serialize(writer, data);
                 }
             }
         }
