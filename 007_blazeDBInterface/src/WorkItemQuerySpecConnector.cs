@@ -55,7 +55,7 @@ namespace blazeDBInterface
                 {
                     if (configurationFilePath != null && File.Exists(configurationFilePath))
                     {
-                        retVal = InitializeFromTable(LoadECFromXMLFile(configurationFilePath));
+                        retVal = InitializeFromTable(LoadFromXMLFile(configurationFilePath));
                     }
                     else
                     {
@@ -168,7 +168,7 @@ namespace blazeDBInterface
                     });
         }
 
-        public IEnumerable<WorkItemQuerySpecification> LoadECFromXMLFile(string filePath)
+        public IEnumerable<WorkItemQuerySpecification> LoadFromXMLFile(string filePath)
         {
             return base.DeSerializeFromFile<WorkItemQuerySpecification>(filePath);
         }
