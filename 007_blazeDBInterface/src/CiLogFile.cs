@@ -151,9 +151,8 @@ namespace blazeDBInterface
         {
             // HtmlDecode turns stored entities such as &lt; and &amp; back into the characters
             // they stand for before the query is sent.
-            string scopedWiql = this.WiqlSpecification;
             StringWriter sw = new StringWriter();
-            HttpUtility.HtmlDecode(scopedWiql, sw);
+            HttpUtility.HtmlDecode(this.WiqlSpecification, sw);
             return sw.ToString();
         }
 

@@ -197,8 +197,8 @@ namespace blazeDBInterface
         private bool saveToHistoricalFile(string filepath, int startLine, int endLine)
         {
             bool savingSucceeded = false;
-            String fPath = filepath; int startIndex = startLine;
-            using (StreamWriter aggregateStream = new StreamWriter(new FileStream(fPath, FileMode.Append, FileAccess.Write, FileShare.Read)))
+            int startIndex = startLine;
+            using (StreamWriter aggregateStream = new StreamWriter(new FileStream(filepath, FileMode.Append, FileAccess.Write, FileShare.Read)))
             {
                 while (startIndex < endLine)
                 {// while the client may choose to keep a local history file, data is already persisted on the database.

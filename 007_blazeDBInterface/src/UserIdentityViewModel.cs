@@ -249,8 +249,7 @@ namespace blazeDBInterface
             {
                 dc.UserIdentities.InsertOnSubmit(newUser);
                 dc.SubmitChanges();
-                UserIdentity submittedUser = dc.UserIdentities.FirstOrDefault(u => u.uuid == uuid);
-                return submittedUser;
+                return dc.UserIdentities.FirstOrDefault(u => u.uuid == uuid);
             }
             catch (System.Data.SqlClient.SqlException sqlEx)
             {

@@ -46,7 +46,7 @@ namespace blazeDBInterface
                     // No row for the user and contest leaves -1.
                     if (point_result.Count > 0)
                     {
-                        UserPointsForContestQueryResult userContestData = point_result.ToList().First();
+                        UserPointsForContestQueryResult userContestData = point_result.First();
                         recoveredPoints = GetCurrentPoints(userContestData);
                     }
                 }
@@ -79,7 +79,7 @@ namespace blazeDBInterface
                     }
                     if (point_result != null)
                     {
-                        UserPointsForContestQueryResult userContestData = point_result.ToList().FirstOrDefault();
+                        UserPointsForContestQueryResult userContestData = point_result.FirstOrDefault();
                         queriedPoints = GetCurrentPoints(userContestData);
                     }
                 }
