@@ -201,7 +201,6 @@ namespace blazeDBInterface
                 EventClassificationTable = eventClassificationTable.ToList();
                 InitializeHash(eventClassificationTable);
                 retVal = true;
-;
             }
             return retVal;
         }

@@ -46,7 +46,7 @@ namespace blazeDBInterface
         /// </summary>
         public int GetRecoveryLocation()
         {
-            int ret = -1; ;
+            int ret = -1;
             if (File.Exists(savelocationFileName))
             {
                 using (StreamReader reader = new StreamReader(new FileStream(savelocationFileName, FileMode.Open, FileAccess.Read, FileShare.None)))

@@ -127,7 +127,7 @@ namespace blazeDBInterface
         private int GetCurrentPoints(UserPointsForContestQueryResult userContestData)
         {
             int retPoints = 0;
-            if ((userContestData != null) && (userContestData != null))
+            if (userContestData != null)
             {
                 // A null Points value counts as zero points.
                 if (userContestData.Points != null)

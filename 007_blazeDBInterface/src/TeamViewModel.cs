@@ -104,14 +104,14 @@ namespace blazeDBInterface
             int teamID = -1;
 
             Team team = GetTeam(teamName);
-            if (team != null && team != null)
+            if (team != null)
             {
                 teamID = team.Id;
             }
             else
             {
                 TeamViewErrorLog4Net.Info("No result found for team name matching:" + teamName);
-            };
+            }
 
             return teamID;
         }

@@ -187,7 +187,7 @@ namespace blazeDBInterface
         private int GetCurrentPoints(UserPointsForContestQueryResult userContestData)
         {
             int resultPoints = 0;
-            if (userContestData != null && userContestData != null)
+            if (userContestData != null)
             {
                 if (userContestData.Points != null)
                 {

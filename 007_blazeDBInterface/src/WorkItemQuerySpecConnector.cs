@@ -136,7 +136,6 @@ namespace blazeDBInterface
             {
                 WorkItemQuerySpecifications = tableContents.ToList();
                 retVal = true;
-;
             }
             return retVal;
         }
