@@ -55,7 +55,7 @@ namespace blazeDBInterface
                 {
                     if (configurationFilePath != null && File.Exists(configurationFilePath))
                     {
-                        retVal = InitializeFromTable(LoadECFromXMLFile(configurationFilePath));
+                        retVal = InitializeFromTable(LoadFromXMLFile(configurationFilePath));
                     }
                     else
                     {
@@ -136,7 +136,6 @@ namespace blazeDBInterface
             {
                 WorkItemQuerySpecifications = tableContents.ToList();
                 retVal = true;
-;
             }
             return retVal;
         }
@@ -168,7 +167,7 @@ namespace blazeDBInterface
                     });
         }
 
-        public IEnumerable<WorkItemQuerySpecification> LoadECFromXMLFile(string filePath)
+        public IEnumerable<WorkItemQuerySpecification> LoadFromXMLFile(string filePath)
         {
             return base.DeSerializeFromFile<WorkItemQuerySpecification>(filePath);
         }
