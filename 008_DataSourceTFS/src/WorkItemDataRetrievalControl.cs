@@ -63,14 +63,14 @@ namespace DataSourceTFS
                 if (value != _dataCollectionIsActive)
                 {
                     _dataCollectionIsActive = value;
-                    OnDataCollectionAciveStatusChangedEvent(EventArgs.Empty);
+                    OnDataCollectionActiveStatusChangedEvent(EventArgs.Empty);
                 }
             }
         }         
        
         public event EventHandler DataCollectionActiveStatusChanged;       
   
-        protected virtual void OnDataCollectionAciveStatusChangedEvent(EventArgs e)
+        protected virtual void OnDataCollectionActiveStatusChangedEvent(EventArgs e)
         {
             var handler = DataCollectionActiveStatusChanged;
             if (handler != null) handler(this, e);
@@ -269,9 +269,9 @@ namespace DataSourceTFS
         /// </summary>
         /// <param name="filePath">full path to the BLZ log file</param>
         /// <param name="contestRecord">complete contest record (for reward parameters)</param>
-        /// <param name="sAMAccountName">AD account name as proof of identity (or simulator name account)</param>
+        /// <param name="dbConnectionString">database connection string</param>
         /// <returns>always 0</returns>
-        public int UpdatePointsForLogFile(string filePath, ContestList contestRecord, string sAMAccountName)
+        public int UpdatePointsForLogFile(string filePath, ContestList contestRecord, string dbConnectionString)
         {
             return 0;
         }
