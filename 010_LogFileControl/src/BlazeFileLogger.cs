@@ -86,7 +86,7 @@ namespace LogFileControl
     
         private IAppender CreateFileAppender(string name, string fileName)
         {
-            var teamFileAppender = new FileAppender
+            var fileAppender = new FileAppender
             {
                 Name = name,
                 File = fileName,
@@ -104,11 +104,11 @@ namespace LogFileControl
 
             patternLayout.ActivateOptions();
 
-            teamFileAppender.Layout = patternLayout;
+            fileAppender.Layout = patternLayout;
 
-            teamFileAppender.ActivateOptions();
+            fileAppender.ActivateOptions();
 
-            return teamFileAppender;
+            return fileAppender;
         }
 
     }  // end of BlazeFileLogger

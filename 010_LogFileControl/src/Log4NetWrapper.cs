@@ -40,7 +40,7 @@ namespace LogFileControl
 
         public static bool ConfigureLog4Net(string filePathToConfigurationFile)
         {
-            bool comfigResult = false ;
+            bool configResult = false ;
 
             try
             {
@@ -48,7 +48,7 @@ namespace LogFileControl
                 {
                     // ConfigureAndWatch reloads the file whenever it changes; its result holds the
                     // configuration's warnings and errors, so an empty one counts as success.
-                    comfigResult =  XmlConfigurator.ConfigureAndWatch(new FileInfo(filePathToConfigurationFile)).Count == 0; ;
+                    configResult =  XmlConfigurator.ConfigureAndWatch(new FileInfo(filePathToConfigurationFile)).Count == 0;
                 }
              }
             catch (IOException)
@@ -56,7 +56,7 @@ namespace LogFileControl
                 // File open or config error
             }
         
-            return comfigResult;
+            return configResult;
         }
 
         /// setup 
@@ -75,14 +75,14 @@ namespace LogFileControl
         {
             if (filePath != null)
             {
-                var teamFileAppender = (FileAppender)CreateFileAppender(name, filePath);
-                if (teamFileAppender != null && _myLogger != null)
+                var fileAppender = (FileAppender)CreateFileAppender(name, filePath);
+                if (fileAppender != null && _myLogger != null)
                 {
                     Logger hierarchyLogger = (Logger)_myLogger.Logger;
                     // The appenders of an earlier start are closed and replaced, so no record is
                     // written twice.
                     hierarchyLogger.RemoveAllAppenders();
-                    hierarchyLogger.AddAppender(teamFileAppender);
+                    hierarchyLogger.AddAppender(fileAppender);
                     hierarchyLogger.Repository.Configured = true;
                     hierarchyLogger.Additivity = false;
                     LogFilePath = filePath; // save the path to use for other file logging 
@@ -225,7 +225,7 @@ namespace LogFileControl
         /// </summary>
         private IAppender CreateFileAppender(string name, string fileName)
         {
-            FileAppender teamFileAppender = new FileAppender
+            FileAppender fileAppender = new FileAppender
             {
                 Name = name,
                 File = fileName,
@@ -242,11 +242,11 @@ namespace LogFileControl
             patternLayout.ConversionPattern = "%date %-5level %logger %message%newline";
             patternLayout.ActivateOptions();
 
-            teamFileAppender.Layout = patternLayout;
+            fileAppender.Layout = patternLayout;
 
-            teamFileAppender.ActivateOptions();
+            fileAppender.ActivateOptions();
 
-            return teamFileAppender;
+            return fileAppender;
 
         }
 
