@@ -91,7 +91,6 @@ namespace LogFileControl
 
         public void ToLog(BlazeFileLogger logger)
         {
-            BlazeFileLogger blazeLogger = logger;
             // Converted to UTC and written with the "u" format, for example 2020-01-02 03:04:05Z,
             // which DateTime.TryParse can read back.
             ThreadContext.Properties["TimeStamp"] = this.EventDate.ToUniversalTime().ToString("u");
@@ -100,11 +99,11 @@ namespace LogFileControl
             ThreadContext.Properties["ArtifactReference"] = this.ArtifactReference;
             ThreadContext.Properties["Class1"] = this.Class1;
 
-            if (null != blazeLogger)
+            if (null != logger)
             {
                 // The message is empty because the layout builds the whole line from the context
                 // properties set above.
-                blazeLogger.Info("");
+                logger.Info("");
             }
         }
 

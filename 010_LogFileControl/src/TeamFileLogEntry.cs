@@ -68,7 +68,6 @@ namespace LogFileControl
 
         public void ToLog(TeamFileLogger fileLogger)
         {
-            TeamFileLogger teamLogger = fileLogger;
             // Converted to UTC, the "u" format gives for example 2020-01-02 03:04:05Z, which the
             // line constructor can parse back.
             ThreadContext.Properties["Timestamp"] = Timestamp.ToUniversalTime().ToString("u");
@@ -77,9 +76,9 @@ namespace LogFileControl
             ThreadContext.Properties["EventName"] = EventName;
             ThreadContext.Properties["EventData"] = EventData;
 
-            if (null != teamLogger)
+            if (null != fileLogger)
             {
-                teamLogger.Info();
+                fileLogger.Info();
             }
         }
 
