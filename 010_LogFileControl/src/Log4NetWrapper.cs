@@ -75,7 +75,7 @@ namespace LogFileControl
         {
             if (filePath != null)
             {
-                var fileAppender = (FileAppender)CreateFileAppender(name, filePath);
+                var fileAppender = CreateFileAppender(name, filePath);
                 if (fileAppender != null && _myLogger != null)
                 {
                     Logger hierarchyLogger = (Logger)_myLogger.Logger;
