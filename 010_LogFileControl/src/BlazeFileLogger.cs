@@ -1,13 +1,3 @@
-using log4net;
-using log4net.Appender;
-using log4net.Core;
-using log4net.Layout;
-using log4net.Repository.Hierarchy;
-using System.IO;
-
-using LogFileControl.Properties;
-using System.Configuration.Assemblies;
-
 namespace LogFileControl
 {
     using log4net;
