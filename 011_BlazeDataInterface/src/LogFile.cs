@@ -34,12 +34,12 @@ namespace BlazeDataInterface
         /// Stores the service type name so GetKey can tell points from different service types
         /// apart for the same log.
         /// </summary>
-        public LogFile(Type objecType, string localFilePath, int contestID, int points)
+        public LogFile(Type serviceType, string localFilePath, int contestID, int points)
         {
             this.FullPath = Path.GetFullPath(localFilePath);
             this.PointSchemaVersion = contestID;
             this.LastModified = File.GetLastWriteTimeUtc(this.FullPath);
-            this.PointsServiceType = objecType.Name;
+            this.PointsServiceType = serviceType.Name;
             this.Points = points;
         }
 
