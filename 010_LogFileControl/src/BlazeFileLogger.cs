@@ -1,13 +1,3 @@
-using log4net;
-using log4net.Appender;
-using log4net.Core;
-using log4net.Layout;
-using log4net.Repository.Hierarchy;
-using System.IO;
-
-using LogFileControl.Properties;
-using System.Configuration.Assemblies;
-
 namespace LogFileControl
 {
     using log4net;
@@ -86,7 +76,7 @@ namespace LogFileControl
     
         private IAppender CreateFileAppender(string name, string fileName)
         {
-            var teamFileAppender = new FileAppender
+            var fileAppender = new FileAppender
             {
                 Name = name,
                 File = fileName,
@@ -104,11 +94,11 @@ namespace LogFileControl
 
             patternLayout.ActivateOptions();
 
-            teamFileAppender.Layout = patternLayout;
+            fileAppender.Layout = patternLayout;
 
-            teamFileAppender.ActivateOptions();
+            fileAppender.ActivateOptions();
 
-            return teamFileAppender;
+            return fileAppender;
         }
 
     }  // end of BlazeFileLogger
