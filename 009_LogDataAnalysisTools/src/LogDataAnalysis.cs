@@ -739,7 +739,7 @@ namespace LogDataAnalysisTools
                             }
                             catch (OutOfMemoryException exception)
                             {
-                                Debug.WriteLine(string.Format("Out of memory generating for GenereateSessionByCategoryData:{0}", x));
+                                Debug.WriteLine(string.Format("Out of memory generating for GenerateSessionByCategoryData:{0}", x));
                             }
                         }
                     }
