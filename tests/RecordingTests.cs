@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BlazeDataInterface;
 using EnvDTE;
 using EventRecordModel;
 using blazeDBInterface;
@@ -185,6 +186,18 @@ namespace Blaze.Tests
             Assert.NotEqual(first, BlazeFileLoggerFactory.blazeLogFileName);
             var names = File.ReadAllLines(LogUploadControl.AggregateFileName).Select(line => new BlazeFileLogEntry(line.TrimStart('\uFEFF')).EventName).ToList();
             Assert.Equal(Enumerable.Range(1, 200).Select(i => "Rotation." + i), names.Where(n => n.StartsWith("Rotation.")));
+        }
+
+        [Fact]
+        public void ScoringATeamLogLeavesNewEventsUnderTheUsersUuid()
+        {
+            string teamLog = Path.Combine(TestFolders.NewFolder(), "Jenkins.log");
+            File.WriteAllText(teamLog, "2026-11-01 12:00:00Z,3,http://127.0.0.1:18532/job/Green/,Build,{\"status\":\"SUCCESS\"},Jenkins" + Environment.NewLine);
+            new LogFilePointsCalculator().GetStatisticsForLogFile(teamLog);
+
+            new EventLogConfiguration { Name = "Edit.Cut", TypeName = "Immediate", Class1 = "Edit" }.ToLog();
+
+            Assert.Contains(recording.RotateAndRead(), e => e.EventName == "Edit.Cut" && e.uuid == recording.ViewModel.Uuid);
         }
 
         [Fact]

@@ -78,9 +78,9 @@ namespace LogFileControl
                 // empty instead of throwing.
                 if ((stringArray.Length >= 6) && (DateTime.TryParse(stringArray[0], out this.EventDate)) )
                 {
-                    // Assigning through the property also updates the global "blazeUUID" property
-                    // as a side effect.
-                    uuid = stringArray[1];
+                    // Set on the field, not the property, so reading a line (a team log's holds the
+                    // team id here) leaves the global "blazeUUID" the loggers write untouched.
+                    _uuid = stringArray[1];
                     EventName = stringArray[2];
                     TypeName = stringArray[3];
                     ArtifactReference = stringArray[4];
